@@ -1,0 +1,9 @@
+namespace lk.Models
+{
+    /// <summary>
+    /// This type has no members.
+    /// </summary>
+    class Reference
+    {
+    }
+}

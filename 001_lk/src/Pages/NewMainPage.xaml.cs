@@ -1,0 +1,29 @@
+using Newtonsoft.Json;
+using PCLCrypto;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using Plugin.Media;
+using Plugin.Media.Abstractions;
+using static Refractored.XamForms.PullToRefresh.PullToRefreshLayout;
+using Xamarin.Essentials;
+using static Com.OneSignal.Abstractions.OSPermission;
+using Refractored.XamForms.PullToRefresh;
+using PanCardView;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace lk.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NewMainPage : ContentPage
+    {
+        public NewMainPage()
+        {
+            InitializeComponent();
+
+            // Every XAML binding resolves against this view model, including the Appearing command
+            // and card taps through the page reference.
+            BindingContext = new NewMainPageViewModel();
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using lk.Services.Personal;
+using lk.Classes;
+using lk.Models;
+using lk.Pages.Personal;
+
+namespace lk.Pages
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ReferencePage : ContentPage
+    {
+        public List<MainViewModel> Cards { get; set; }
+        public ReferencePage()
+        {
+            InitializeComponent();
+
+            Cards = new List<MainViewModel> {
+
+                new MainViewModel {
+                    Icon="newpersn.png",
+                    Text="Заказ справок по кадровому администрированию и оплате труда",
+                    Title="Заказ справок",OpnPage=typeof(RefPage)
+				},
+                new MainViewModel {
+                    Icon="newpersn.png",
+                    Text="Активные заказы на справки по кадровому администрированию и оплате труда "+Environment.NewLine+
+                    "Отмена активных заказов",
+                    Title="Ваши заказы",
+                    OpnPage=typeof(Pages.Personal.ActRefPage)
+                },
+            };
+
+            // The bindings resolve against the page itself, so Cards must be filled before this
+            // line, because the list raises no change notification.
+            this.BindingContext = this;
+        }
+        bool isBlocked = false;
+        private async void menuList_SelectionChanged(object sender, EventArgs e)
+        {
+            if (!isBlocked)
+            {
+                // Set before the first await so that taps arriving while PushAsync runs are
+                // ignored. It is cleared after the try, so a failed push does not leave the menu
+                // locked.
+                isBlocked = true;
+                try
+                {
+                    // The sender is the card's Frame, and its first gesture recognizer is the tap
+                    // recogniser declared in the template, whose CommandParameter is bound to the
+                    // card's MainViewModel.
+                    TapGestureRecognizer t = (((Frame)sender).GestureRecognizers[0] as TapGestureRecognizer);
+                    MainViewModel m = (t.CommandParameter as MainViewModel);
+                    if (m != null)
+                    {
+
+                        var retPage = this.Navigation.NavigationStack;
+                        var ret = retPage[retPage.Count - 1].GetType().Name;
+                        // OpnPage must be a Page type with a public parameterless constructor,
+                        // otherwise the cast or the instantiation throws and the empty catch
+                        // swallows it.
+                        Page p = (Page)Activator.CreateInstance(m.OpnPage);
+                        await Navigation.PushAsync(p);
+
+                    }
+                }
+                catch
+                { }
+                isBlocked = false;
+            }
+        }
+    }
+}
