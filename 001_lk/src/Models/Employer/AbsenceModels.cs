@@ -121,6 +121,7 @@ namespace lk.Models.Employer
 
         public virtual AbsenceFiles File { get; set; }
         public virtual AbsenceTableItems TableItem { get; set; }
+        public AbsenceTableItemValues Clone() => (AbsenceTableItemValues)MemberwiseClone();
     }
 
     /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using lk.Models.Employer;
-using Refractored.XamForms.PullToRefresh;
-using ZXing.Mobile;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;
@@ -11,6 +9,7 @@ using lk.Employer;
 
 namespace lk.Pages.Employer
 {
+    using View = Xamarin.Forms.View;
     public partial class AbsencePage : ContentPage, MyView.EntrySugView.IDataLoader
     {
         #region Handlers        
@@ -241,7 +240,7 @@ namespace lk.Pages.Employer
                 }
             };
             TapGestureRecognizer btnPickFileTapRec = new TapGestureRecognizer();
-            btnPickFileTapRec.Tapped += FileButtonPickClicked;
+            btnPickFileTapRec.Tapped += AttachFile_Tapped;
             btnPickFile.GestureRecognizers.Add(btnPickFileTapRec);
 
             Button btnViewFile = new Button
@@ -582,10 +581,8 @@ namespace lk.Pages.Employer
 
         private int GetTableRowsCount(StackLayout table)
         {
-            // The "add" button lives in a bare StackLayout row container while document rows are
-            // wrapped in a Frame, so this counts only the add-button container (zero or one), not
-            // the documents themselves.
-            return table.Children.Where(x => x.GetType().Equals(typeof(StackLayout))).Count();
+            // Document rows are wrapped in a Frame; the add button lives in a bare StackLayout.
+            return table.Children.Where(x => x.GetType().Equals(typeof(Frame))).Count();
         }
 
         private Button GetTableMoreButton(StackLayout table)

@@ -69,9 +69,9 @@ namespace lk.Pages.Employer
 
         /// <summary>
         /// With controlIndex -1 this returns the value of the first control that yields one;
-        /// otherwise only the control at that position is read. A Frame holds a linked value;
-        /// otherwise the control is treated as a StackLayout whose first child decides the type. A
-        /// Picker yields its SelectedIndex, so an unselected picker gives -1.
+        /// otherwise only the control at that position is read. A Frame, or a control carrying one,
+        /// holds a linked value; a hint box gives its text; otherwise the control is a StackLayout
+        /// whose first child decides the type. A Picker yields the selected catalog Id, or -1.
         /// </summary>
         private object GetAnketFieldValue(AnketFieldInfo f, int controlIndex = -1)
         {
@@ -91,9 +91,14 @@ namespace lk.Pages.Employer
                             }
                         }
 
-                        if (c.GetType().Equals(typeof(Frame)))
+                        if (c.GetType().Equals(typeof(Frame)) || GetAnketFieldLinkedValue(c) != null)
                         {
                             return GetAnketFieldLinkedValue((c as Frame));
+                        }
+
+                        if (!(c is StackLayout))
+                        {
+                            return (c as EntrySugView)?.Text;
                         }
 
                         if ((c as StackLayout).Children[0] is DatePicker)
@@ -118,7 +123,8 @@ namespace lk.Pages.Employer
 
                         if ((c as StackLayout).Children[0] is Picker)
                         {
-                            return ((c as StackLayout).Children[0] as Picker)?.SelectedIndex;
+                            var index = ((c as StackLayout).Children[0] as Picker).SelectedIndex;
+                            return index < 0 ? index : f.GetCatalog()[index].Id;
                         }
                     }
                     
@@ -270,7 +276,7 @@ namespace lk.Pages.Employer
         /// Two passes: first every field that depends on a condition is hidden, then each one is
         /// shown again when its controlling field's current value, as text, equals ConditionValue.
         /// Hiding first keeps a field visible if any one of its conditions matches. A picker
-        /// compares by selected index, not by Id.
+        /// compares by catalog Id.
         /// </summary>
         private void CheckFieldsConditions()
         {
@@ -311,7 +317,7 @@ namespace lk.Pages.Employer
         /// <summary>
         /// Highlights every empty required visible control and scrolls only to the first one found.
         /// Because the loop runs backwards, that is the last control of the first such field.
-        /// Values of "" or "0" count as empty, so index 0 of a picker and a numeric 0 both fail.
+        /// Values of "" or "0" count as empty, so a picker on the Id 0 entry and a numeric 0 both fail.
         /// </summary>
         private bool Validate()
         {
@@ -358,8 +364,7 @@ namespace lk.Pages.Employer
             try
             {
                 // This call must run before Validate, because it clears Required on fields whose
-                // condition does not match. It is not awaited, but it has no await inside, so it
-                // finishes synchronously. It indexes anketFields_ directly, so a condition naming
+                // condition does not match. It indexes anketFields_ directly, so a condition naming
                 // an unknown field throws and the error alert is shown.
                 ConditionExecute();
                 if (!Validate())
@@ -585,7 +590,7 @@ namespace lk.Pages.Employer
                 // secure value exists.
                 var userName = SecureStorage.GetAsync("AdLogin").Result ?? Preferences.Get("AdLogin", null);
                 toFile.Id = 0;
-                toFile.Name = System.IO.Path.GetFileName(path);
+                toFile.Name = System.IO.Path.GetFileNameWithoutExtension(path);
                 toFile.Ext = System.IO.Path.GetExtension(path);
                 // The tick count stands in for a per-upload file number.
                 toFile.FileNumber = DateTime.Now.Ticks;
@@ -874,7 +879,7 @@ namespace lk.Pages.Employer
             await Navigation.PopAsync();
         }
 
-        private async Task ConditionExecute()
+        private void ConditionExecute()
         {
             foreach (var item in Model.AbsenceType.AbsenceTypeFieldCondition)
             {

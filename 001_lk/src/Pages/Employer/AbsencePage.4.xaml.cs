@@ -226,7 +226,7 @@ namespace lk.Pages.Employer
             lvDecisionInvolved = new ListView
             {
                 RowHeight = 30,
-                ItemTemplate = new DataTemplate(LoadDecisionInvolvedTemplate)
+                ItemTemplate = CreateInvolvedItemTemplate()
             };
             bnDecisionInvolve = new Button
             {
@@ -299,7 +299,7 @@ namespace lk.Pages.Employer
                 HeightRequest = 360,
                 SelectionMode = ListViewSelectionMode.None,
                 BackgroundColor = Color.Transparent,
-                ItemTemplate = new DataTemplate(LoadHistoryTemplate)
+                ItemTemplate = new DataTemplate(new AbsenceItemTemplate { parentValues = new object[] { this } }.LoadDataTemplate)
             };
             conHistory = new StackLayout
             {

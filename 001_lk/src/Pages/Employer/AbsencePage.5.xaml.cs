@@ -1,6 +1,5 @@
 namespace lk.Pages.Employer
 {
-    using lk.Classes;
     using lk.Models.Employer;
     using Microsoft.AppCenter.Crashes;
     using Newtonsoft.Json;
@@ -11,7 +10,6 @@ namespace lk.Pages.Employer
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     using static lk.Pages.Employer.MyView.EntrySugView;
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AbsencePage : ContentPage, MyView.EntrySugView.IDataLoader
     {
         #region ExchangeModels
@@ -196,8 +194,7 @@ namespace lk.Pages.Employer
         #endregion
 
         /// <summary>
-        /// Each row shows the item's Text and an "x" button. The button removes the whole row grid
-        /// from conDecisionInvolve.
+        /// Each row shows the item's Text and an "x" button that removes the item from the list.
         /// </summary>
         DataTemplate CreateInvolvedItemTemplate()
         {
@@ -275,13 +272,6 @@ namespace lk.Pages.Employer
             }
         }
 
-        void OnRemoveInvolvedItem_Clicked(object sender, EventArgs e)
-        {
-            // The button's parent is the row grid built in CreateInvolvedItemTemplate, so removing
-            // it takes away the label together with the button.
-            var g = (sender as Button).Parent;
-            conDecisionInvolve.Children.Remove(g);
-        }
 
 
     }

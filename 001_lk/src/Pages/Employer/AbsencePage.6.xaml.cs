@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using lk.Pages.Employer.MyView.EntrySugView;
+using static lk.Pages.Employer.MyView.EntrySugView;
 using Sharpnado.Shades;
 using Xamarin.Forms;
 
@@ -10,6 +10,8 @@ namespace lk.Pages.Employer
     {
         private sealed partial class AbsenceItemTemplate
         {
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one absence card as a ViewCell whose bindings resolve against the list item's
             /// Status, UserName, Stage, Decision and TimeCreate.

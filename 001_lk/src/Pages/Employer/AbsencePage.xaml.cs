@@ -2,12 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using lk.EditorGrid;
-using lk.EditorGrid.View;
 using lk.Employer;
-using lk.Models.Employee;
 using lk.Models.Employer;
-using lk.View.Layout;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -17,6 +13,7 @@ using Path = System.IO.Path;
 
 namespace lk.Pages.Employer
 {
+    using View = Xamarin.Forms.View;
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AbsencePage : ContentPage, MyView.EntrySugView.IDataLoader
     {

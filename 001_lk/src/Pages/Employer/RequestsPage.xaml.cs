@@ -4,7 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using lk.Models.Employer;
 using lk.Employer;
-using lk.Employer.Backend;
+using static lk.Employer.Backend;
 
 namespace lk.Pages.Employer
 {
@@ -115,7 +115,7 @@ namespace lk.Pages.Employer
             DateStart.Date = new DateTime(DateTime.Now.Year, 1, 1);
 
             // если рядовой сотрудник
-            if (this.Role == UserRole.GeneralEmployee)
+            if (this.Role == UserRole.Employee)
             {
                 // задаём заголовок страницы
                 this.Title = ShowAddressedForMe ? "Адресовано мне" : "Мои запросы";
@@ -210,7 +210,7 @@ namespace lk.Pages.Employer
                 // просмотр завершённых заявок
                 isClose = needClosed ? 1 : 0,
                 // указываем глобальную роль пользователя
-                RoleName = this.Role == UserRole.GeneralEmployee ? "worker" : "boss",
+                RoleName = this.Role == UserRole.Employee ? "worker" : "boss",
                 // указываем являемся ли мы автором заявки
                 isOwn = this.Cat == Category.Incoming ? 0 : 1,
                 // указываем табельный номер текущего пользвателя

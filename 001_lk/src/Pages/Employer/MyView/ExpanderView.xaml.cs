@@ -184,7 +184,7 @@ namespace lk.Pages.Employer.MyView
                 // Each template change builds a fresh view that replaces the old body. The
                 // template must produce a View, or the cast throws. A null template clears the
                 // body.
-                var view = (View)expander.BodyContentTemplate.CreateContent();
+                var view = (Xamarin.Forms.View)expander.BodyContentTemplate.CreateContent();
                 expander.BodyContentView.Content = view;
             }
             else
