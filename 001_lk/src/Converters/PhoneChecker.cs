@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using lk.Models;
+using Xamarin.Forms;
+
+namespace lk.Converters
+{
+    /// <summary>True when any contact of the entry has a phone number.</summary>
+    public class PhoneChecker : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return value is IEnumerable<PopupViewModel> list && list.Any(x => !string.IsNullOrEmpty(x.Phone));
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}
