@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PCLCrypto;
 using System.Net.Http;
 using System.Net.NetworkInformation;
 using Plugin.Media;

@@ -5,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using System.Security.Cryptography;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Polyline = Xamarin.Forms.Maps.Polyline;
 using Xamarin.Forms.Xaml;
 using System.Runtime.Serialization.Json;
 

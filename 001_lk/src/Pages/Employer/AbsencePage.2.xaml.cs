@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using lk.Models.Employer;
 using Refractored.XamForms.PullToRefresh;
-using ZXing.Mobile;
 using Xamarin.CommunityToolkit.Effects;
 using Xamarin.Forms;
 using Microsoft.AppCenter.Crashes;

@@ -3,7 +3,6 @@ using lk.Helpers;
 using Rg.Plugins.Popup.Services;
 using Newtonsoft.Json.Linq;
 using lk.Controls.PopupControls;
-using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Personal
