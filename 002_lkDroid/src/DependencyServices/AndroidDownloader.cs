@@ -8,6 +8,7 @@ using Android.Provider;
 using Java.IO;
 using lk.Droid.DependencyServices;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lk.Droid.DependencyServices.AndroidDownloader))]
 namespace lk.Droid.DependencyServices
 {
     public class AndroidDownloader : ISaveFile

@@ -1,6 +1,7 @@
 using Android.Webkit;
 using lk.DependencyServices;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lk.Droid.DependencyServices.DroidImplementation))]
 namespace lk.Droid.DependencyServices
 {
     public class DroidImplementation : IClearCookiesInterface

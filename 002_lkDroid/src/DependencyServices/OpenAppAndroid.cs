@@ -7,6 +7,7 @@ using Android.OS;
 using lk.DependencyServices;
 using Android.App;
 
+[assembly: Xamarin.Forms.Dependency(typeof(lk.Droid.DependencyServices.OpenAppAndroid))]
 namespace lk.Droid.DependencyServices
 {
     public class OpenAppAndroid : IAppHandler
