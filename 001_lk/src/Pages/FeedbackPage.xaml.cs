@@ -41,7 +41,7 @@ namespace lk.Pages
                 text = text + $"Platform: {Xamarin.Essentials.DeviceInfo.Platform.ToString()}<br>";
                 text = text + $"Version: {Xamarin.Essentials.DeviceInfo.Version?.ToString()}<br>";
 
-                var result = await HttpHelper.Get(Glob.APP_PATH + "/api/Personal/Feedback?text=" + text);
+                var result = await HttpHelper.Get(Glob.APP_PATH + "/api/Personal/Feedback?text=" + Uri.EscapeDataString(text));
                 // Any response that contains "true" anywhere counts as success.
                 if (result.Contains("true"))
                 {

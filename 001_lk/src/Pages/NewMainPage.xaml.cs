@@ -1,14 +1,7 @@
 using Newtonsoft.Json;
-using PCLCrypto;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
-using static Refractored.XamForms.PullToRefresh.PullToRefreshLayout;
 using Xamarin.Essentials;
-using static Com.OneSignal.Abstractions.OSPermission;
-using Refractored.XamForms.PullToRefresh;
-using PanCardView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

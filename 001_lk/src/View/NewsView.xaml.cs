@@ -1,5 +1,4 @@
 using lk.Models;
-using lk.services;
 using Xamarin.CommunityToolkit.UI.Views;
 using System;
 using Xamarin.Forms;
@@ -7,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 namespace lk.View
 {
-	[XamlFilePath("View\\NewsView.xaml")]
 	public partial class NewsView : ContentView
 	{
 
