@@ -33,8 +33,25 @@ namespace lk.Core
         /// <summary>The AES key derived from the individual password.</summary>
         public static string Pass = "";
         public static string FIO = "";
-        /// <summary>"True", "False", or "" while not known yet.</summary>
-        public static string ChiefStatus = "";
+        static string chiefStatus = "";
+
+        /// <summary>
+        /// "True", "False", or "" while not known yet. A newly known status rewrites the cards,
+        /// since the manager's cabinet card is shown only to managers.
+        /// </summary>
+        public static string ChiefStatus
+        {
+            get { return chiefStatus; }
+            set
+            {
+                bool changed = chiefStatus != value;
+                chiefStatus = value;
+                if (changed && value != "")
+                    OnChiefStatusChanged();
+            }
+        }
+
+        static partial void OnChiefStatusChanged();
         /// <summary>The raw GetInfoForChief reply.</summary>
         public static string chiefCabModelsOriginalResp = "";
         public static string TabNumber = "";
