@@ -93,11 +93,11 @@ namespace lk
         {
             try
             {
-                // Navigation runs only when this instance is the current application; the other
-                // branch only removes a handler and opens nothing.
+                // Navigation runs only when this instance is the current application; a stale
+                // instance only removes its own handler and opens nothing.
                 if (App.Current != this && App.Current is App app)
                 {
-                    AppActions.OnAppAction -= app.AppActions_OnAppAction;
+                    AppActions.OnAppAction -= AppActions_OnAppAction;
                 }
                 else
                 {

@@ -15,6 +15,14 @@ namespace lk.Server
         {
             app.MapGet("/api/Personal/GetTabnum", (HttpContext ctx) => Json((string)store.UserOf(ctx)["tabNumber"]));
             app.MapGet("/api/Card/GetUserNameInfo", (HttpContext ctx) => Json((string)store.UserOf(ctx)["name"]));
+            // Unread private messages ("privateMessages": IdUser is the tab number), counted after sign-in.
+            app.MapGet("/api/Card/GetUnreadMessagesCountInfo", (HttpContext ctx) =>
+            {
+                var tab = (string)store.UserOf(ctx)["tabNumber"];
+                var messages = store.List("privateMessages");
+                lock (store.Lock)
+                    return Json(messages.Count(m => (string)m["IdUser"] == tab && (bool?)m["IsRead"] != true));
+            });
 
             // Push device ids, kept per login under "pushDevices".
             app.MapGet("/api/Personal/AddIndividualId", (HttpContext ctx) =>
