@@ -15,7 +15,7 @@ namespace Xamarin.Essentials
     {
         private static readonly List<string> all = new List<string>();
         public static IReadOnlyList<string> All { get { lock (all) return all.ToList(); } }
-        internal static Task Add(string what)
+        public static Task Add(string what)
         {
             lock (all) all.Add(what);
             return Task.CompletedTask;

@@ -1,0 +1,306 @@
+// Stand-in for the phone that hosts lk (what 002_lkDroid's activities and Android do): starts the
+// app with no renderer, shows its screen as text and plays the user's commands on it.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Essentials = Xamarin.Essentials;
+
+namespace lk.Phone
+{
+    public partial class PhoneHost
+    {
+        private static MainQueue main;
+        private readonly Queue<string> answers = new Queue<string>();
+        private readonly List<string> events = new List<string>();
+        private readonly ConditionalWeakTable<ScrollView, object> hooked = new ConditionalWeakTable<ScrollView, object>();
+        private List<Page> shown = new List<Page>();
+        private int requestsSeen;
+
+        /// <summary>lk's side of the start: services, sign-in and the App (DesktopServices.cs).</summary>
+        private static partial Application Launch();
+
+        /// <summary>The phone's main thread: tests may run code on it with Main.Invoke.</summary>
+        public MainQueue Main => main;
+
+        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.</summary>
+        public string Start()
+        {
+            if (main == null)
+            {
+                var ru = new CultureInfo("ru-RU");
+                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = ru;
+                HttpWatch.Start();
+                main = new MainQueue();
+                Device.PlatformServices = new PlatformServices(main);
+                Device.Info = new PhoneDeviceInfo();
+                Device.SetIdiom(TargetIdiom.Phone);
+                DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+                Essentials.MainThread.Dispatcher = main.Post;
+            }
+            main.Crashed = ex => Log("! error: " + ex.GetType().Name + ": " + ex.Message + " " + ex.StackTrace?.Split('\n').FirstOrDefault()?.Trim());
+            main.Drained = Sync;
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) =>
+            {
+                var answer = Answer();
+                var result = a.Accept != null && (answer == null || string.Equals(answer, a.Accept, StringComparison.OrdinalIgnoreCase));
+                Log($"! {a.Title}: {a.Message} [{string.Join(" / ", new[] { a.Accept, a.Cancel }.Where(x => x != null))}] -> {(result ? a.Accept : a.Cancel)}");
+                main.Post(() => a.SetResult(result));
+            });
+            MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) =>
+            {
+                var all = a.Buttons.Append(a.Destruction).Append(a.Cancel).Where(x => x != null).ToList();
+                var answer = Answer();
+                var result = all.FirstOrDefault(x => string.Equals(x, answer, StringComparison.OrdinalIgnoreCase)) ?? all.FirstOrDefault();
+                Log($"! {a.Title}: [{string.Join(" / ", all)}] -> {result}");
+                main.Post(() => a.SetResult(result));
+            });
+            MessagingCenter.Unsubscribe<Page, PromptArguments>(this, Page.PromptSignalName);
+            MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, a) =>
+            {
+                var answer = Answer() ?? a.InitialValue ?? "";
+                var result = answer == a.Cancel ? null : answer;
+                Log($"! {a.Title}: {a.Message} -> {result ?? a.Cancel}");
+                main.Post(() => a.SetResult(result));
+            });
+            requestsSeen = Essentials.Requests.All.Count;
+            main.Invoke(() =>
+            {
+                shown = new List<Page>();
+                Launch().SendStart();
+                return 0;
+            });
+            return Screen();
+        }
+
+        /// <summary>Waits until the main thread has nothing queued and no HTTP call is in flight.</summary>
+        public void WaitIdle(int timeoutMs = 20000)
+        {
+            var clock = Stopwatch.StartNew();
+            for (var quiet = 0; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
+                quiet = main.IsIdle && Volatile.Read(ref HttpWatch.InFlight) == 0 ? quiet + 1 : 0;
+        }
+
+        /// <summary>The screen as text, then what happened since the last screen (alerts, requests, errors).</summary>
+        public string Screen()
+        {
+            WaitIdle();
+            var text = main.Invoke(() => Current().ToString());
+            var requests = Essentials.Requests.All;
+            lock (events)
+            {
+                events.AddRange(requests.Skip(requestsSeen).Select(r => "> " + r));
+                requestsSeen = requests.Count;
+                if (events.Count > 0) text += "\n" + string.Join("\n", events);
+                events.Clear();
+            }
+            return text;
+        }
+
+        /// <summary>Waits (up to timeoutMs) for the screen to contain text; returns the last screen.</summary>
+        public string WaitFor(string text, int timeoutMs = 20000)
+        {
+            var clock = Stopwatch.StartNew();
+            var screen = Screen();
+            while (!screen.Contains(text) && clock.ElapsedMilliseconds < timeoutMs)
+            {
+                Thread.Sleep(100);
+                screen += "\n" + Screen();
+            }
+            return screen;
+        }
+
+        /// <summary>Plays one command (see README) and returns the screen after it.</summary>
+        public string Do(string command)
+        {
+            var verb = command.Trim().Split(' ')[0];
+            var rest = command.Trim().Substring(verb.Length).Trim();
+            WaitIdle();
+            var said = main.Invoke(() =>
+            {
+                try { return Execute(verb, rest); }
+                catch (Exception ex) { return ex.GetType().Name + ": " + ex.Message; }
+            });
+            if (said != null) Log("? " + said);
+            return Screen();
+        }
+
+        private string Execute(string verb, string rest)
+        {
+            var screen = Current();
+            switch (verb)
+            {
+                case "show": return null;
+                case "answer": lock (answers) answers.Enqueue(rest); return null;
+                case "file": Essentials.FilePicker.NextFile = rest; return null;
+                case "shortcut": Essentials.AppActions.Fire(rest); return null;
+                case "back": Back(); return null;
+                case "tap":
+                    var candidates = Find(screen.Bar.Concat(screen.Nodes), rest).Select(screen.TapOf).Where(t => t != null).ToList();
+                    if (candidates.Count == 0) return "nothing to tap: " + rest;
+                    candidates[0]();
+                    return null;
+                case "type":
+                    return WithField(screen, rest, e => e is InputView, (e, text) =>
+                    {
+                        var field = (InputView)e;
+                        Focus(field, true);
+                        field.Text = text;
+                        (field as Entry)?.SendCompleted();
+                        (field as Editor)?.SendCompleted();
+                        (field as ISearchBarController)?.OnSearchButtonPressed();
+                        Focus(field, false);
+                    });
+                case "pick":
+                    return WithField(screen, rest, e => e is Picker || e is DatePicker || e is TimePicker, (field, text) =>
+                    {
+                        if (field is Picker picker)
+                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text) ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase)));
+                        if (field is DatePicker date) date.Date = DateTime.Parse(text).Date;
+                        if (field is TimePicker time) time.Time = TimeSpan.Parse(text);
+                    });
+                case "toggle":
+                    var node = Find(screen.Nodes.Where(n => n.Element is Xamarin.Forms.Switch || n.Element is CheckBox || n.Element is SwitchCell), rest).FirstOrDefault();
+                    if (node == null) return "nothing to toggle: " + rest;
+                    if (node.Element is Xamarin.Forms.Switch sw) sw.IsToggled = !sw.IsToggled;
+                    if (node.Element is CheckBox cb) cb.IsChecked = !cb.IsChecked;
+                    if (node.Element is SwitchCell sc) sc.On = !sc.On;
+                    return null;
+                default:
+                    return "unknown command: " + verb;
+            }
+        }
+
+        private static IEnumerable<Node> Find(IEnumerable<Node> nodes, string text)
+        {
+            var list = nodes.ToList();
+            return list.Where(n => string.Equals(n.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase))
+                .Concat(list.Where(n => n.Text?.Contains(text, StringComparison.OrdinalIgnoreCase) == true));
+        }
+
+        /// <summary>"NAME TEXT": the field named by the longest leading words (x:Name, placeholder or title).</summary>
+        private static string WithField(Screen screen, string rest, Func<Element, bool> kind, Action<Element, string> act)
+        {
+            var words = rest.Split(' ');
+            for (var n = words.Length; n >= 1; n--)
+            {
+                var name = string.Join(" ", words.Take(n));
+                var node = screen.Nodes.FirstOrDefault(x => kind(x.Element) && x.Text == name)
+                    ?? screen.Nodes.FirstOrDefault(x => kind(x.Element) && Hint(x.Element)?.Contains(name, StringComparison.OrdinalIgnoreCase) == true);
+                if (node != null)
+                {
+                    act(node.Element, string.Join(" ", words.Skip(n)));
+                    return null;
+                }
+            }
+            return "no field: " + rest;
+        }
+
+        private static string Hint(Element e) => (e as InputView)?.Placeholder ?? (e as Picker)?.Title;
+
+        private static void Focus(VisualElement v, bool focused) => v.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
+
+        private string Answer()
+        {
+            lock (answers) return answers.Count > 0 ? answers.Dequeue() : null;
+        }
+
+        private void Log(string line)
+        {
+            lock (events) events.Add(line);
+        }
+
+        /// <summary>Android's back key: the top popup, else the top modal page, else the navigation stack.</summary>
+        private void Back()
+        {
+            var popups = Popups();
+            if (popups.Count > 0)
+            {
+                if (!popups.Last().SendBackButtonPressed()) PopPopup();
+                return;
+            }
+            var app = Application.Current;
+            var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
+            if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed()) app.MainPage.Navigation.PopModalAsync();
+                return;
+            }
+            if (!app.MainPage.SendBackButtonPressed()) Log("? the app would close");
+        }
+
+        // Rg.Plugins.Popup's PopupNavigation (a package stand-in), reached by name so that the phone
+        // does not depend on it.
+        private static readonly PropertyInfo popupInstance =
+            Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup")?.GetProperty("Instance");
+
+        private static List<Page> Popups()
+        {
+            var nav = popupInstance?.GetValue(null);
+            var stack = nav == null ? null : popupInstance.PropertyType.GetProperty("PopupStack")?.GetValue(nav) as IEnumerable;
+            return stack?.Cast<Page>().ToList() ?? new List<Page>();
+        }
+
+        private static void PopPopup()
+        {
+            var nav = popupInstance.GetValue(null);
+            var pop = popupInstance.PropertyType.GetMethod("PopAsync");
+            pop.Invoke(nav, pop.GetParameters().Select(p => (object)true).ToArray());
+        }
+
+        /// <summary>The pages on screen, outermost first: the main or top modal page and the current page of each container.</summary>
+        private static List<Page> Chain()
+        {
+            var chain = new List<Page>();
+            var app = Application.Current;
+            for (Page page = app?.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app?.MainPage; page != null; page = (page as IPageContainer<Page>)?.CurrentPage)
+                chain.Add(page);
+            return chain;
+        }
+
+        private Screen Current()
+        {
+            var popup = Popups().LastOrDefault();
+            var chain = Chain();
+            return popup != null ? new Screen(popup, chain, true) : new Screen(chain.LastOrDefault() ?? new ContentPage(), chain, false);
+        }
+
+        /// <summary>The host's frame: pages on screen are platform-enabled and get Appearing/Disappearing; scrolls complete.</summary>
+        private void Sync()
+        {
+            var now = Chain().Concat(Popups()).ToList();
+            foreach (var page in now) page.IsPlatformEnabled = true;
+            foreach (var gone in shown.Except(now).Reverse()) gone.SendDisappearing();
+            foreach (var come in now.Except(shown)) come.SendAppearing();
+            shown = now;
+            foreach (var page in now) HookScrolls(page);
+        }
+
+        private void HookScrolls(Element e)
+        {
+            if (e is ScrollView scroll && !hooked.TryGetValue(scroll, out _))
+            {
+                hooked.Add(scroll, null);
+                scroll.ScrollToRequested += (s, a) =>
+                {
+                    var point = a.Mode == ScrollToMode.Element ? scroll.GetScrollPositionForElement((VisualElement)a.Element, a.Position) : new Point(a.ScrollX, a.ScrollY);
+                    scroll.SetScrolledPosition(point.X, point.Y);
+                    scroll.SendScrollFinished();
+                };
+                scroll.SendScrollFinished();
+            }
+            foreach (var child in ((IElementController)e).LogicalChildren)
+                HookScrolls(child);
+        }
+    }
+}
