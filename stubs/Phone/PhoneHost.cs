@@ -1,15 +1,16 @@
 // Stand-in for the phone that hosts lk (what 002_lkDroid's activities and Android do): starts the
 // app with no renderer, shows its screen as text and plays the user's commands on it.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
+using Com.OneSignal;
+using Com.OneSignal.Abstractions;
+using Rg.Plugins.Popup;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Essentials = Xamarin.Essentials;
@@ -145,6 +146,7 @@ namespace lk.Phone
                 case "file": Essentials.FilePicker.NextFile = rest; return null;
                 case "shortcut": Essentials.AppActions.Fire(rest); return null;
                 case "back": Back(); return null;
+                case "push": Push(rest); return null;
                 case "tap":
                     var candidates = Find(screen.Bar.Concat(screen.Nodes), rest).Select(screen.TapOf).Where(t => t != null).ToList();
                     if (candidates.Count == 0) return "nothing to tap: " + rest;
@@ -223,12 +225,7 @@ namespace lk.Phone
         /// <summary>Android's back key: the top popup, else the top modal page, else the navigation stack.</summary>
         private void Back()
         {
-            var popups = Popups();
-            if (popups.Count > 0)
-            {
-                if (!popups.Last().SendBackButtonPressed()) PopPopup();
-                return;
-            }
+            if (Popup.SendBackPressed()) return;
             var app = Application.Current;
             var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
             if (modal != null)
@@ -239,24 +236,14 @@ namespace lk.Phone
             if (!app.MainPage.SendBackButtonPressed()) Log("? the app would close");
         }
 
-        // Rg.Plugins.Popup's PopupNavigation (a package stand-in), reached by name so that the phone
-        // does not depend on it.
-        private static readonly PropertyInfo popupInstance =
-            Type.GetType("Rg.Plugins.Popup.Services.PopupNavigation, Rg.Plugins.Popup")?.GetProperty("Instance");
+        private static List<Page> Popups() => PopupNavigation.Instance.PopupStack.Cast<Page>().ToList();
 
-        private static List<Page> Popups()
-        {
-            var nav = popupInstance?.GetValue(null);
-            var stack = nav == null ? null : popupInstance.PropertyType.GetProperty("PopupStack")?.GetValue(nav) as IEnumerable;
-            return stack?.Cast<Page>().ToList() ?? new List<Page>();
-        }
-
-        private static void PopPopup()
-        {
-            var nav = popupInstance.GetValue(null);
-            var pop = popupInstance.PropertyType.GetMethod("PopAsync");
-            pop.Invoke(nav, pop.GetParameters().Select(p => (object)true).ToArray());
-        }
+        /// <summary>The user opens a push notification that names a page.</summary>
+        private static void Push(string page) =>
+            OneSignal.Current.SendNotificationOpened(new OSNotificationOpenedResult
+            {
+                notification = new OSNotification { payload = new OSNotificationPayload { additionalData = new Dictionary<string, object> { ["page"] = page } } }
+            });
 
         /// <summary>The pages on screen, outermost first: the main or top modal page and the current page of each container.</summary>
         private static List<Page> Chain()

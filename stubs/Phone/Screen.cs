@@ -23,7 +23,7 @@ namespace lk.Phone
     internal sealed class Screen
     {
         private static readonly MethodInfo nameOf = typeof(NameScope).GetMethod("NameOf", BindingFlags.Instance | BindingFlags.NonPublic);
-        private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
+        private static readonly ConditionalWeakTable<ItemsView, Dictionary<object, Xamarin.Forms.View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, Xamarin.Forms.View>>();
 
         public readonly List<Node> Nodes = new List<Node>();
         public readonly List<Node> Bar = new List<Node>();
@@ -192,14 +192,14 @@ namespace lk.Phone
             if (items is StructuredItemsView s) HeaderOrFooter(items, s.Header);
             var source = items.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
             var views = itemViews.GetOrCreateValue(items);
-            var shown = new Dictionary<object, View>(ReferenceEqualityComparer.Instance);
-            View ViewOf(object item, DataTemplate template)
+            var shown = new Dictionary<object, Xamarin.Forms.View>(ReferenceEqualityComparer.Instance);
+            Xamarin.Forms.View ViewOf(object item, DataTemplate template)
             {
                 if (!views.TryGetValue(item, out var view))
                 {
                     if (template is DataTemplateSelector selector) template = selector.SelectTemplate(item, items);
                     var content = template?.CreateContent();
-                    view = content as View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
+                    view = content as Xamarin.Forms.View ?? (content as ViewCell)?.View ?? new Label { Text = item?.ToString() };
                     view.BindingContext = item;
                     items.AddLogicalChild(view);
                 }
