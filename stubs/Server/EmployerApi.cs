@@ -246,7 +246,7 @@ namespace lk.Server
                 {
                     ["Id"] = req["History"].Count() + 1, ["RequestId"] = req["Id"], ["TimeCreate"] = DateTime.Now, ["UserLogin"] = me["login"],
                     ["UserTabNum"] = me["tabNumber"], ["UserName"] = name ?? me["name"], ["UserPost"] = post ?? Person(Tab(me))?["post"],
-                    ["StageId"] = stageId, ["StatusId"] = req["StatusId"], ["DecisionId"] = decisionId, ["Comment"] = comment,
+                    ["StageId"] = stageId, ["StatusId"] = req["StatusId"], ["DecisionId"] = decisionId ?? 0, ["Comment"] = comment,
                     ["IsInvolve"] = involve, ["IsSubstitute"] = false
                 });
 
