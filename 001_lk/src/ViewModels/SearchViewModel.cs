@@ -1,5 +1,4 @@
-using jalledex.Managers;
-using jalledex.Models;
+using lk.Models;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -11,7 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static Refractored.XamForms.PullToRefresh.PullToRefreshLayout;
 
-namespace jalledex.Pages
+namespace lk.ViewModels
 {
     public class SearchViewModel : INotifyPropertyChanged
     {

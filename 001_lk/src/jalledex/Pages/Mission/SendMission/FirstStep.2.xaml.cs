@@ -1,7 +1,0 @@
-namespace jalledex.Pages.Mission.SendMission
-{
-    [Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    public partial class FirstStep : Xamarin.Forms.ContentPage
-    {
-    }
-}
