@@ -101,7 +101,7 @@ namespace lk.Models
     {
       try
       {
-        string responce = await HttpHelper.Get("https://s-mobile.example/api/Content/GetPhones");
+        string responce = await HttpHelper.Get(Glob.APP_PATH + "/api/Content/GetPhones");
       var res = JsonConvert.DeserializeObject<List<PhoneData>>(responce);
       return res;
       }
