@@ -83,7 +83,7 @@ namespace lk.Core
                     Preferences.Set("expire_date", DateTime.Now.ToString());
                     Preferences.Set("access_token", token["access_token"]);
                 }
-                Device.BeginInvokeOnMainThread(() =>
+                MainThread.BeginInvokeOnMainThread(() =>
                 {
                     if (Application.Current != null)
                         MessagingCenter.Send(Application.Current, "UserLoggedIn");
