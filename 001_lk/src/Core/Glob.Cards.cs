@@ -62,7 +62,8 @@ namespace lk.Core
                 NewCard(15, "Адаптация", "newpersn.png", "Адаптация новых сотрудников", typeof(AdaptationPage)),
                 NewCard(16, "Портал РОСТа", "globegrid.png", "Обучение на портале РОСТа", typeof(TransferEvvilinPortalPage)),
             };
-            if (ChiefStatus == "True")
+            // Only a signed-in manager gets the cabinet (sign-out reloads the cards after IsAut is cleared).
+            if (IsAut && ChiefStatus == "True")
                 cards.Add(NewCard(17, "Кабинет руководителя", "newpersn.png", "Расчетные листы, явки и лимиты отпусков сотрудников", typeof(ChiefCabPage)));
             return cards;
         }

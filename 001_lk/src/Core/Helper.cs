@@ -54,7 +54,8 @@ namespace lk.Core
 
         /// <summary>
         /// The automatic sign-in at start: signs in again with the stored login, holding
-        /// Glob.TryAut while it runs, and sends "UserLoggedIn" when it succeeds.
+        /// Glob.TryAut while it runs, sends "UserLoggedIn" when it succeeds and then checks
+        /// whether the user is a manager.
         /// </summary>
         public static async void StartAuth()
         {
@@ -88,6 +89,19 @@ namespace lk.Core
                     if (Application.Current != null)
                         MessagingCenter.Send(Application.Current, "UserLoggedIn");
                 });
+
+                // As after a sign-in on AutPage: whether the user is a manager (the start-up
+                // check may have run before the token was there).
+                try
+                {
+                    Glob.ChiefStatus = JsonConvert.DeserializeObject<bool>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/CheckChief?NewVersion=True")).ToString();
+                    if (Glob.ChiefStatus == "True")
+                        Glob.chiefCabModelsOriginalResp = await HttpHelper.Get(Glob.APP_PATH + "/api/Content/GetInfoForChief?date=" + DateTime.Today.ToString("yyyy-MM-dd"), 2);
+                }
+                catch
+                {
+                    Glob.ChiefStatus = "";
+                }
             }
             catch { }
             finally
