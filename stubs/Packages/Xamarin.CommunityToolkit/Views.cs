@@ -123,15 +123,25 @@ namespace Xamarin.CommunityToolkit.UI.Views
         {
             if (!(b is Layout<View> layout))
                 return;
-            var own = ownChildren.GetValue(b, _ => layout.Children.ToList());
             var state = GetCurrentState(b);
             var view = state == LayoutState.None ? null : GetStateViews(b).FirstOrDefault(v => v.StateKey == state);
-            var show = view != null ? new List<View> { view } : own;
-            if (layout.Children.SequenceEqual(show))
+            if (view == null)
+            {
+                if (ownChildren.TryGetValue(b, out var own))
+                {
+                    ownChildren.Remove(b);
+                    layout.Children.Clear();
+                    foreach (var child in own)
+                        layout.Children.Add(child);
+                }
+                return;
+            }
+            if (!ownChildren.TryGetValue(b, out _))
+                ownChildren.Add(b, layout.Children.ToList());
+            if (layout.Children.Count == 1 && layout.Children[0] == view)
                 return;
             layout.Children.Clear();
-            foreach (var child in show)
-                layout.Children.Add(child);
+            layout.Children.Add(view);
         }
     }
 }
