@@ -58,7 +58,7 @@ namespace lk
             // again on the next launch.
             if (Preferences.Get("SavedVersion", "-1") != CurentVer)
             {
-                Glob.LoadCards(false);
+                Glob.LoadCards(false).Wait();
                 Preferences.Set("SavedVersion", CurentVer);
             }
 
