@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -37,8 +36,6 @@ namespace lk.Phone
         {
             if (main == null)
             {
-                var ru = new CultureInfo("ru-RU");
-                CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = ru;
                 HttpWatch.Start();
                 main = new MainQueue();
                 Device.PlatformServices = new PlatformServices(main);

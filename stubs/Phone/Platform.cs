@@ -4,6 +4,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net.Http;
 using System.Reflection;
@@ -58,6 +59,8 @@ namespace lk.Phone
         private void Loop()
         {
             SetSynchronizationContext(this);
+            // The phone's language: what runs on the main thread (and what it starts) formats as ru-RU.
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("ru-RU");
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }

@@ -43,6 +43,7 @@ namespace lk.Phone
         {
             var leaf = chain.LastOrDefault() ?? page;
             Title = popup ? "popup (" + page.GetType().Name + ")" : leaf.Title + " (" + leaf.GetType().Name + ")";
+            if (popup) chain = new[] { page };
             foreach (var tabbed in chain.OfType<TabbedPage>())
                 foreach (var tab in tabbed.Children)
                     Bar.Add(new Node { Element = tab, Text = tab.Title, Shown = tab == tabbed.CurrentPage ? "[*" + tab.Title + "*]" : "[" + tab.Title + "]" });
