@@ -90,7 +90,19 @@ namespace lk.Phone
         }
 
         /// <summary>The screen as text, then what happened since the last screen (alerts, requests, errors).</summary>
-        public string Screen()
+        public string Screen() => Render(true);
+
+        /// <summary>Waits (up to timeoutMs) for the screen or what happened to contain text, for work
+        /// the idle wait cannot see (Task.Delay, timers); returns the screen then.</summary>
+        public string WaitFor(string text, int timeoutMs = 20000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Render(false).Contains(text) && clock.ElapsedMilliseconds < timeoutMs)
+                Thread.Sleep(100);
+            return Render(true);
+        }
+
+        private string Render(bool drain)
         {
             WaitIdle();
             var text = main.Invoke(() => Current().ToString());
@@ -100,22 +112,9 @@ namespace lk.Phone
                 events.AddRange(requests.Skip(requestsSeen).Select(r => "> " + r));
                 requestsSeen = requests.Count;
                 if (events.Count > 0) text += "\n" + string.Join("\n", events);
-                events.Clear();
+                if (drain) events.Clear();
             }
             return text;
-        }
-
-        /// <summary>Waits (up to timeoutMs) for the screen to contain text; returns the last screen.</summary>
-        public string WaitFor(string text, int timeoutMs = 20000)
-        {
-            var clock = Stopwatch.StartNew();
-            var screen = Screen();
-            while (!screen.Contains(text) && clock.ElapsedMilliseconds < timeoutMs)
-            {
-                Thread.Sleep(100);
-                screen += "\n" + Screen();
-            }
-            return screen;
         }
 
         /// <summary>Plays one command (see README) and returns the screen after it.</summary>

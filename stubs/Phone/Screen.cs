@@ -42,7 +42,7 @@ namespace lk.Phone
         public Screen(Page page, IList<Page> chain, bool popup)
         {
             var leaf = chain.LastOrDefault() ?? page;
-            Title = popup ? "popup (" + page.GetType().Name + ")" : leaf.Title + " (" + leaf.GetType().Name + ")";
+            Title = popup ? "popup (" + page.GetType().Name + ")" : (leaf.Title + " (" + leaf.GetType().Name + ")").TrimStart();
             if (popup) chain = new[] { page };
             foreach (var tabbed in chain.OfType<TabbedPage>())
                 foreach (var tab in tabbed.Children)
