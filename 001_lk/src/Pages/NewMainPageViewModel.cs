@@ -124,7 +124,7 @@ namespace lk.Pages
             GetContactPage = new Command(async () =>
             {
                 if (Glob.IsAut)
-                    await Application.Current.MainPage.Navigation.PushAsync(new ContactPage());
+                    await Application.Current.MainPage.Navigation.PushAsync(new ContactTabbedPage());
                 else
                     await Application.Current.MainPage.DisplayAlert("", "Вам нужно авторизоваться в Личном кабинете", "ОK");
             });

@@ -1,4 +1,3 @@
-using lk.Static;
 using Newtonsoft.Json;
 
 

@@ -59,21 +59,25 @@ namespace lk.Pages {
 				try {
 					await CrossMedia.Current.Initialize();
 					if (CrossMedia.Current.IsPickPhotoSupported) {
-						MediaFile file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions {
+						// The camera is offered beside the gallery.
+						string source = await DisplayActionSheet("Прикрепить фото", "Отмена", null, "Галерея", "Камера");
+						MediaFile file = source == "Камера" ? await CrossMedia.Current.TakePhotoAsync(new StoreCameraMediaOptions {
+							Directory = "Sample",
+							Name = "test.jpg",
+							PhotoSize = PhotoSize.Small
+						}) : source == "Галерея" ? await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions {
 							PhotoSize = PhotoSize.Full,
 							CompressionQuality = 80
-						});
+						}) : null;
 
 						if (file != null) {
 							if (FBM.Image1 == null) {
 								FBM.Image1 = File.ReadAllBytes(file.Path);
-								// Shows only the last 15 characters of the path as the attachment
-								// label.
-								Photo1.Text = "..." + file.Path.Substring(file.Path.Length - 15);
+								Photo1.Source = file.Path;
 								Photo1Delete.IsVisible = true;
 							} else {
 								FBM.Image2 = File.ReadAllBytes(file.Path);
-								Photo2.Text = "..." + file.Path.Substring(file.Path.Length - 15);
+								Photo2.Source = file.Path;
 								Photo2Delete.IsVisible = true;
 							}
 
@@ -97,7 +101,7 @@ namespace lk.Pages {
 		private void Photo1DeleteTapGestureRecognizer_Tapped(object sender, EventArgs e) {
 			try {
 				FBM.Image1 = null;
-				Photo1.Text = string.Empty;
+				Photo1.Source = null;
 				Photo1Delete.IsVisible = false;
 
 				// The photos frame hides only when both slots are empty.
@@ -113,7 +117,7 @@ namespace lk.Pages {
 		private void Photo2DeleteTapGestureRecognizer_Tapped(object sender, EventArgs e) {
 			try {
 				FBM.Image2 = null;
-				Photo2.Text = string.Empty;
+				Photo2.Source = null;
 				Photo2Delete.IsVisible = false;
 
 				if (FBM.Image1 == null) {
@@ -177,7 +181,7 @@ namespace lk.Pages {
 
 		async void SendButton_Clicked(object sender, EventArgs e) {
 			try {
-				Core.Helper.Blocking(e, false);
+				Core.Helper.Blocking(sender, false);
 
 				if (await Validate()) {
 					// Text and workplace fields are copied into FBM only after validation, while
@@ -193,7 +197,7 @@ namespace lk.Pages {
 				Dictionary<string, string> attributes = new Dictionary<string, string> { { "Page", "QualityFeedBack" }, { "Method", "SendButton_Clicked" } };
 				Crashes.TrackError(ex, attributes);
 			} finally {
-				Core.Helper.Blocking(e, true);
+				Core.Helper.Blocking(sender, true);
 			}
 		}
 

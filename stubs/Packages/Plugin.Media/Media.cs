@@ -21,6 +21,9 @@ namespace Plugin.Media.Abstractions
         public string Name { get; set; }
     }
 
+    /// <summary>The user refused the photos permission.</summary>
+    public class MediaPermissionException : System.Exception { }
+
     public class MediaFile
     {
         public MediaFile(string path) { Path = path; }

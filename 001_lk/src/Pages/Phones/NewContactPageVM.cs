@@ -10,8 +10,6 @@ using Xamarin.Forms.Xaml;
 using lk.Core;
 using lk.Models;
 using lk.ViewModels;
-using static lk.ViewModels.CalendarViewModel;
-using static lk.ViewModels.FilesVM;
 using Newtonsoft.Json;
 namespace lk.Pages.Phones
 {
@@ -209,11 +207,11 @@ namespace lk.Pages.Phones
                 {
                     await Application.Current.MainPage.DisplayAlert("Ошибка", "Адресная книга доступна только пользователям, сначала авторизируйтесь", "OK");
                 }
-                // This runs after both the signed-in and signed-out paths, so the spinner hides
-                // and further taps are accepted again.
-                actIndVisible = false;
             }
             catch (Exception e) { await Application.Current.MainPage.DisplayAlert("Ошибка", e.Message, "OK"); }
+            // This runs after every path, failures included, so the spinner hides and further
+            // taps are accepted again.
+            finally { actIndVisible = false; }
         }
     }
 }

@@ -302,7 +302,7 @@ namespace lk.Pages.Taxi
         /// Only an empty field shows the saved addresses on focus. Typed text keeps whatever list
         /// is already shown.
         /// </summary>
-        private void ToEntry_Focused(object sender, TextChangedEventArgs e)
+        private void ToEntry_Focused(object sender, FocusEventArgs e)
         {
             if (string.IsNullOrEmpty(ToEntry.Text))
             {
@@ -314,7 +314,7 @@ namespace lk.Pages.Taxi
                 }
             }
         }
-        private void FromEntry_Focused(object sender, TextChangedEventArgs e)
+        private void FromEntry_Focused(object sender, FocusEventArgs e)
         {
             if (string.IsNullOrEmpty(FromEntry.Text))
             {
