@@ -1,13 +1,10 @@
 using lk.Converters;
-using lk.Services;
 using lk.View;
-using lk.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Mission
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MissListPage : ContentPage
     {
         /// <summary>

@@ -12,6 +12,7 @@ namespace lk.Pages.Mission
             // XAML fields such as BindableLayout and icon stay null until this runs, so it must
             // come first.
             InitializeComponent();
+            Xamarin.Forms.BindableLayout.SetItemTemplate(BindableLayout, new DataTemplate(LoadMissionItemTemplate));
 
             this.BindingContext = new MissListPageVM(BindableLayout);
 

@@ -1,19 +1,10 @@
-using lk.ViewModels.Mission.SendMission;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Mission.SendMission {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ThirdStep : ContentPage {
-        /// <summary>
-        /// Page for the third send step; the list and buttons bind to the BindingContext.
-        /// </summary>
-        public ThirdStep() {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the page in code; the styles are registered under keys before the list items use
         /// them.

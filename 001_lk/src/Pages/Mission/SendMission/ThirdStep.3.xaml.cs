@@ -5,6 +5,11 @@ namespace lk.Pages.Mission.SendMission
 {
     public partial class ThirdStep : ContentPage
     {
+        object LoadItemTemplate() => CreateRecordTemplate().CreateContent();
+
+        /// <summary>One destination's form, built with this page as the holder of its styles.</summary>
+        object LoadRecordContent() => new MissionTemplate.MissionFormTemplate { root = this }.LoadDataTemplate();
+
         DataTemplate CreateRecordTemplate()
         {
             // The factory runs per created cell, so each row gets its own header, arrow and

@@ -5,13 +5,28 @@ using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Mission.SendMission
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ThirdStep : ContentPage
     {
         private sealed partial class MissionTemplate
         {
+            /// <summary>The ticket forms, built by the page that holds the styles.</summary>
+            internal sealed class AviaTicketTemplate
+            {
+                internal object root;
+                internal object LoadDataTemplate() => ((ThirdStep)root).CreateAirTripTemplate();
+            }
+
+            internal sealed class RailTicketTemplate
+            {
+                internal object root;
+                internal object LoadDataTemplate() => ((ThirdStep)root).CreateRailwayTripTemplate();
+            }
+
             internal sealed partial class MissionFormTemplate
             {
+                /// <summary>The page whose resources hold the styles.</summary>
+                internal object root;
+
                 /// <summary>
                 /// Each call builds a fresh view tree with its own name scope, so every instance of
                 /// the template resolves its names independently.
@@ -22,7 +37,7 @@ namespace lk.Pages.Mission.SendMission
 
                     // Every column and row is sized as an equal star share. Column 0 holds
                     // captions and column 1 holds the inputs.
-                    var fieldsGrid = CreateGrid(2, 6);
+                    var fieldsGrid = CreateGrid(2, 10);
                     AddEntryField(fieldsGrid, "Организация назначения(*)", 0);
                     AddEntryField(fieldsGrid, "Город назначения(*)", 1);
                     AddEntryField(fieldsGrid, "Адрес назначения", 2);
@@ -112,7 +127,7 @@ namespace lk.Pages.Mission.SendMission
                     return new Label { Text = text, Style = FindStyle("LbStyle") };
                 }
 
-                private void AddField(Grid grid, string caption, View input, int row)
+                private void AddField(Grid grid, string caption, Xamarin.Forms.View input, int row)
                 {
                     grid.Children.Add(CreateCaption(caption), 0, row);
                     // The input is wrapped in a Frame styled by "FrStyle", so that style gives

@@ -2,29 +2,13 @@ using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using lk.Services.Vehicle;
-using lk.Models.ModelsLogistDB;
-using lk.ViewModel.Vehicle;
 using lk.Models;
-using lk.Each;
-using lk.Interface;
-using lk.Pages.Base;
-using lk.Models.ModelsLkZenrorel;
-using lk.Pages.Popup;
-using lk.Pages.Count;
-using lk.Popup;
 using lk.Pages;
 
 namespace lk.Pages.Mission.SendMission
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ThirdStep : ContentPage
     {
-        public ThirdStep()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the outbound leg, always visible, followed by the optional return leg.
         /// </summary>
@@ -81,6 +65,35 @@ namespace lk.Pages.Mission.SendMission
         }
 
         /// <summary>
+        /// The air-ticket form, like the rail one: the outbound flight, then the return flight
+        /// shown while CheckAviaBack is true.
+        /// </summary>
+        private StackLayout CreateAirTripTemplate()
+        {
+            var outboundGrid = CreateTripGrid(5);
+            AddField(outboundGrid, 0, "Откуда вылет(*)", CreateEntry());
+            AddField(outboundGrid, 1, "Куда вылет(*)", CreateEntry());
+            AddField(outboundGrid, 2, "Дата вылета(*)", new DatePicker());
+            AddField(outboundGrid, 3, "Время вылета(*)", new TimePicker());
+            AddField(outboundGrid, 4, "Дополнительная информация Авиа", CreateEntry());
+
+            var returnGrid = CreateTripGrid(4);
+            AddField(returnGrid, 0, "Откуда вылет обратно(*)", CreateEntry());
+            AddField(returnGrid, 1, "Куда вылет обратно(*)", CreateEntry());
+            AddField(returnGrid, 2, "Дата вылета обратно(*)", new DatePicker());
+            AddField(returnGrid, 3, "Время вылета обратно(*)", new TimePicker());
+
+            var returnTrip = new StackLayout { Padding = new Thickness(0, 1, 0, 0), BackgroundColor = Color.Gray };
+            returnTrip.SetBinding(VisualElement.IsVisibleProperty, "CheckAviaBack");
+            returnTrip.Children.Add(new StackLayout { Padding = new Thickness(5), BackgroundColor = Color.White, Children = { returnGrid } });
+
+            var root = new StackLayout();
+            root.Children.Add(new StackLayout { Padding = new Thickness(5), Children = { outboundGrid } });
+            root.Children.Add(returnTrip);
+            return root;
+        }
+
+        /// <summary>
         /// Builds a two-column grid with equal-width columns and rowCount equal-height rows, 20
         /// units apart.
         /// </summary>
@@ -98,7 +111,7 @@ namespace lk.Pages.Mission.SendMission
         /// Places the caption in column 0 and the input, wrapped in a styled frame, in column 1 of
         /// the given row.
         /// </summary>
-        private void AddField(Grid grid, int row, string caption, View input)
+        private void AddField(Grid grid, int row, string caption, Xamarin.Forms.View input)
         {
             var label = new Label { Text = caption, Style = FindStyle("LbStyle") };
             Grid.SetColumn(label, 0);

@@ -1,9 +1,6 @@
  using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
- using Xamarin.CommunityToolkit.Extensions;
- using lk.Pages.Mission.LookMission;
 using Rg.Plugins.Popup.Extensions;
-using lk.Other.Model;
 using Microsoft.AppCenter.Analytics;
 
 namespace lk.Pages.Mission.SendMission
