@@ -1,4 +1,5 @@
 using lk.Pages.Mission;
+using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using lk.Core;
-using lk.Popup;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using System;

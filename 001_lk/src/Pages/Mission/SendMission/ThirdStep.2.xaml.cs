@@ -23,7 +23,7 @@ namespace lk.Pages.Mission.SendMission {
 
             var frameStyle = new Style(typeof(Frame));
             frameStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 10f });
-            frameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) });
+            frameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) });
             Resources.Add("FrStyle", frameStyle);
 
             var entryStyle = new Style(typeof(Entry));

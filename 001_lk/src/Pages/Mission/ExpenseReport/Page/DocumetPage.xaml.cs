@@ -1,13 +1,8 @@
 using System;
-using lk.Services;
 using lk.Models;
-using lk.Models.Mission;
 using Refractored.XamForms.PullToRefresh;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using lk.Models.ExpenseReport;
-using lk.Services.Page.ExpenseReport.Page;
-using lk.Models.Task;
 using Xamarin.CommunityToolkit.UI.Views;
 using lk.View;
 using lk.Converters;

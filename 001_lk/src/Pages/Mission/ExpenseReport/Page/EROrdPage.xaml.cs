@@ -1,9 +1,7 @@
 using lk.Core;
-using lk.Lkblp.Response;
 using lk.Models;
 using lk.Pages.Mission.ExpenseReport.View;
 using lk.Renderers;
-using lk.Styles;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

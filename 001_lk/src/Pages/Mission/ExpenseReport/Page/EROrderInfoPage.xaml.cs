@@ -1,6 +1,5 @@
 using lk.Core;
 using lk.Models;
-using lk.Pages.Profilesetting;
 using lk.Renderers;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Extensions;
@@ -8,7 +7,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using lk.Styles;
 using Newtonsoft.Json.Linq;
 
 namespace lk.Pages.Mission.ExpenseReport.Page
