@@ -73,7 +73,7 @@ namespace lk.Pages.Mission.ExpenseReport.Page
         public void Success()
         {
             stLayout.Children.Clear();
-            // The animation is hidden again only when OnFinish runs after it ends.
+            // The animation is hidden again when OnFinish runs after it ends, which reloads the list.
             animationView.IsVisible = true;
             animationView.PlayAnimation();
         }
@@ -86,6 +86,7 @@ namespace lk.Pages.Mission.ExpenseReport.Page
         private void OnFinish(object sender, EventArgs e)
         {
             animationView.IsVisible = false;
+            Load(true);
         }
     }
 }
