@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Text.RegularExpressions;
 using lk.Core;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
@@ -163,9 +164,13 @@ namespace lk.Tests
         [Fact]
         public void ExpenseReportDocumentsDownloadWithTheirNumber()
         {
-            Trips("ivanov", "Passw0rd", "tap Согласование авансовых отчетов", "tap Согласование заявок", "wait АО-000202", "tap •", "tap Документы", "wait Чек_гостиница");
-            Assert.Contains("> open file", app.Phone.Do("tap Чек_гостиница") + app.Phone.WaitFor("Файл загружен"));
-            Assert.True(File.Exists(Path.Combine(Environment.GetEnvironmentVariable("LK_HOME"), "Downloads", "АО-000202_Чек_гостиница.pdf")));
+            var screen = Trips("ivanov", "Passw0rd", "tap Согласование авансовых отчетов", "tap Согласование заявок", "wait АО-000202", "tap •", "tap Документы");
+            var number = Regex.Match(screen, @"Документы\((АО-\d+)\)").Groups[1].Value;
+            var file = Record("expenseReports", number)["Files"][0];
+            app.Phone.WaitFor((string)file["FileDisplayName"]);
+            Assert.Contains("> open file", app.Phone.Do("tap " + file["FileDisplayName"]) + app.Phone.WaitFor("Файл загружен"));
+            var saved = Path.Combine(Environment.GetEnvironmentVariable("LK_HOME"), "Downloads", number + "_" + file["FileName"]);
+            Assert.Equal(Convert.FromBase64String((string)file["Content"]), File.ReadAllBytes(saved));
         }
     }
 }
