@@ -86,7 +86,7 @@ namespace lk.Phone
         {
             var clock = Stopwatch.StartNew();
             for (var quiet = 0; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
-                quiet = main.IsIdle && Volatile.Read(ref HttpWatch.InFlight) == 0 ? quiet + 1 : 0;
+                quiet = main.IsIdle && HttpWatch.Settled ? quiet + 1 : 0;
         }
 
         /// <summary>The screen as text, then what happened since the last screen (alerts, requests, errors).</summary>

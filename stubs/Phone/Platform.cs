@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Security.Cryptography;
@@ -22,7 +23,7 @@ namespace lk.Phone
     {
         private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         private readonly Thread thread;
-        private int busy;
+        private int pending;
 
         /// <summary>Runs after each item when nothing else is queued (the host's frame).</summary>
         public Action Drained;
@@ -35,12 +36,23 @@ namespace lk.Phone
         }
 
         public bool IsMainThread => Thread.CurrentThread == thread;
-        public bool IsIdle => queue.Count == 0 && Volatile.Read(ref busy) == 0;
+
+        /// <summary>Nothing queued, and no async void method (event handler, command) started on the
+        /// main thread is still running, unless it has run for 10 s (then it is background work: a poll).</summary>
+        public bool IsIdle
+        {
+            get { lock (operations) return Volatile.Read(ref pending) == 0 && !operations.Any(t => clock.ElapsedMilliseconds - t < 10000); }
+        }
+
+        private readonly Stopwatch clock = Stopwatch.StartNew();
+        private readonly List<long> operations = new List<long>();
+        public override void OperationStarted() { lock (operations) operations.Add(clock.ElapsedMilliseconds); }
+        public override void OperationCompleted() { lock (operations) if (operations.Count > 0) operations.RemoveAt(operations.Count - 1); }
 
         public void Post(Action action)
         {
-            Interlocked.Increment(ref busy);
-            queue.Add(() => { try { action(); } finally { Interlocked.Decrement(ref busy); } });
+            Interlocked.Increment(ref pending);
+            queue.Add(action);
         }
 
         public override void Post(SendOrPostCallback d, object state) => Post(() => d(state));
@@ -65,8 +77,9 @@ namespace lk.Phone
             {
                 try { action(); }
                 catch (Exception ex) { Crashed?.Invoke(ex); }
-                if (queue.Count == 0)
-                    try { Drained?.Invoke(); } catch (Exception ex) { Crashed?.Invoke(ex); }
+                try { if (queue.Count == 0) Drained?.Invoke(); }
+                catch (Exception ex) { Crashed?.Invoke(ex); }
+                Interlocked.Decrement(ref pending);
             }
         }
     }
@@ -74,7 +87,11 @@ namespace lk.Phone
     /// <summary>Counts HTTP requests in flight (HttpClient's diagnostic events).</summary>
     internal sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
-        public static int InFlight;
+        private static int inFlight;
+        private static readonly Stopwatch sinceStop = Stopwatch.StartNew();
+
+        /// <summary>No request in flight, and the last answer had time to be read and handed on.</summary>
+        public static bool Settled => Volatile.Read(ref inFlight) == 0 && sinceStop.ElapsedMilliseconds > 200;
         public static void Start() => DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
 
         public void OnNext(DiagnosticListener listener)
@@ -84,8 +101,12 @@ namespace lk.Phone
 
         public void OnNext(KeyValuePair<string, object> e)
         {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start") Interlocked.Increment(ref InFlight);
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop") Interlocked.Decrement(ref InFlight);
+            if (e.Key == "System.Net.Http.Request") Interlocked.Increment(ref inFlight);
+            else if (e.Key == "System.Net.Http.Response")
+            {
+                Interlocked.Decrement(ref inFlight);
+                sinceStop.Restart();
+            }
         }
 
         public void OnCompleted() { }

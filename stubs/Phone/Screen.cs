@@ -42,7 +42,9 @@ namespace lk.Phone
         public Screen(Page page, IList<Page> chain, bool popup)
         {
             var leaf = chain.LastOrDefault() ?? page;
-            Title = popup ? "popup (" + page.GetType().Name + ")" : (leaf.Title + " (" + leaf.GetType().Name + ")").TrimStart();
+            // The navigation bar shows the page on the navigation stack (a TabbedPage, not its tab).
+            var top = chain.LastOrDefault(p => p.Parent is NavigationPage) ?? leaf;
+            Title = popup ? "popup (" + page.GetType().Name + ")" : (top.Title + " (" + leaf.GetType().Name + ")").TrimStart();
             if (popup) chain = new[] { page };
             foreach (var tabbed in chain.OfType<TabbedPage>())
                 foreach (var tab in tabbed.Children)
@@ -50,7 +52,7 @@ namespace lk.Phone
             foreach (var p in chain.Append(page).Distinct())
                 foreach (var item in p.ToolbarItems)
                     Bar.Add(new Node { Element = item, Text = item.Text, Shown = "[" + item.Text + "]" });
-            if (!popup && NavigationPage.GetTitleView(leaf) is Xamarin.Forms.View titleView)
+            if (!popup && NavigationPage.GetTitleView(top) is Xamarin.Forms.View titleView)
                 Walk(titleView);
             Walk(popup ? page : leaf);
         }
