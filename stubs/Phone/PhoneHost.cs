@@ -31,7 +31,9 @@ namespace lk.Phone
         /// <summary>The phone's main thread: tests may run code on it with Main.Invoke.</summary>
         public MainQueue Main => main;
 
-        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.</summary>
+        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.
+        /// Called again, it starts the app anew on the same phone: the data folder and lk's static
+        /// state (Glob) stay, as they would not after a real restart.</summary>
         public string Start()
         {
             if (main == null)
@@ -74,6 +76,8 @@ namespace lk.Phone
             requestsSeen = Essentials.Requests.All.Count;
             main.Invoke(() =>
             {
+                foreach (var popup in PopupNavigation.Instance.PopupStack)
+                    PopupNavigation.Instance.RemovePageAsync(popup);
                 shown = new List<Page>();
                 Launch().SendStart();
                 return 0;
@@ -163,7 +167,9 @@ namespace lk.Phone
                     return WithField(screen, rest, e => e is Picker || e is DatePicker || e is TimePicker, (field, text) =>
                     {
                         if (field is Picker picker)
-                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text) ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase)));
+                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text)
+                                ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase))
+                                ?? throw new ArgumentException("no item " + text));
                         if (field is DatePicker date) date.Date = DateTime.Parse(text).Date;
                         if (field is TimePicker time) time.Time = TimeSpan.Parse(text);
                     });
