@@ -15,7 +15,7 @@ namespace lk.Tests
 {
     /// <summary>Sign-in, the main screen, settings and the personal cabinet, played on the phone.</summary>
     [Collection("App")]
-    public class ShellTests
+    public class ShellTests : System.IDisposable
     {
         private readonly AppFixture app;
         public ShellTests(AppFixture app) { this.app = app; }
@@ -28,23 +28,29 @@ namespace lk.Tests
             app.Phone.Main.Invoke(() =>
             {
                 while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
+                while (Application.Current.MainPage.Navigation.ModalStack.Count > 0) Application.Current.MainPage.Navigation.PopModalAsync(false);
                 Application.Current.MainPage.Navigation.PopToRootAsync(false);
                 return 0;
             });
             return app.Phone.Screen();
         }
 
-        /// <summary>Clicks a button that has no text of its own (the pages lay them over a label).</summary>
-        private string Click(string name)
+        /// <summary>Taps a settings row: its label is overlaid by a button with no text of its own.</summary>
+        private string TapRow(string text)
         {
             app.Phone.Main.Invoke(() =>
             {
-                var page = ((NavigationPage)Application.Current.MainPage).CurrentPage;
-                page.FindByName<Button>(name).SendClicked();
+                var label = All(((NavigationPage)Application.Current.MainPage).CurrentPage).OfType<Label>().First(l => l.Text == text);
+                ((Layout<Xamarin.Forms.View>)label.Parent).Children.OfType<Button>().First().SendClicked();
                 return 0;
             });
             return app.Phone.Screen();
         }
+
+        private static System.Collections.Generic.IEnumerable<Element> All(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        public void Dispose() => SignOut();
 
         private void SignOut()
         {
@@ -79,6 +85,7 @@ namespace lk.Tests
             Assert.Contains("Здравствуйте, Иванов Иван Иванович", screen);
             Assert.Equal("ivanov", SecureStorage.GetAsync("AdLogin").Result);
             Assert.False(string.IsNullOrEmpty(SecureStorage.GetAsync("access_token").Result));
+            Assert.Equal("00001", Glob.TabNumber);
         }
 
         [Fact]
@@ -137,7 +144,9 @@ namespace lk.Tests
             SignIn("petrova", "Secret12");
             Do("tap navBarGeer");
             Assert.Contains("не поддерживает отпечаток", Do("toggle FinAuthSwitch"));
-            Assert.Contains("FinAuthSwitch: off", app.Phone.Screen());
+            Assert.False(Glob.FinAuth);
+            Home();
+            Assert.Contains("FinAuthSwitch: off", Do("tap navBarGeer"));
             CrossFingerprint.Availability = FingerprintAvailability.Available;
             try
             {
@@ -160,9 +169,9 @@ namespace lk.Tests
         public void NetworkPasswordIsChanged()
         {
             SignIn("sidorov", "Qwerty34");
-            User("sidorov")["indPass"] = CryptoHelper.GetHash("246810").Replace("+", " ").TrimEnd();
+            User("sidorov")["indPass"] = System.Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("246810"))).Replace("+", " ").TrimEnd();
             Do("tap navBarGeer");
-            Click("ChangePassButton");
+            TapRow("Сменить пароль");
             Do("type Oldpass wrong");
             Do("type Newpass Newpass56");
             Do("type Indpass 246810");
@@ -196,8 +205,26 @@ namespace lk.Tests
             Assert.Contains("Просмотр справок", screen);
             Assert.Contains("(SeeDocPage)", Do("tap Просмотр справок"));
             Home();
-            Assert.Contains("> launch", Do("tap Заказ такси"));
+            Assert.Contains("> open https://apps.apple.com/ru/app/quaderen-taxi", Do("tap Заказ такси"));
         }
+
+        /// <summary>Drags the card titled from onto the card titled to, in the cards settings.</summary>
+        private string Drag(string from, string to)
+        {
+            app.Phone.Main.Invoke(() =>
+            {
+                var rows = All(((NavigationPage)Application.Current.MainPage).CurrentPage).OfType<Grid>().Where(g => g.GestureRecognizers.Count == 2 && g.BindingContext is MainViewModel).ToList();
+                var drag = (DragGestureRecognizer)rows.First(g => ((MainViewModel)g.BindingContext).Title == from).GestureRecognizers[0];
+                var drop = (DropGestureRecognizer)rows.First(g => ((MainViewModel)g.BindingContext).Title == to).GestureRecognizers[1];
+                drag.DragStartingCommand.Execute(drag.DragStartingCommandParameter);
+                drop.DropCommand.Execute(drop.DropCommandParameter);
+                return 0;
+            });
+            return app.Phone.Screen();
+        }
+
+        private static string[] Titles(string key) =>
+            JsonConvert.DeserializeObject<MainViewModel[]>(Preferences.Get(key, "[]")).Select(c => c.Title).ToArray();
 
         [Fact]
         public void CardsAreMovedAndSwappedInSettings()
@@ -205,15 +232,35 @@ namespace lk.Tests
             SignIn("ivanov", "Passw0rd");
             Glob.LoadCards(true);
             Do("tap navBarGeer");
-            Do("tap Настроить главный экран");
+            TapRow("Настроить главный экран");
             Do("tap icon_exclude");
-            var active = JsonConvert.DeserializeObject<MainViewModel[]>(Preferences.Get("ActiveMainCards", "[]"));
-            var hidden = JsonConvert.DeserializeObject<MainViewModel[]>(Preferences.Get("NonActiveMainCards", "[]"));
-            Assert.DoesNotContain(active, c => c.Title == "Персонал");
-            Assert.Contains(hidden, c => c.Title == "Персонал");
-            Assert.DoesNotContain("Персонал", Home().Split("Здравствуйте")[1]);
-            Glob.LoadCards(true);
+            Assert.DoesNotContain("Персонал", Titles("ActiveMainCards"));
+            Assert.Contains("Персонал", Titles("NonActiveMainCards"));
+            Drag("Новости", "Командировки");
+            Assert.Equal(new[] { "Новости", "Электронный работодатель", "Командировки" }, Titles("ActiveMainCards").Take(3));
+            var home = Home();
+            Assert.DoesNotContain("Персонал", home);
+            Assert.True(home.IndexOf("Новости") < home.IndexOf("Командировки"));
+            Do("tap navBarGeer");
+            TapRow("Настроить главный экран");
+            foreach (var title in Titles("ActiveMainCards").Skip(1))
+                Do("tap icon_exclude");
+            Assert.Single(Titles("ActiveMainCards"));
+            Do("tap icon_add");
+            Assert.Equal(2, Titles("ActiveMainCards").Length);
+        }
+
+        [Fact]
+        public void CardsAreResetFromSettings()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Preferences.Set("ActiveMainCards", JsonConvert.SerializeObject(new[] { new MainViewModel { Id = 4, Title = "Новости", OpnPage = typeof(Pages.NewsPage) } }));
+            Do("tap navBarGeer");
+            Assert.DoesNotContain("Персонал", Do("back"));
+            Do("tap navBarGeer");
+            Assert.Contains("Сброс настроек карточек был выполнен", TapRow("Сброс настроек карточек"));
             Assert.Contains("Персонал", Home());
+            Assert.Contains("Обратная связь", app.Phone.Screen());
         }
 
         [Fact]
@@ -227,7 +274,10 @@ namespace lk.Tests
             Assert.Contains("Иванов Иван Иванович", screen);
             Assert.Contains("> copy 770000000002", Do("tap 770000000002"));
             Assert.Contains("> dial +79990000002", Do("tap +79990000002"));
-            Assert.Contains("MECARD:N:", Do("tap Мой QR-код") + Clipboard.Text + Preferences.Get("BarcodeValue", ""));
+            Assert.Contains("QRCodePopupView", Do("tap Мой QR-код"));
+            Assert.StartsWith("MECARD:N:Petrova Anna Sergeevna;ORG:;TEL:+79990000002;", Preferences.Get("BarcodeValue", ""));
+            Do("back");
+            Assert.Contains("(VacationLimits)", Do("tap Лимиты отпусков"));
         }
 
         [Fact]
@@ -249,8 +299,77 @@ namespace lk.Tests
         {
             SignIn("ivanov", "Passw0rd");
             Do("tap navBarGeer");
-            var screen = Click("VerButton");
+            var screen = TapRow("Версия 1.0.0");
             Assert.Contains("VersionInfoPopupView", screen);
+        }
+
+        [Fact]
+        public void PushOpensItsPageForASignedInUser()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("(NewsPage)", app.Phone.WaitFor("Итоги года", 2000) + Do("push lk.Pages.NewsPage"));
+            Assert.Equal("", Glob.anotherPage);
+        }
+
+        [Fact]
+        public void ShortcutsOpenTheirPagesOrTheSignIn()
+        {
+            SignOut();
+            Assert.Contains("(AutPage)", Do("shortcut reference_page"));
+            Assert.Contains("(NewLoyaltyPage)", Home() + Do("shortcut loyalty_page"));
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("(ContactPage)", Do("shortcut adress_page"));
+            Assert.Contains("(RaschPage)", Home() + Do("shortcut rasch_page"));
+        }
+
+        [Fact]
+        public void AnOutdatedVersionOffersTheUpdateAtStart()
+        {
+            var versions = app.Store.List("versions");
+            var newer = new JObject { ["version"] = "1.1.0", ["date"] = "12.12.2026", ["notes"] = "Исправления" };
+            lock (app.Store.Lock) versions.Add(newer);
+            try
+            {
+                var screen = app.Phone.Start() + app.Phone.WaitFor("https://company.example/career/mobile-app/");
+                Assert.Contains("Последняя версия - 1.1.0", screen);
+                Assert.Contains("> open https://company.example/career/mobile-app/", screen);
+            }
+            finally { lock (app.Store.Lock) newer.Remove(); }
+        }
+
+        [Fact]
+        public void DocumentsAndWebPages()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Do("tap Персонал");
+            Do("tap Просмотр справок");
+            Assert.Contains("(RaschPage)", Do("tap Расчетки"));
+            Do("back");
+            Assert.Contains("(NdflPage)", Do("tap Справка 2 НДФЛ за год"));
+            Home();
+            app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushModalAsync(new Pages.WebPage("<a href=\"tel:+78005550123\">Позвонить</a>")));
+            var dial = app.Phone.Main.Invoke(() =>
+            {
+                var web = All(Application.Current.MainPage.Navigation.ModalStack.Last()).OfType<WebView>().First();
+                var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, "tel:+78005550123");
+                web.SendNavigating(args);
+                return args.Cancel;
+            });
+            Assert.True(dial);
+            Assert.Contains("> dial +78005550123", app.Phone.Screen());
+            app.Phone.Main.Invoke(() => { All(Application.Current.MainPage.Navigation.ModalStack.Last()).OfType<Button>().First().SendClicked(); return 0; });
+            Assert.Contains("(NewMainPage)", app.Phone.Screen());
+        }
+
+        [Fact]
+        public void FaqSearchFindsQuestionsAndAnswers()
+        {
+            Home();
+            app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushAsync(new Pages.SearchPage(new ViewModels.QAViewModel())));
+            var screen = Do("type searchbar ОТПЕЧАТК");
+            Assert.Contains("Зачем нужен индивидуальный пароль?", screen);
+            Assert.DoesNotContain("Как заказать справку?", screen);
+            Assert.Contains("Как заказать справку?", Do("type searchbar справк"));
         }
     }
 }
