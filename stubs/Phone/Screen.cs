@@ -73,7 +73,8 @@ namespace lk.Phone
             return string.Join("\n", lines);
         }
 
-        /// <summary>What tapping this node does on a phone: the nearest button, tap gesture or list row.</summary>
+        /// <summary>What tapping this node does on a phone: the nearest button, tap gesture or list row,
+        /// or a view laid over it later in the same grid cell (a transparent button over a label).</summary>
         public Action TapOf(Node node)
         {
             if (node.Element is ToolbarItem item) return () => ((IMenuItemController)item).Activate();
@@ -81,13 +82,31 @@ namespace lk.Phone
             for (var e = node.Element; e != null && !(e is Page); e = e.Parent)
             {
                 if (e is VisualElement v && !v.IsEnabled) return null;
-                if (e is Button b) return b.SendClicked;
-                if (e is ImageButton ib) return ib.SendClicked;
-                if (e is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
-                    return () => tap.SendTapped(view);
+                var tap = Over(e) ?? Own(e);
+                if (tap != null) return tap;
                 if (rowTaps.TryGetValue(e, out var rowTap)) return rowTap;
             }
             return null;
+        }
+
+        private static Action Own(Element e)
+        {
+            if (e is VisualElement v && (!v.IsVisible || !v.IsEnabled)) return null;
+            if (e is Button b) return b.SendClicked;
+            if (e is ImageButton ib) return ib.SendClicked;
+            if (e is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+                return () => tap.SendTapped(view);
+            return null;
+        }
+
+        private static Action Over(Element e)
+        {
+            if (!(e is Xamarin.Forms.View v) || !(v.Parent is Grid grid)) return null;
+            bool Meet(int a, int an, int b, int bn) => a < b + Math.Max(bn, 1) && b < a + Math.Max(an, 1);
+            return grid.Children.SkipWhile(c => c != v).Skip(1)
+                .Where(c => Meet(Grid.GetRow(v), Grid.GetRowSpan(v), Grid.GetRow(c), Grid.GetRowSpan(c))
+                    && Meet(Grid.GetColumn(v), Grid.GetColumnSpan(v), Grid.GetColumn(c), Grid.GetColumnSpan(c)))
+                .Select(Own).LastOrDefault(a => a != null);
         }
 
         private void Add(Element e, string text, string shown = null)
@@ -108,7 +127,10 @@ namespace lk.Phone
             switch (e)
             {
                 case Label l: Add(l, l.Text ?? l.FormattedText?.ToString()); return;
-                case Button b: Add(b, b.Text, "[" + b.Text + "]"); return;
+                case Button b:
+                    var caption = string.IsNullOrEmpty(b.Text) ? (b.ImageSource == null ? null : SourceName(b.ImageSource)) : b.Text;
+                    if (caption != null) Add(b, caption, "[" + caption + "]");
+                    return;
                 case ImageButton ib: Add(ib, SourceName(ib.Source), "[" + SourceName(ib.Source) + "]"); return;
                 case Entry en: Field(en, en.IsPassword ? new string('*', en.Text?.Length ?? 0) : en.Text, en.Placeholder); return;
                 case Editor ed: Field(ed, ed.Text, ed.Placeholder); return;
