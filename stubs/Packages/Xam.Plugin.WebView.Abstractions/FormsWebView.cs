@@ -29,7 +29,7 @@ namespace Xam.Plugin.WebView.Abstractions
     public class FormsWebView : View
     {
         public static readonly BindableProperty SourceProperty = BindableProperty.Create(nameof(Source), typeof(string), typeof(FormsWebView),
-            propertyChanged: (b, o, n) => ((FormsWebView)b).Navigate());
+            propertyChanged: (b, o, n) => Device.BeginInvokeOnMainThread(((FormsWebView)b).Navigate));
         public static readonly BindableProperty ContentTypeProperty = BindableProperty.Create(nameof(ContentType), typeof(WebViewContentType), typeof(FormsWebView), WebViewContentType.Internet);
 
         public static Dictionary<string, string> GlobalRegisteredHeaders { get; } = new Dictionary<string, string>();
@@ -62,6 +62,8 @@ namespace Xam.Plugin.WebView.Abstractions
             return Task.FromResult("");
         }
 
+        // Loads on the next main-thread pass, as a phone's view loads once it is shown: headers the
+        // page adds right after setting Source still go with the request.
         private async void Navigate()
         {
             var source = Source;
