@@ -1,11 +1,14 @@
+extern alias server;
 using System;
 using System.IO;
 using System.Linq;
 using lk.Core;
 using lk.Phone;
-using lk.Server;
+using server::lk.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
 using Xunit;
 
 namespace lk.Tests
@@ -34,6 +37,18 @@ namespace lk.Tests
             Environment.SetEnvironmentVariable("LK_APP_PATH", address);
             Glob.APP_PATH = address;
             FirstScreen = Phone.Start();
+        }
+
+        /// <summary>Back to the main screen: popups closed, pages popped. Returns the screen.</summary>
+        public string Home()
+        {
+            Phone.Main.Invoke(() =>
+            {
+                while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
+                Application.Current.MainPage.Navigation.PopToRootAsync(false);
+                return 0;
+            });
+            return Phone.Screen();
         }
 
         public void Dispose() => Server.StopAsync().GetAwaiter().GetResult();

@@ -15,7 +15,13 @@ namespace lk.Tests
         [Fact]
         public void GuestSeesTheTitleAndTheCards()
         {
-            var screen = app.Phone.WaitFor("Персонал");
+            app.Home();
+            if (Core.Glob.IsAut)
+            {
+                app.Phone.Do("tap userImage");
+                app.Phone.Do("tap Выход");
+            }
+            var screen = app.Phone.WaitFor("Вход");
             Assert.Contains("Mobile", screen);
             Assert.Contains("Вход", screen);
             var cards = JsonConvert.DeserializeObject<MainViewModel[]>(Preferences.Get("ActiveMainCards", "[]"));
