@@ -1,0 +1,375 @@
+using System.Linq;
+using System.Threading;
+using lk.Core;
+using lk.Models;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Plugin.Fingerprint;
+using Plugin.Fingerprint.Abstractions;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+namespace lk.Tests
+{
+    /// <summary>Sign-in, the main screen, settings and the personal cabinet, played on the phone.</summary>
+    [Collection("App")]
+    public class ShellTests : System.IDisposable
+    {
+        private readonly AppFixture app;
+        public ShellTests(AppFixture app) { this.app = app; }
+
+        private string Do(string command) => app.Phone.Do(command);
+
+        /// <summary>Back to the main screen, popups closed.</summary>
+        private string Home()
+        {
+            app.Phone.Main.Invoke(() =>
+            {
+                while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
+                while (Application.Current.MainPage.Navigation.ModalStack.Count > 0) Application.Current.MainPage.Navigation.PopModalAsync(false);
+                Application.Current.MainPage.Navigation.PopToRootAsync(false);
+                return 0;
+            });
+            return app.Phone.Screen();
+        }
+
+        /// <summary>Taps a settings row: its label is overlaid by a button with no text of its own.</summary>
+        private string TapRow(string text)
+        {
+            app.Phone.Main.Invoke(() =>
+            {
+                var label = All(((NavigationPage)Application.Current.MainPage).CurrentPage).OfType<Label>().First(l => l.Text == text);
+                ((Layout<Xamarin.Forms.View>)label.Parent).Children.OfType<Button>().First().SendClicked();
+                return 0;
+            });
+            return app.Phone.Screen();
+        }
+
+        private static System.Collections.Generic.IEnumerable<Element> All(Element e) =>
+            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
+
+        public void Dispose() => SignOut();
+
+        private void SignOut()
+        {
+            Home();
+            if (!Glob.IsAut) return;
+            Do("tap userImage");
+            Do("tap Выход");
+            Assert.Contains("Вход", app.Phone.WaitFor("Вход"));
+        }
+
+        private string SignIn(string login, string password)
+        {
+            SignOut();
+            Do("tap Вход");
+            Do("type UsernameEntry " + login);
+            Do("type PasswordEntry " + password);
+            return app.Phone.WaitFor("Здравствуйте");
+        }
+
+        private JObject User(string login) => app.Store.FindUser(login);
+
+        [Fact]
+        public void SignInChecksTheFieldsThenGreetsByName()
+        {
+            SignOut();
+            Do("tap Вход");
+            Do("type UsernameEntry ivanov@quaderen.ru");
+            Assert.Contains("сетевой логин, а не почта", Do("type PasswordEntry Passw0rd"));
+            Do("type UsernameEntry ivanov");
+            Assert.Contains("Неверный Логин/Пароль", Do("type PasswordEntry wrong"));
+            var screen = SignIn("ivanov", "Passw0rd");
+            Assert.Contains("Здравствуйте, Иванов Иван Иванович", screen);
+            Assert.Equal("ivanov", SecureStorage.GetAsync("AdLogin").Result);
+            Assert.False(string.IsNullOrEmpty(SecureStorage.GetAsync("access_token").Result));
+            Assert.Equal("00001", Glob.TabNumber);
+        }
+
+        [Fact]
+        public void StartAuthSignsInAgainFromTheStoredLogin()
+        {
+            SignIn("petrova", "Secret12");
+            Glob.IsAut = false;
+            Glob.AccessToken = "";
+            Assert.Contains("Вам нужно авторизоваться", Do("tap navBarGeer"));
+            Helper.StartAuth();
+            for (var i = 0; i < 100 && (Glob.TryAut || !Glob.IsAut); i++) Thread.Sleep(100);
+            Assert.True(Glob.IsAut);
+            Assert.Contains("Настройки", Do("tap navBarGeer"));
+        }
+
+        [Fact]
+        public void SignOutReturnsToTheGuestScreen()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains(app.Store.List("pushDevices"), d => (string)d["login"] == "ivanov");
+            Do("tap userImage");
+            var screen = Do("tap Выход");
+            Assert.Contains("Вход", app.Phone.WaitFor("Вход"));
+            Assert.Contains("> clear cookies", screen + app.Phone.Screen());
+            Assert.False(Glob.IsAut);
+            Assert.Null(SecureStorage.GetAsync("AdLogin").Result);
+            Assert.DoesNotContain(app.Store.List("pushDevices"), d => (string)d["login"] == "ivanov");
+            Assert.Contains("Вам нужно авторизоваться", Do("tap navBarGeer"));
+        }
+
+        [Fact]
+        public void IndividualPasswordIsCreatedThenChecked()
+        {
+            SignIn("sidorov", "Qwerty34");
+            User("sidorov").Remove("indPass");
+            CrossFingerprint.Availability = FingerprintAvailability.Available;
+            try
+            {
+                Do("tap navBarGeer");
+                Do("answer Нет");
+                Assert.Contains("Ваш пароль сохранен", Do("toggle FinAuthSwitch") + Do("type passtext 654321"));
+                Assert.False(string.IsNullOrEmpty((string)User("sidorov")["indPass"]));
+                Assert.Contains("FinAuthSwitch: off", app.Phone.Screen());
+                Assert.Contains("Введите индивидуальный пароль", Do("toggle FinAuthSwitch"));
+                Assert.Contains("Неверный пароль", Do("type pass 111111"));
+                var screen = Do("type pass 654321");
+                Assert.Contains("FinAuthSwitch: on", screen);
+                Assert.True(Glob.FinAuth);
+            }
+            finally { CrossFingerprint.Availability = FingerprintAvailability.NoSensor; }
+        }
+
+        [Fact]
+        public void FingerprintSwitchWithoutAndWithASensor()
+        {
+            SignIn("petrova", "Secret12");
+            Do("tap navBarGeer");
+            Assert.Contains("не поддерживает отпечаток", Do("toggle FinAuthSwitch"));
+            Assert.False(Glob.FinAuth);
+            Home();
+            Assert.Contains("FinAuthSwitch: off", Do("tap navBarGeer"));
+            CrossFingerprint.Availability = FingerprintAvailability.Available;
+            try
+            {
+                Do("answer Да");
+                Do("toggle FinAuthSwitch");
+                if (app.Phone.Screen().Contains("passtext"))
+                    Do("type passtext 123456");
+                else
+                    Do("type pass 123456");
+                Assert.Contains("FinAuthSwitch: on", app.Phone.WaitFor("FinAuthSwitch: on"));
+                Assert.Equal("true", SecureStorage.GetAsync("FinAuth").Result);
+                Assert.Contains("отменить доступ", Do("toggle FinAuthSwitch"));
+                Assert.Contains("FinAuthSwitch: off", app.Phone.Screen());
+                Assert.Equal("false", SecureStorage.GetAsync("FinAuth").Result);
+            }
+            finally { CrossFingerprint.Availability = FingerprintAvailability.NoSensor; }
+        }
+
+        [Fact]
+        public void NetworkPasswordIsChanged()
+        {
+            SignIn("sidorov", "Qwerty34");
+            User("sidorov")["indPass"] = System.Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("246810"))).Replace("+", " ").TrimEnd();
+            Do("tap navBarGeer");
+            TapRow("Сменить пароль");
+            Do("type Oldpass wrong");
+            Do("type Newpass Newpass56");
+            Do("type Indpass 246810");
+            Assert.Contains("Неверный текущий пароль", Do("tap ОК"));
+            Do("type Oldpass Qwerty34");
+            Assert.Contains("Пароль успешно изменен", Do("tap ОК"));
+            Assert.Equal("Newpass56", (string)User("sidorov")["password"]);
+            Assert.Contains("Здравствуйте", SignIn("sidorov", "Newpass56"));
+            User("sidorov")["password"] = "Qwerty34";
+        }
+
+        [Fact]
+        public void MainScreenBottomBarAsksAGuestToSignIn()
+        {
+            SignOut();
+            Assert.Contains("Вход", Home());
+            foreach (var icon in new[] { "navBarMessage", "navBarAssistant", "navBarGeer", "navBarContactBook" })
+                Assert.Contains("Вам нужно авторизоваться в Личном кабинете", Do("tap " + icon));
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("Настройки", Do("tap navBarGeer"));
+        }
+
+        [Fact]
+        public void CardsOpenTheirPagesAndThePersonalScreen()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("Новости", Do("tap Новости"));
+            Home();
+            var screen = Do("tap Персонал");
+            Assert.Contains("(PersonalPage)", screen);
+            Assert.Contains("Просмотр справок", screen);
+            Assert.Contains("(SeeDocPage)", Do("tap Просмотр справок"));
+            Home();
+            Assert.Contains("> open https://apps.apple.com/ru/app/quaderen-taxi", Do("tap Заказ такси"));
+        }
+
+        /// <summary>Drags the card titled from onto the card titled to, in the cards settings.</summary>
+        private string Drag(string from, string to)
+        {
+            app.Phone.Main.Invoke(() =>
+            {
+                var rows = All(((NavigationPage)Application.Current.MainPage).CurrentPage).OfType<Grid>().Where(g => g.GestureRecognizers.Count == 2 && g.BindingContext is MainViewModel).ToList();
+                var drag = (DragGestureRecognizer)rows.First(g => ((MainViewModel)g.BindingContext).Title == from).GestureRecognizers[0];
+                var drop = (DropGestureRecognizer)rows.First(g => ((MainViewModel)g.BindingContext).Title == to).GestureRecognizers[1];
+                drag.DragStartingCommand.Execute(drag.DragStartingCommandParameter);
+                drop.DropCommand.Execute(drop.DropCommandParameter);
+                return 0;
+            });
+            return app.Phone.Screen();
+        }
+
+        private static string[] Titles(string key) =>
+            JsonConvert.DeserializeObject<MainViewModel[]>(Preferences.Get(key, "[]")).Select(c => c.Title).ToArray();
+
+        [Fact]
+        public void CardsAreMovedAndSwappedInSettings()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Glob.LoadCards(true);
+            Do("tap navBarGeer");
+            TapRow("Настроить главный экран");
+            Do("tap icon_exclude");
+            Assert.DoesNotContain("Персонал", Titles("ActiveMainCards"));
+            Assert.Contains("Персонал", Titles("NonActiveMainCards"));
+            Drag("Новости", "Командировки");
+            Assert.Equal(new[] { "Новости", "Электронный работодатель", "Командировки" }, Titles("ActiveMainCards").Take(3));
+            var home = Home();
+            Assert.DoesNotContain("Персонал", home);
+            Assert.True(home.IndexOf("Новости") < home.IndexOf("Командировки"));
+            Do("tap navBarGeer");
+            TapRow("Настроить главный экран");
+            foreach (var title in Titles("ActiveMainCards").Skip(1))
+                Do("tap icon_exclude");
+            Assert.Single(Titles("ActiveMainCards"));
+            Do("tap icon_add");
+            Assert.Equal(2, Titles("ActiveMainCards").Length);
+        }
+
+        [Fact]
+        public void CardsAreResetFromSettings()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Preferences.Set("ActiveMainCards", JsonConvert.SerializeObject(new[] { new MainViewModel { Id = 4, Title = "Новости", OpnPage = typeof(Pages.NewsPage) } }));
+            Do("tap navBarGeer");
+            Assert.DoesNotContain("Персонал", Do("back"));
+            Do("tap navBarGeer");
+            Assert.Contains("Сброс настроек карточек был выполнен", TapRow("Сброс настроек карточек"));
+            Assert.Contains("Персонал", Home());
+            Assert.Contains("Обратная связь", app.Phone.Screen());
+        }
+
+        [Fact]
+        public void PersonalCabinetShowsThePersonAndItsActions()
+        {
+            SignIn("petrova", "Secret12");
+            var screen = app.Phone.WaitFor("Петрова Анна Сергеевна", 1000);
+            screen = Do("tap userImage");
+            screen = app.Phone.WaitFor("Менеджер по продажам");
+            Assert.Contains("Петрова Анна Сергеевна", screen);
+            Assert.Contains("Иванов Иван Иванович", screen);
+            Assert.Contains("> copy 770000000002", Do("tap 770000000002"));
+            Assert.Contains("> dial +79990000002", Do("tap +79990000002"));
+            Assert.Contains("QRCodePopupView", Do("tap Мой QR-код"));
+            Assert.StartsWith("MECARD:N:Petrova Anna Sergeevna;ORG:;TEL:+79990000002;", Preferences.Get("BarcodeValue", ""));
+            Do("back");
+            Assert.Contains("(VacationLimits)", Do("tap Лимиты отпусков"));
+        }
+
+        [Fact]
+        public void NewsAreShownNewestFirstAndFeedbackReachesTheServer()
+        {
+            SignIn("ivanov", "Passw0rd");
+            var screen = Do("tap Новости");
+            Assert.True(screen.IndexOf("Итоги года") < screen.IndexOf("Открыт новый склад"));
+            Assert.Contains("> browser https://company.example/news/2", Do("tap Итоги года"));
+            Home();
+            Do("tap Обратная связь");
+            Do("type Textbox Не открывается A&B #1");
+            Assert.Contains("Заявка отправлена", Do("tap Отправить"));
+            Assert.Contains(app.Store.List("feedback"), f => ((string)f["text"]).Contains("Не открывается A&B #1") && (string)f["login"] == "ivanov");
+        }
+
+        [Fact]
+        public void VersionHistoryIsShownInSettings()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Do("tap navBarGeer");
+            var screen = TapRow("Версия 1.0.0");
+            Assert.Contains("VersionInfoPopupView", screen);
+        }
+
+        [Fact]
+        public void PushOpensItsPageForASignedInUser()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("(NewsPage)", app.Phone.WaitFor("Итоги года", 2000) + Do("push lk.Pages.NewsPage"));
+            Assert.Equal("", Glob.anotherPage);
+        }
+
+        [Fact]
+        public void ShortcutsOpenTheirPagesOrTheSignIn()
+        {
+            SignOut();
+            Assert.Contains("(AutPage)", Do("shortcut reference_page"));
+            Assert.Contains("(NewLoyaltyPage)", Home() + Do("shortcut loyalty_page"));
+            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("(ContactPage)", Do("shortcut adress_page"));
+            Assert.Contains("(RaschPage)", Home() + Do("shortcut rasch_page"));
+        }
+
+        [Fact]
+        public void AnOutdatedVersionOffersTheUpdateAtStart()
+        {
+            var versions = app.Store.List("versions");
+            var newer = new JObject { ["version"] = "1.1.0", ["date"] = "12.12.2026", ["notes"] = "Исправления" };
+            lock (app.Store.Lock) versions.Add(newer);
+            try
+            {
+                var screen = app.Phone.Start() + app.Phone.WaitFor("https://company.example/career/mobile-app/");
+                Assert.Contains("Последняя версия - 1.1.0", screen);
+                Assert.Contains("> open https://company.example/career/mobile-app/", screen);
+            }
+            finally { lock (app.Store.Lock) newer.Remove(); }
+        }
+
+        [Fact]
+        public void DocumentsAndWebPages()
+        {
+            SignIn("ivanov", "Passw0rd");
+            Do("tap Персонал");
+            Do("tap Просмотр справок");
+            Assert.Contains("(RaschPage)", Do("tap Расчетки"));
+            Do("back");
+            Assert.Contains("(NdflPage)", Do("tap Справка 2 НДФЛ за год"));
+            Home();
+            app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushModalAsync(new Pages.WebPage("<a href=\"tel:+78005550123\">Позвонить</a>")));
+            var dial = app.Phone.Main.Invoke(() =>
+            {
+                var web = All(Application.Current.MainPage.Navigation.ModalStack.Last()).OfType<WebView>().First();
+                var args = new WebNavigatingEventArgs(WebNavigationEvent.NewPage, web.Source, "tel:+78005550123");
+                web.SendNavigating(args);
+                return args.Cancel;
+            });
+            Assert.True(dial);
+            Assert.Contains("> dial +78005550123", app.Phone.Screen());
+            app.Phone.Main.Invoke(() => { All(Application.Current.MainPage.Navigation.ModalStack.Last()).OfType<Button>().First().SendClicked(); return 0; });
+            Assert.Contains("(NewMainPage)", app.Phone.Screen());
+        }
+
+        [Fact]
+        public void FaqSearchFindsQuestionsAndAnswers()
+        {
+            Home();
+            app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushAsync(new Pages.SearchPage(new ViewModels.QAViewModel())));
+            var screen = Do("type searchbar ОТПЕЧАТК");
+            Assert.Contains("Зачем нужен индивидуальный пароль?", screen);
+            Assert.DoesNotContain("Как заказать справку?", screen);
+            Assert.Contains("Как заказать справку?", Do("type searchbar справк"));
+        }
+    }
+}
