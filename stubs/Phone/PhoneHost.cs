@@ -89,8 +89,10 @@ namespace lk.Phone
         public void WaitIdle(int timeoutMs = 20000)
         {
             var clock = Stopwatch.StartNew();
-            for (var quiet = 0; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
+            var quiet = 0;
+            for (; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
                 quiet = main.IsIdle && HttpWatch.Settled ? quiet + 1 : 0;
+            if (quiet < 4) Log($"? still busy after {timeoutMs / 1000} s");
         }
 
         /// <summary>The screen as text, then what happened since the last screen (alerts, requests, errors).</summary>
