@@ -21,7 +21,7 @@ namespace lk.Phone
         private static MainQueue main;
         private readonly Queue<string> answers = new Queue<string>();
         private readonly List<string> events = new List<string>();
-        private readonly ConditionalWeakTable<ScrollView, object> hooked = new ConditionalWeakTable<ScrollView, object>();
+        private readonly ConditionalWeakTable<Element, object> hooked = new ConditionalWeakTable<Element, object>();
         private List<Page> shown = new List<Page>();
         private int requestsSeen;
 
@@ -154,6 +154,12 @@ namespace lk.Phone
                     if (candidates.Count == 0) return "nothing to tap: " + rest;
                     candidates[0]();
                     return null;
+                case "swipe":
+                    var swipe = Find(screen.Nodes, rest).Select(n => Ancestor<SwipeView>(n.Element)).FirstOrDefault(s => s != null);
+                    if (swipe == null) return "nothing to swipe: " + rest;
+                    swipe.Open(swipe.RightItems.Count > 0 ? OpenSwipeItem.RightItems : swipe.LeftItems.Count > 0 ? OpenSwipeItem.LeftItems
+                        : swipe.TopItems.Count > 0 ? OpenSwipeItem.TopItems : OpenSwipeItem.BottomItems);
+                    return null;
                 case "type":
                     return WithField(screen, rest, e => e is InputView, (e, text) =>
                     {
@@ -212,6 +218,12 @@ namespace lk.Phone
             return "no field: " + rest;
         }
 
+        private static T Ancestor<T>(Element e) where T : Element
+        {
+            while (e != null && !(e is T)) e = e.Parent;
+            return (T)e;
+        }
+
         private static string Hint(Element e) => (e as InputView)?.Placeholder ?? (e as Picker)?.Title;
 
         private static void Focus(VisualElement v, bool focused) => v.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
@@ -266,19 +278,25 @@ namespace lk.Phone
             return popup != null ? new Screen(popup, chain, true) : new Screen(chain.LastOrDefault() ?? new ContentPage(), chain, false);
         }
 
-        /// <summary>The host's frame: pages on screen are platform-enabled and get Appearing/Disappearing; scrolls complete.</summary>
+        /// <summary>The host's frame: every view on screen is platform-enabled (has its renderer) and
+        /// scrolls and swipes complete; pages get Appearing/Disappearing; each page and popup shown is
+        /// laid out in the phone's window, so SizeAllocated fires as on a phone.</summary>
         private void Sync()
         {
             var now = Chain().Concat(Popups()).ToList();
-            foreach (var page in now) page.IsPlatformEnabled = true;
+            foreach (var page in now) Attach(page);
             foreach (var gone in shown.Except(now).Reverse()) gone.SendDisappearing();
             foreach (var come in now.Except(shown)) come.SendAppearing();
             shown = now;
-            foreach (var page in now) HookScrolls(page);
+            foreach (var page in now.Take(1).Concat(Popups())) page.Layout(Window);
         }
 
-        private void HookScrolls(Element e)
+        /// <summary>The page area of the phone's 360x780 screen, below the status and action bars.</summary>
+        private static readonly Rectangle Window = new Rectangle(0, 0, 360, 700);
+
+        private void Attach(Element e)
         {
+            if (e is VisualElement visual) visual.IsPlatformEnabled = true;
             if (e is ScrollView scroll && !hooked.TryGetValue(scroll, out _))
             {
                 hooked.Add(scroll, null);
@@ -290,8 +308,25 @@ namespace lk.Phone
                 };
                 scroll.SendScrollFinished();
             }
+            if (e is SwipeView swipe && !hooked.TryGetValue(swipe, out _))
+            {
+                hooked.Add(swipe, null);
+                swipe.OpenRequested += (s, a) => Reveal(swipe, a.OpenSwipeItem switch
+                {
+                    OpenSwipeItem.LeftItems => swipe.LeftItems, OpenSwipeItem.TopItems => swipe.TopItems,
+                    OpenSwipeItem.BottomItems => swipe.BottomItems, _ => swipe.RightItems,
+                });
+                swipe.CloseRequested += (s, a) => Reveal(swipe, null);
+            }
             foreach (var child in ((IElementController)e).LogicalChildren)
-                HookScrolls(child);
+                Attach(child);
+        }
+
+        /// <summary>An open SwipeView shows its items (null: closed).</summary>
+        private static void Reveal(SwipeView swipe, SwipeItems items)
+        {
+            lk.Phone.Screen.Revealed.AddOrUpdate(swipe, items);
+            ((ISwipeViewController)swipe).IsOpen = items != null;
         }
     }
 }

@@ -27,6 +27,9 @@ namespace lk.Phone
 
         public readonly List<Node> Nodes = new List<Node>();
         public readonly List<Node> Bar = new List<Node>();
+        /// <summary>The items an open SwipeView shows (PhoneHost sets them when it opens or closes).</summary>
+        public static readonly ConditionalWeakTable<SwipeView, SwipeItems> Revealed = new ConditionalWeakTable<SwipeView, SwipeItems>();
+
         private readonly Dictionary<Element, Action> rowTaps = new Dictionary<Element, Action>();
         private int rows, row = -1;
 
@@ -73,20 +76,23 @@ namespace lk.Phone
             return string.Join("\n", lines);
         }
 
-        /// <summary>What tapping this node does on a phone: the nearest button, tap gesture or list row,
-        /// or a view laid over it later in the same grid cell (a transparent button over a label).</summary>
+        /// <summary>What tapping this node does on a phone: the topmost that takes the tap, i.e. the
+        /// outermost view laid over it or one of its containers later in the same grid cell (a
+        /// transparent button over a label or a card), else the nearest button, tap gesture or list row.
+        /// A disabled container takes the taps of what is inside it.</summary>
         public Action TapOf(Node node)
         {
             if (node.Element is ToolbarItem item) return () => ((IMenuItemController)item).Activate();
             if (node.Element is Page tab && tab.Parent is TabbedPage tabbed) return () => tabbed.CurrentPage = tab;
+            Action tap = null;
+            var found = false;
             for (var e = node.Element; e != null && !(e is Page); e = e.Parent)
             {
-                if (e is VisualElement v && !v.IsEnabled) return null;
-                var tap = Over(e) ?? Own(e);
-                if (tap != null) return tap;
-                if (rowTaps.TryGetValue(e, out var rowTap)) return rowTap;
+                if (e is VisualElement v && !v.IsEnabled) (tap, found) = (null, true);
+                else if (!found && (Own(e) ?? rowTaps.GetValueOrDefault(e)) is Action own) (tap, found) = (own, true);
+                if (Over(e) is Action over) (tap, found) = (over, true);
             }
-            return null;
+            return tap;
         }
 
         private static Action Own(Element e)
@@ -94,6 +100,11 @@ namespace lk.Phone
             if (e is VisualElement v && (!v.IsVisible || !v.IsEnabled)) return null;
             if (e is Button b) return b.SendClicked;
             if (e is ImageButton ib) return ib.SendClicked;
+            if (e is ISwipeItem swipeItem) return () =>
+            {
+                swipeItem.OnInvoked();
+                if (e.Parent is SwipeItems items && items.SwipeBehaviorOnInvoked != SwipeBehaviorOnInvoked.RemainOpen) (items.Parent as SwipeView)?.Close();
+            };
             if (e is Xamarin.Forms.View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
                 return () => tap.SendTapped(view);
             return null;
@@ -145,9 +156,13 @@ namespace lk.Phone
                 case WebView web: WebText(web); return;
                 case ListView list: List(list); return;
                 case ItemsView items: Items(items); return;
+                case SwipeItem si: if (si.IsVisible) Add(si, si.Text, "[" + si.Text + "]"); return;
             }
             foreach (var child in ((IElementController)e).LogicalChildren.ToList())
                 Walk(child);
+            if (e is SwipeView swipe && Revealed.TryGetValue(swipe, out var revealed) && revealed != null)
+                foreach (var item in revealed.OfType<Element>())
+                    Walk(item);
         }
 
         private static string SourceName(ImageSource source) => source switch
