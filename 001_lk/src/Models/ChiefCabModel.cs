@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 
 namespace lk.Models
 {
@@ -15,10 +15,12 @@ namespace lk.Models
         /// Values are compared as text, so differences in letter case or spelling matter.
         /// </summary>
         public string sschOrAll { get; set; }       //Узач или ALL
+        public string departmentName { get; set; }
+        public string currentDate { get; set; }
         /// <summary>
         /// Stays null until it is assigned, so check it before binding to a list.
         /// </summary>
-        public List<Employee> Employees { get; set; }
+        public ObservableCollection<Employee> Employees { get; set; }
     }
 
     /// <summary>
@@ -41,5 +43,7 @@ namespace lk.Models
         /// element.
         /// </summary>
         public string IsAppearance { get; set; } //Является ли первый элемент явкой
+        /// <summary>"Итого" or "ССЧ" on a summary row.</summary>
+        public string Profession { get; set; }
     }
 }

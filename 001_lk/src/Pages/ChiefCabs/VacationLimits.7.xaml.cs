@@ -1,6 +1,4 @@
-using lk.Others;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.ChiefCabs
 {

@@ -28,6 +28,10 @@ namespace lk.Pages.ChiefCabs
         public VacationLimits(string date = null, string tabNumber = null)
         {
             InitializeComponent();
+            BindableLayout.SetItemTemplate(VacationTypesRows, LimitsItemTemplate);
+            BindableLayout.SetItemTemplate(FirstVacationRows, LimitRowTemplate);
+            BindableLayout.SetItemTemplate(SecondVacationRows, LimitRowTemplate);
+            BindableLayout.SetItemTemplate(ThirdVacationRows, LimitRowTemplate);
             this.date = date;
             this.tabNumber = tabNumber;
             // The birthday and photo block is shown only when a specific employee was chosen.
@@ -94,13 +98,7 @@ namespace lk.Pages.ChiefCabs
                         // through an HTTP status.
                         if (VacationPageModels.Fio == "NOTALLOWED")
                         {
-                            Device.BeginInvokeOnMainThread(async () =>
-                            {
-                                await DisplayAlert("Ошибка",
-                                    "Сервис недоступен",
-                                    "ОK");
-                                await Navigation.PopAsync();
-                            });
+                            await Close("Сервис недоступен");
                         }
                         else if (Application.Current.MainPage.Width < 355)
                         {
@@ -111,17 +109,9 @@ namespace lk.Pages.ChiefCabs
                                     "Ок");
                             });
                         }
-                        // An empty Fio can raise this alert and also the final one, so the page
-                        // may try to pop twice.
                         if (string.IsNullOrEmpty(VacationPageModels.Fio))
                         {
-                            Device.BeginInvokeOnMainThread(async () =>
-                            {
-                                await DisplayAlert("Ошибка",
-                                    "Не удалось получить данные.",
-                                    "ОK");
-                                await Navigation.PopAsync();
-                            });
+                            await Close("Не удалось получить данные.");
                         }
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -131,18 +121,12 @@ namespace lk.Pages.ChiefCabs
                 });
                 if (VacationPageModels == null)
                 {
-                    await DisplayAlert("Ошибка",
-                        "Не удалось получить данные.",
-                        "ОK");
-                    await Navigation.PopAsync();
+                    await Close("Не удалось получить данные.");
                 }
             }
             catch (Exception e)
             {
-                await DisplayAlert("Ошибка",
-                    e.Message,
-                    "ОK");
-                await Navigation.PopAsync();
+                await Close(e.Message);
             }
 
             // This runs even after a failure. bDateNLink is null only if the server returned the
@@ -174,12 +158,23 @@ namespace lk.Pages.ChiefCabs
             }
             else
             {
-                await DisplayAlert("Ошибка",
-                    "Не удалось получить данные.",
-                    "ОK");
-                await Navigation.PopAsync();
+                await Close("Не удалось получить данные.");
             }
         }
+
+        bool _closing;
+
+        /// <summary>
+        /// Shows the error and leaves the page, once however many checks fail.
+        /// </summary>
+        private Task Close(string message) => Device.InvokeOnMainThreadAsync(async () =>
+        {
+            if (_closing)
+                return;
+            _closing = true;
+            await DisplayAlert("Ошибка", message, "ОK");
+            await Navigation.PopAsync();
+        });
 
         /// <summary>
         /// The main layout stays hidden behind the activity indicator until the data has loaded.

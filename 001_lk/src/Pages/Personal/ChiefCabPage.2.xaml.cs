@@ -1,6 +1,5 @@
 using lk.Core;
 using lk.Models;
-using lk.Pages.Home;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -83,10 +82,18 @@ namespace lk.Pages.Personal
                 informStackLayout.IsVisible = false;
                 ActIndBottom.IsVisible = true;
                 string resp = "";
-                resp = await HttpHelper.Get(Core.Glob.APP_PATH + "/api/Content/GetInfoForChief?date=" + datep.Date.ToString("yyyy-MM-dd"), 0.0);
-                Glob.chiefCabModelsOriginalResp = (string)resp.Clone();
-                _resp = (string)resp.Clone();
-                chiefCabModelsOriginal = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
+                try
+                {
+                    resp = await HttpHelper.Get(Core.Glob.APP_PATH + "/api/Content/GetInfoForChief?date=" + datep.Date.ToString("yyyy-MM-dd"), 0.0);
+                    Glob.chiefCabModelsOriginalResp = (string)resp.Clone();
+                    _resp = (string)resp.Clone();
+                    chiefCabModelsOriginal = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
+                }
+                catch (Exception)
+                {
+                    // No answer: the figures already shown stay.
+                    await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
+                }
 
                 // Updating bound fields and visibility must happen on the UI thread.
                 Device.BeginInvokeOnMainThread(() =>

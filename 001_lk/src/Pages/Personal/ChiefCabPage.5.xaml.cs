@@ -1,14 +1,7 @@
 using Xamarin.Forms;
-using lk.Helpers;
-using Rg.Plugins.Popup.Services;
-using Newtonsoft.Json.Linq;
-using lk.Controls.PopupControls;
-using Xamarin.Forms.Maps;
-using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Personal
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChiefCabPage : ContentPage
     {
         /// <summary>
@@ -16,7 +9,7 @@ namespace lk.Pages.Personal
         /// DataTemplate factory. Bindings resolve against each item's FIO, Post, Contacts and
         /// TabNumber properties by name, so renaming those breaks the row silently.
         /// </summary>
-        private static ViewCell CreateEmployeeCell()
+        private static ViewCell CreateWageInquiryCell()
         {
             var darkText = Color.FromHex("#777777");
             var lightText = Color.FromHex("#B3B3B3");

@@ -1,9 +1,4 @@
-using lk.Services.Personal;
-using lk.Views.Personal;
-using Refractored.XamForms.PullToRefresh;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using ZXing.Net.Mobile.Forms;
 
 namespace lk.Pages.Personal
 {
@@ -14,7 +9,7 @@ namespace lk.Pages.Personal
         /// the first column, four single-value columns beside it, and a 1-unit separator line
         /// underneath.
         /// </summary>
-        private static ViewCell CreateEmployeeCell()
+        private static ViewCell CreateWorkAppearanceCell()
         {
             var cell = new ViewCell();
 

@@ -4,7 +4,6 @@ using lk.Pages.ChiefCabs;
 using lk.Renderers;
 using lk.View;
 using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -37,6 +36,9 @@ namespace lk.Pages.Personal
         public ChiefCabPage()
         {
             InitializeComponent();
+            WageInquiryList.ItemTemplate = new DataTemplate(CreateWageInquiryCell);
+            WorkAppearanceList.ItemTemplate = new DataTemplate(CreateWorkAppearanceCell);
+            VacationLimitsList.ItemTemplate = new DataTemplate(CreateVacationLimitsCell);
 
             Helper.AnalyticsAdd("Просмотр кабинета руководителя", null);
 
@@ -74,7 +76,7 @@ namespace lk.Pages.Personal
                                 // key is derived from a hash and the salt or IV comes from
                                 // CryptoHelper.sao; both must match the server.
                                 byte[] ps = Convert.FromBase64String(JsonConvert.DeserializeObject<string>(resp));
-                                string keyString = CryptoHelper.GetHash("Rif");
+                                string keyString = CryptoHelper.GetHash("<ENCRYPTION_KEY>");
                                 byte[] saoByte = Convert.FromBase64String(CryptoHelper.sao);
                                 Person person = JsonConvert.DeserializeObject<Person>(CryptoHelper.DecryptAes(ps, keyString, saoByte));
 
@@ -101,16 +103,10 @@ namespace lk.Pages.Personal
                                     });
                                 }
                                 else
-                                {
-                                    await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
-                                    await Navigation.PopAsync();
-                                }
+                                    await Close("Не удалось получить данные попробуйте позднее.");
                             }
                             else
-                            {
-                                await DisplayAlert("Ошибка", "Не удалось получить данные, проверьте интернет-соединение.", "ОK");
-                                await Navigation.PopAsync();
-                            }
+                                await Close("Не удалось получить данные, проверьте интернет-соединение.");
                         }
                         else
                         {
@@ -157,7 +153,7 @@ namespace lk.Pages.Personal
                         // callback and shows the generic alert.
                         chiefCabModelsOriginal = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
 
-                        Device.BeginInvokeOnMainThread(() =>
+                        await Device.InvokeOnMainThreadAsync(() =>
                         {
                             try
                             {
@@ -182,36 +178,42 @@ namespace lk.Pages.Personal
                     }
                     catch
                     {
-                        await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
-                        await Navigation.PopAsync();
+                        await Close("Не удалось получить данные попробуйте позднее.");
                     }
                 })});
 
-                // Runs after both tasks finish, but chiefCabModels is set inside a
-                // BeginInvokeOnMainThread callback, which may not have run yet. If it is still
-                // null, this access throws and goes to the outer catch, which pops the page.
+                // Runs after both tasks finish and after the main-thread callback that sets
+                // chiefCabModels. If it is still null, this access throws and goes to the outer
+                // catch, which closes the page.
                 if (chiefCabModels[0] == null)
-                {
-                    await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
-                    await Navigation.PopAsync();
-                }
+                    await Close("Не удалось получить данные попробуйте позднее.");
                 else
                 {
                     // An empty sschOrAll in the first model is taken as a failed load, and the
                     // page is closed.
                     if (string.IsNullOrWhiteSpace(chiefCabModels[0].sschOrAll))
-                    {
-                        await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
-                        await Navigation.PopAsync();
-                    }
+                        await Close("Не удалось получить данные попробуйте позднее.");
                 }
             }
-            catch (Exception exc)
+            catch (Exception)
             {
-                await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
-                await Navigation.PopAsync();
+                await Close("Не удалось получить данные попробуйте позднее.");
             }
         }
+
+        bool _closing;
+
+        /// <summary>
+        /// Shows the error and leaves the page, once however many of the loads fail.
+        /// </summary>
+        private Task Close(string message) => Device.InvokeOnMainThreadAsync(async () =>
+        {
+            if (_closing)
+                return;
+            _closing = true;
+            await DisplayAlert("Ошибка", message, "ОK");
+            await Navigation.PopAsync();
+        });
 
         private async void EndLoad()
         {
@@ -226,11 +228,12 @@ namespace lk.Pages.Personal
 
         #region ContextBind()
         /// <summary>
-        /// Builds chiefCabModels[0] from chiefCabModelsOriginal for the current activeType. Every
-        /// call replaces chiefCabModels, so any rows the caller removed earlier are lost, and every
-        /// group is shown open. Exceptions are swallowed, which leaves the model as far as it got.
+        /// Builds chiefCabModels[0] from chiefCabModelsOriginal for the current activeType, with
+        /// the counters, and binds the page to it. Every call replaces chiefCabModels, so any rows
+        /// the caller removed earlier are lost, and every group is shown open. Exceptions in the
+        /// filtering are swallowed, which leaves the list as far as it got.
         /// </summary>
-        private async void ContextBind()
+        private void ContextBind()
         {
             chiefCabModels = new ObservableCollection<ChiefCabModel>()
             {
@@ -245,10 +248,10 @@ namespace lk.Pages.Personal
             {
                 chiefCabModels[0].Employees.Clear();
 
-                // Counts non-summary rows whose IsAppearance matches activeType. Because
-                // activeType holds plural tab names ("Явки", "Неявки") while rows hold "Явка" and
-                // "Неявка", the match depends on the values the server actually sends.
-                var filter = chiefCabModelsOriginal[0].Employees.Where(x => x.IsAppearance == activeType && x.Profession != "Итого" && x.Profession != "ССЧ");
+                // Counts non-summary rows whose IsAppearance matches activeType. activeType holds
+                // plural tab names ("Явки", "Неявки") while rows hold "Явка" and "Неявка".
+                string status = activeType == "Явки" ? "Явка" : activeType == "Неявки" ? "Неявка" : activeType;
+                var filter = chiefCabModelsOriginal[0].Employees.Where(x => x.IsAppearance == status && x.Profession != "Итого" && x.Profession != "ССЧ");
 
 
                 // This assigns the shared original collection, not a copy. Filtering below reads
@@ -309,6 +312,13 @@ namespace lk.Pages.Personal
             catch (Exception ex)
             {
             }
+
+            chiefCabModels[0].ssch = ssch;
+            chiefCabModels[0].appearances = appearances;
+            chiefCabModels[0].notAppearances = notAppearances;
+            chiefCabModels[0].sschOrAll = chiefCabModelsOriginal[0].sschOrAll;
+            BindingContext = null;
+            BindingContext = chiefCabModels[0];
         }
         #endregion
 

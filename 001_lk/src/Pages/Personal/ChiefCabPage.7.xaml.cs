@@ -1,23 +1,14 @@
-using StatusBar = lk.StatusBar;
-using lk.Response;
-
-using Newtonsoft.Json;
-using Rg.Plugins.Popup.Extensions;
-using System.Net.Http;
-using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Personal
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ChiefCabPage : ContentPage
     {
         /// <summary>
         /// Builds one row for a ListView item template, so every binding path resolves against the
         /// row's item; the item needs FIO, Post, VacationPeriod, AllLimits and HeightRequest.
         /// </summary>
-        private static object CreateEmployeeCell()
+        private static object CreateVacationLimitsCell()
         {
             var stack = new StackLayout();
             // The row height comes from the item, which lets each employee row size itself instead
