@@ -664,9 +664,12 @@ namespace lk.Pages.Personal
                 }
             }
 
-            // Rebuilds the list from the original before filtering, so rows that were folded or
-            // filtered out earlier come back first.
+            // Rebuilds the whole list from the original before filtering, so rows that were folded
+            // or filtered out earlier come back first.
+            string shown = activeType;
+            activeType = "Всего";
             ContextBind();
+            activeType = shown;
 
             if (ItemChanger)
             {
@@ -753,7 +756,10 @@ namespace lk.Pages.Personal
                 }
             }
 
+            string shown = activeType;
+            activeType = "Всего";
             ContextBind();
+            activeType = shown;
 
             if (ItemChanger)
             {
@@ -779,7 +785,7 @@ namespace lk.Pages.Personal
                 notAppearancesTitleLabel.TextColor = Color.FromHex("#00487c");
 
                 // activeType is set after the removals here, while AppearButton sets it before
-                // rebinding; ContextBind has already run with the previous value in both cases.
+                // rebinding; ContextBind has already run with "Всего" in both cases.
                 activeType = "Неявки";
             }
             else if (chiefCabModels[0].Employees.Count(x => x.IsAppearance == "Неявка") == 0 && activeType != "Неявки")
