@@ -31,7 +31,9 @@ namespace lk.Phone
         /// <summary>The phone's main thread: tests may run code on it with Main.Invoke.</summary>
         public MainQueue Main => main;
 
-        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.</summary>
+        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.
+        /// Called again, it starts the app anew on the same phone: the data folder and lk's static
+        /// state (Glob) stay, as they would not after a real restart.</summary>
         public string Start()
         {
             if (main == null)
@@ -74,6 +76,8 @@ namespace lk.Phone
             requestsSeen = Essentials.Requests.All.Count;
             main.Invoke(() =>
             {
+                foreach (var popup in PopupNavigation.Instance.PopupStack)
+                    PopupNavigation.Instance.RemovePageAsync(popup);
                 shown = new List<Page>();
                 Launch().SendStart();
                 return 0;
@@ -86,11 +90,23 @@ namespace lk.Phone
         {
             var clock = Stopwatch.StartNew();
             for (var quiet = 0; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
-                quiet = main.IsIdle && Volatile.Read(ref HttpWatch.InFlight) == 0 ? quiet + 1 : 0;
+                quiet = main.IsIdle && HttpWatch.Settled ? quiet + 1 : 0;
         }
 
         /// <summary>The screen as text, then what happened since the last screen (alerts, requests, errors).</summary>
-        public string Screen()
+        public string Screen() => Render(true);
+
+        /// <summary>Waits (up to timeoutMs) for the screen or what happened to contain text, for work
+        /// the idle wait cannot see (Task.Delay, timers); returns the screen then.</summary>
+        public string WaitFor(string text, int timeoutMs = 20000)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!Render(false).Contains(text) && clock.ElapsedMilliseconds < timeoutMs)
+                Thread.Sleep(100);
+            return Render(true);
+        }
+
+        private string Render(bool drain)
         {
             WaitIdle();
             var text = main.Invoke(() => Current().ToString());
@@ -100,22 +116,9 @@ namespace lk.Phone
                 events.AddRange(requests.Skip(requestsSeen).Select(r => "> " + r));
                 requestsSeen = requests.Count;
                 if (events.Count > 0) text += "\n" + string.Join("\n", events);
-                events.Clear();
+                if (drain) events.Clear();
             }
             return text;
-        }
-
-        /// <summary>Waits (up to timeoutMs) for the screen to contain text; returns the last screen.</summary>
-        public string WaitFor(string text, int timeoutMs = 20000)
-        {
-            var clock = Stopwatch.StartNew();
-            var screen = Screen();
-            while (!screen.Contains(text) && clock.ElapsedMilliseconds < timeoutMs)
-            {
-                Thread.Sleep(100);
-                screen += "\n" + Screen();
-            }
-            return screen;
         }
 
         /// <summary>Plays one command (see README) and returns the screen after it.</summary>
@@ -164,7 +167,9 @@ namespace lk.Phone
                     return WithField(screen, rest, e => e is Picker || e is DatePicker || e is TimePicker, (field, text) =>
                     {
                         if (field is Picker picker)
-                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text) ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase)));
+                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text)
+                                ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase))
+                                ?? throw new ArgumentException("no item " + text));
                         if (field is DatePicker date) date.Date = DateTime.Parse(text).Date;
                         if (field is TimePicker time) time.Time = TimeSpan.Parse(text);
                     });
