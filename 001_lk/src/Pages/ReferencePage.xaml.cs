@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using lk.Services.Personal;
-using lk.Classes;
 using lk.Models;
 using lk.Pages.Personal;
 

@@ -13,6 +13,7 @@ namespace lk.Pages
     public partial class SurveyPassingPage : ContentPage
     {
         private bool monitorActive = true;
+        private Task monitor;
         private SurveysStatus modelStatus;
         public SurveyPassingPage(string Url, SurveysStatus modelStatus)
         {
@@ -94,14 +95,15 @@ namespace lk.Pages
 
         /// <summary>
         /// Runs after each completed navigation. Until then the web view stays hidden behind the
-        /// indicator.
+        /// indicator. One polling loop at a time, so a completed survey is saved and popped once.
         /// </summary>
         private void WebView_OnNavigationCompleted(object sender, string e)
         {
             webView.IsVisible = true;
             ActInd.IsVisible = false;
 
-            Monitor();
+            if (monitor == null || monitor.IsCompleted)
+                monitor = Monitor();
         }
     }
 }

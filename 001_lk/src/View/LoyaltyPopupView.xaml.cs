@@ -113,9 +113,8 @@ namespace lk.View{
                 // geoposition does nothing when tapped.
                 if (indexAc < loyaltyItem.Geopositions.Count)
                 {
-                    // Location's constructor takes latitude first, so Longitude is passed in the
-                    // latitude slot and Latitude in the longitude slot.
-                    var location = new Location(loyaltyItem.Geopositions[indexAc].Longitude, loyaltyItem.Geopositions[indexAc].Latitude);
+                    // Location's constructor takes latitude first.
+                    var location = new Location(loyaltyItem.Geopositions[indexAc].Latitude, loyaltyItem.Geopositions[indexAc].Longitude);
                     var options = new MapLaunchOptions { Name = loyaltyItem.name };
                     try { await Map.OpenAsync(location, options); }
                     catch (Exception ex)

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 using Plugin.Fingerprint;
 
 using lk.Models;
-using lk.DAL;
 
 namespace lk.View
 {

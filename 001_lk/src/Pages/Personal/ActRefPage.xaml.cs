@@ -19,7 +19,14 @@ namespace lk.Pages.Personal
         public ActRefPage()
         {
             InitializeComponent();
+            // Each order is an OrderView: its items and, for an active order, the cancel button.
+            BindableLayout.SetItemTemplateSelector(orders, new OrderTemplateSelector { Page = this });
             BindingContext = new ActRefPageVM();
+        }
+        class OrderTemplateSelector : DataTemplateSelector
+        {
+            public ActRefPage Page;
+            protected override DataTemplate OnSelectTemplate(object item, BindableObject container) => new DataTemplate(() => new View.OrderView((Order)item, Page));
         }
         public class ActRefPageVM : System.ComponentModel.INotifyPropertyChanged
         {

@@ -12,7 +12,7 @@ namespace lk.Pages.Personal
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AdaptationPage : ContentPage
     {
-        private string Url = "https://hr.portal.example/adaptation";
+        private string Url = Environment.GetEnvironmentVariable("LK_ADAPTATION_URL") ?? "https://hr.portal.example/adaptation";
 
         public AdaptationPage()
         {
@@ -100,7 +100,7 @@ namespace lk.Pages.Personal
 
                 // Setting url raises the change the web view's Source is bound to, which starts
                 // loading the portal.
-                url = "https://hr.portal.example/adaptation/?token=" + token;
+                url = (Environment.GetEnvironmentVariable("LK_ADAPTATION_URL") ?? "https://hr.portal.example/adaptation") + "/?token=" + token;
             }
             catch
             {

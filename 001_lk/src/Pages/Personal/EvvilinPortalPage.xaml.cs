@@ -20,7 +20,7 @@ namespace lk.Pages.Personal
         /// Used both as the embedded page source and as the external-browser target, so the home
         /// button and the toolbar shortcut always return to this same address.
         /// </summary>
-        private string Url = "https://portal.example/view_doc.html";
+        private string Url = Environment.GetEnvironmentVariable("LK_PORTAL_URL") ?? "https://portal.example/view_doc.html";
         public EvvilinPortalPage()
         {
             InitializeComponent();

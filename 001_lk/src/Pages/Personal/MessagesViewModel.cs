@@ -79,7 +79,7 @@ namespace lk.Pages.Personal
             {
                 var response =
                     await HttpHelper.Get(Glob.APP_PATH + "/api/Content/DeletePrivateMessage?id=" + obj.ToString(), 0);
-                if (response.ToLower() == "true")
+                if (response?.ToLower() == "true")
                 {
                     // A bound RefreshView runs Refresh when this becomes true, which reloads the
                     // list. Nothing here removes the item directly.
@@ -146,7 +146,7 @@ namespace lk.Pages.Personal
             }
             catch (Exception)
             {
-
+                IsRefreshing = IsBusy = false;
             }
         }
         private void OnTapText(Models.PrivateMessage messages)

@@ -1,4 +1,3 @@
-using lk.Style;
 using lk.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace lk.Pages.Personal
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class PMTabbedPage : TabbedPage
+    public partial class PMTabbedPage : Xamarin.Forms.TabbedPage
     {
         private bool isFirstTime = true;
 

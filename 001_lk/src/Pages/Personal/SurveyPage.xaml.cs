@@ -89,7 +89,7 @@ namespace lk.Pages.Personal
                     var responsePerson = JsonConvert.DeserializeObject<string>(Result);
 
                     var dataPerson = JsonConvert.DeserializeObject<Person>(
-                        CryptoHelper.DecryptAes(Convert.FromBase64String(responsePerson), CryptoHelper.GetHash("HASH_KEY_PLACEHOLDER"),
+                        CryptoHelper.DecryptAes(Convert.FromBase64String(responsePerson), CryptoHelper.GetHash("<ENCRYPTION_KEY>"),
                         Convert.FromBase64String(CryptoHelper.sao)));
 
                     // The department tag is sent only when both the person and the division name

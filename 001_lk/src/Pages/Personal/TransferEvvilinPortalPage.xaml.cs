@@ -13,7 +13,7 @@ namespace lk.Pages.Personal
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class TransferEvvilinPortalPage
     {
-        string Url = "https://learning-portal.example/view_doc.html";
+        string Url = Environment.GetEnvironmentVariable("LK_LEARNING_PORTAL_URL") ?? "https://learning-portal.example/view_doc.html";
         public TransferEvvilinPortalPage()
         {
             InitializeComponent();
@@ -90,11 +90,12 @@ namespace lk.Pages.Personal
                     await Application.Current.MainPage.DisplayAlert("Внимание", "Сервис временно недоступен! Попробуйте позднее.", "OK");
                     await Application.Current.MainPage.Navigation.PopAsync();
                     Helper.AnalyticsAdd("Просмотр Портала РОСТа", new System.Collections.Generic.Dictionary<string, string> { { "Авторизация", $"Не удалось войти в Портал РОСТа" } });
+                    return;
                 }
                 else
                 {
                     var result = JsonConvert.DeserializeObject<EvvilinPortalLogPass>(xmlStr);
-                    if (logValue != result.Login && passValue != result.Password)
+                    if (logValue != result.Login || passValue != result.Password)
                     {
                         if (!string.IsNullOrEmpty(StringHelper.Substring(await HttpHelper.GetBasicAuth(Url, result.Login, result.Password), "<a href=\"view_doc.html?mode=my_account\">", "</a>")))
                         {

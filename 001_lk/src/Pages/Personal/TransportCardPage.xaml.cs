@@ -37,7 +37,7 @@ namespace lk.Pages.Personal
                         if (Xam.Plugin.WebView.Abstractions.FormsWebView.GlobalRegisteredHeaders.ContainsKey("Authorization"))
                             Xam.Plugin.WebView.Abstractions.FormsWebView.GlobalRegisteredHeaders.Remove("Authorization");
 
-                        WebContent.Source = "http://203.0.113.8:81/default.aspx";
+                        WebContent.Source = Environment.GetEnvironmentVariable("LK_TRANSPORT_CARD_URL") ?? "http://203.0.113.8:81/default.aspx";
                         transportCard = Preferences.Get("TransportCard", "");
 
                         if (string.IsNullOrEmpty(transportCard))
