@@ -135,11 +135,26 @@ namespace lk.Tests
         }
 
         [Fact]
-        public void SubordinatesPayslipsOpenFromTheSalaryTab()
+        public void SubordinatesPayslipOpensFromTheSalaryTab()
         {
+            var month = DateTime.Today.AddMonths(-1);
+            lock (app.Store.Lock)
+            {
+                app.Store.List("payslips").First(p => (string)p["tabNumber"] == "00003")["month"] = month.ToString("yyyy-MM");
+                app.Store.FindUser("ivanov")["indPass"] = CryptoHelper.GetHash("123456").Replace("+", " ").TrimEnd();
+            }
             Cabinet();
-            Do("tap Сидоров");
+            if (Do("tap Сидоров").Contains("(PassPage)"))
+            {
+                app.Phone.WaitFor("Введите индивидуальный пароль");
+                Do("type pass 123456");
+            }
             Assert.True(app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<RaschPage>().Any()));
+            app.Phone.WaitFor(month.ToString("MMMM yyyy"));
+            Do("tap " + month.ToString("MMMM yyyy"));
+            var screen = app.Phone.WaitFor("7800.00");
+            Assert.Contains("60000.00", screen);
+            Assert.Contains("7800.00", screen);
         }
 
         [Fact]
