@@ -191,6 +191,11 @@ namespace lk.Tests
             foreach (var icon in new[] { "navBarMessage", "navBarAssistant", "navBarGeer", "navBarContactBook" })
                 Assert.Contains("Вам нужно авторизоваться в Личном кабинете", Do("tap " + icon));
             SignIn("ivanov", "Passw0rd");
+            foreach (var icon in new[] { "navBarMessage", "navBarAssistant", "navBarContactBook" })
+            {
+                Assert.DoesNotContain("(NewMainPage)", Do("tap " + icon).Split('\n')[0]);
+                Home();
+            }
             Assert.Contains("Настройки", Do("tap navBarGeer"));
         }
 
@@ -301,6 +306,8 @@ namespace lk.Tests
             Do("tap navBarGeer");
             var screen = TapRow("Версия 1.0.0");
             Assert.Contains("VersionInfoPopupView", screen);
+            Assert.True(screen.IndexOf("Версия 1.0.0 от") < screen.IndexOf("Версия 0.9.0 от"));
+            Assert.Contains("Настройка карточек главного экрана", screen);
         }
 
         [Fact]
