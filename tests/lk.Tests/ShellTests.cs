@@ -35,18 +35,6 @@ namespace lk.Tests
             return app.Phone.Screen();
         }
 
-        /// <summary>Taps a settings row: its label is overlaid by a button with no text of its own.</summary>
-        private string TapRow(string text)
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                var label = All(((NavigationPage)Application.Current.MainPage).CurrentPage).OfType<Label>().First(l => l.Text == text);
-                ((Layout<Xamarin.Forms.View>)label.Parent).Children.OfType<Button>().First().SendClicked();
-                return 0;
-            });
-            return app.Phone.Screen();
-        }
-
         private static System.Collections.Generic.IEnumerable<Element> All(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
@@ -169,9 +157,9 @@ namespace lk.Tests
         public void NetworkPasswordIsChanged()
         {
             SignIn("sidorov", "Qwerty34");
-            User("sidorov")["indPass"] = System.Convert.ToBase64String(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("246810"))).Replace("+", " ").TrimEnd();
+            User("sidorov")["indPass"] = CryptoHelper.GetHash("246810").Replace("+", " ").TrimEnd();
             Do("tap navBarGeer");
-            TapRow("Сменить пароль");
+            Do("tap Сменить пароль");
             Do("type Oldpass wrong");
             Do("type Newpass Newpass56");
             Do("type Indpass 246810");
@@ -237,7 +225,7 @@ namespace lk.Tests
             SignIn("ivanov", "Passw0rd");
             Glob.LoadCards(true);
             Do("tap navBarGeer");
-            TapRow("Настроить главный экран");
+            Do("tap Настроить главный экран");
             Do("tap icon_exclude");
             Assert.DoesNotContain("Персонал", Titles("ActiveMainCards"));
             Assert.Contains("Персонал", Titles("NonActiveMainCards"));
@@ -247,7 +235,7 @@ namespace lk.Tests
             Assert.DoesNotContain("Персонал", home);
             Assert.True(home.IndexOf("Новости") < home.IndexOf("Командировки"));
             Do("tap navBarGeer");
-            TapRow("Настроить главный экран");
+            Do("tap Настроить главный экран");
             foreach (var title in Titles("ActiveMainCards").Skip(1))
                 Do("tap icon_exclude");
             Assert.Single(Titles("ActiveMainCards"));
@@ -263,7 +251,7 @@ namespace lk.Tests
             Do("tap navBarGeer");
             Assert.DoesNotContain("Персонал", Do("back"));
             Do("tap navBarGeer");
-            Assert.Contains("Сброс настроек карточек был выполнен", TapRow("Сброс настроек карточек"));
+            Assert.Contains("Сброс настроек карточек был выполнен", Do("tap Сброс настроек карточек"));
             Assert.Contains("Персонал", Home());
             Assert.Contains("Обратная связь", app.Phone.Screen());
         }
@@ -304,7 +292,7 @@ namespace lk.Tests
         {
             SignIn("ivanov", "Passw0rd");
             Do("tap navBarGeer");
-            var screen = TapRow("Версия 1.0.0");
+            var screen = Do("tap Версия 1.0.0");
             Assert.Contains("VersionInfoPopupView", screen);
             Assert.True(screen.IndexOf("Версия 1.0.0 от") < screen.IndexOf("Версия 0.9.0 от"));
             Assert.Contains("Настройка карточек главного экрана", screen);
