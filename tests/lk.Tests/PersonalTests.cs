@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading;
 using lk.Core;
 using lk.Pages;
@@ -21,6 +24,7 @@ namespace lk.Tests
     [Collection("App")]
     public class PersonalTests
     {
+        private static readonly CultureInfo Ru = new CultureInfo("ru-RU");
         private readonly AppFixture app;
         public PersonalTests(AppFixture app) { this.app = app; }
 
@@ -30,10 +34,11 @@ namespace lk.Tests
             var month = DateTime.Today.AddMonths(-1);
             lock (app.Store.Lock)
                 List("payslips").First(p => (string)p["tabNumber"] == "00002" && (string)p["Kvd"] == "2026-11-00002")["month"] = month.ToString("yyyy-MM");
+            SetPin();
             Home();
             EnterPin(app.Phone.Do("shortcut rasch_page"));
-            app.Phone.WaitFor(month.ToString("MMMM yyyy"));
-            app.Phone.Do("tap " + month.ToString("MMMM yyyy"));
+            app.Phone.WaitFor(month.ToString("MMMM yyyy", Ru));
+            app.Phone.Do("tap " + month.ToString("MMMM yyyy", Ru));
             var screen = app.Phone.WaitFor("Премия");
             Assert.Contains("Петрова Анна Сергеевна", screen);
             Assert.Contains("95000.00", screen);
@@ -42,7 +47,7 @@ namespace lk.Tests
             Assert.Contains("Отправлено", app.Phone.WaitFor("Отправлено"));
             Assert.Contains(List("payslipMails"), m => (string)m["login"] == "petrova" && (string)m["month"] == month.ToString("MM.yyyy"));
             app.Phone.Do("back");
-            Assert.Contains("не сформирован", app.Phone.Do("tap " + DateTime.Today.AddMonths(-11).ToString("MMMM yyyy")));
+            Assert.Contains("не сформирован", app.Phone.Do("tap " + DateTime.Today.AddMonths(-11).ToString("MMMM yyyy", Ru)));
         }
 
         [Fact]
@@ -51,6 +56,7 @@ namespace lk.Tests
             var year = (DateTime.Today.Year - 1).ToString();
             lock (app.Store.Lock)
                 List("ndfl").First(n => (string)n["tabNumber"] == "00002")["year"] = year;
+            SetPin();
             Home();
             app.Phone.Do("tap Персонал");
             app.Phone.Do("tap Просмотр справок");
@@ -231,7 +237,8 @@ namespace lk.Tests
             var signedIn = Glob.IsAut && SecureStorage.GetAsync("AdLogin").Result == "petrova";
             app.Phone.Main.Invoke(() =>
             {
-                PopupNavigation.Instance.PopAllAsync(false);
+                foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
+                    PopupNavigation.Instance.RemovePageAsync(popup, false);
                 Application.Current.MainPage.Navigation.PopToRootAsync(false);
                 if (!signedIn)
                     Application.Current.MainPage.Navigation.PushAsync(new AutPage(), false);
@@ -245,11 +252,16 @@ namespace lk.Tests
             }
         }
 
-        /// <summary>Petrova's individual password is "123456"; it is typed when PassPage asks for it.</summary>
-        private void EnterPin(string screen)
+        /// <summary>Petrova's individual password is "123456" (the hash the app would have posted).</summary>
+        private void SetPin()
         {
             lock (app.Store.Lock)
-                app.Store.FindUser("petrova")["indPass"] = CryptoHelper.GetHash("123456").Replace("+", " ").TrimEnd();
+                app.Store.FindUser("petrova")["indPass"] = Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes("123456"))).Replace("+", " ").TrimEnd();
+        }
+
+        /// <summary>Types the individual password when PassPage asks for it.</summary>
+        private void EnterPin(string screen)
+        {
             if (Until(s => s.Contains("(PassPage)") || s.Contains("- "), screen).Contains("(PassPage)"))
             {
                 app.Phone.WaitFor("Введите индивидуальный пароль");
