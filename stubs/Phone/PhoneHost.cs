@@ -31,7 +31,9 @@ namespace lk.Phone
         /// <summary>The phone's main thread: tests may run code on it with Main.Invoke.</summary>
         public MainQueue Main => main;
 
-        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.</summary>
+        /// <summary>Starts the platform (once per process) and the app, and returns the first screen.
+        /// Called again, it starts the app anew on the same phone: the data folder and lk's static
+        /// state (Glob) stay, as they would not after a real restart.</summary>
         public string Start()
         {
             if (main == null)
@@ -74,6 +76,8 @@ namespace lk.Phone
             requestsSeen = Essentials.Requests.All.Count;
             main.Invoke(() =>
             {
+                foreach (var popup in PopupNavigation.Instance.PopupStack)
+                    PopupNavigation.Instance.RemovePageAsync(popup);
                 shown = new List<Page>();
                 Launch().SendStart();
                 return 0;
@@ -85,8 +89,10 @@ namespace lk.Phone
         public void WaitIdle(int timeoutMs = 20000)
         {
             var clock = Stopwatch.StartNew();
-            for (var quiet = 0; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
-                quiet = main.IsIdle && Volatile.Read(ref HttpWatch.InFlight) == 0 ? quiet + 1 : 0;
+            var quiet = 0;
+            for (; quiet < 4 && clock.ElapsedMilliseconds < timeoutMs; Thread.Sleep(25))
+                quiet = main.IsIdle && HttpWatch.Settled ? quiet + 1 : 0;
+            if (quiet < 4) Log($"? still busy after {timeoutMs / 1000} s");
         }
 
         /// <summary>The screen as text, then what happened since the last screen (alerts, requests, errors).</summary>
@@ -163,7 +169,9 @@ namespace lk.Phone
                     return WithField(screen, rest, e => e is Picker || e is DatePicker || e is TimePicker, (field, text) =>
                     {
                         if (field is Picker picker)
-                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text) ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase)));
+                            picker.SelectedIndex = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => i == text)
+                                ?? picker.Items.FirstOrDefault(i => i.Contains(text, StringComparison.OrdinalIgnoreCase))
+                                ?? throw new ArgumentException("no item " + text));
                         if (field is DatePicker date) date.Date = DateTime.Parse(text).Date;
                         if (field is TimePicker time) time.Time = TimeSpan.Parse(text);
                     });
