@@ -22,16 +22,10 @@ namespace lk.Tests
         /// <summary>On the main screen, signed in as the manager (through AutPage when not yet).</summary>
         private string Home()
         {
-            app.Phone.WaitIdle();
-            app.Phone.Main.Invoke(() =>
+            app.Home();
+            if (!Glob.IsAut || Glob.ChiefStatus != "True")
             {
-                Application.Current.MainPage.Navigation.PopToRootAsync(false);
-                if (!Glob.IsAut || Glob.ChiefStatus != "True")
-                    Application.Current.MainPage.Navigation.PushAsync(new AutPage(), false);
-                return 0;
-            });
-            if (app.Phone.Screen().Contains("UsernameEntry"))
-            {
+                app.Phone.Main.Invoke(() => { Application.Current.MainPage.Navigation.PushAsync(new AutPage(), false); return 0; });
                 Do("type UsernameEntry ivanov");
                 Do("type PasswordEntry Passw0rd");
             }
@@ -45,17 +39,6 @@ namespace lk.Tests
             Do("tap Персонал");
             Do("tap Кабинет руководителя");
             return app.Phone.WaitFor("Подчиненные");
-        }
-
-        /// <summary>Taps a button that has no text of its own (the cabinet lays them over the counters).</summary>
-        private string Click(string name)
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                ((NavigationPage)Application.Current.MainPage).CurrentPage.FindByName<Button>(name).SendClicked();
-                return 0;
-            });
-            return app.Phone.Screen();
         }
 
         /// <summary>Picks today again, so the cache the next opening reads is today's.</summary>
@@ -78,13 +61,13 @@ namespace lk.Tests
             Cabinet();
             Do("tap Явки");
             var screen = Do("pick datep 2026-12-15");
-            Assert.Contains("ССЧ\n2\n[]\nЯвок\n0\n[]\nНеявок\n2", screen);
+            Assert.Contains("ССЧ\n2\nЯвок\n0\nНеявок\n2", screen);
             Assert.Contains("- Петрова Анна Сергеевна | Менеджер по продажам | Б | 0 | 8 | Больничный", screen);
             var absences = Employee("00002")["absences"];
             lock (app.Store.Lock) Employee("00002")["absences"] = new JArray();
             screen = Do("tap Обновить");
             lock (app.Store.Lock) Employee("00002")["absences"] = absences;
-            Assert.Contains("Явок\n1\n[]\nНеявок\n1", screen);
+            Assert.Contains("Явок\n1\nНеявок\n1", screen);
             Assert.Contains("- Петрова Анна Сергеевна | Менеджер по продажам | Я | 8 | 8 | Явка", screen);
             Today();
         }
@@ -110,13 +93,13 @@ namespace lk.Tests
             Cabinet();
             Do("tap Явки");
             Do("pick datep 2026-12-10");
-            var screen = Click("appearButton");
+            var screen = Do("tap Явок");
             Assert.Contains("Петрова Анна Сергеевна | Менеджер по продажам | Я", screen);
             Assert.DoesNotContain("Сидоров", screen);
-            screen = Click("notAppearButton");
+            screen = Do("tap Неявок");
             Assert.Contains("Сидоров Пётр Николаевич | Кладовщик | ОТ | 0 | 8 | Отпуск", screen);
             Assert.DoesNotContain("Петрова", screen);
-            screen = Click("sschButton");
+            screen = Do("tap ССЧ");
             Assert.Contains("Петрова", screen);
             Assert.Contains("Сидоров", screen);
             Today();
