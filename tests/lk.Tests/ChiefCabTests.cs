@@ -14,6 +14,7 @@ namespace lk.Tests
     [Collection("App")]
     public class ChiefCabTests
     {
+        private static readonly CultureInfo Ru = new CultureInfo("ru-RU");
         private readonly AppFixture app;
         public ChiefCabTests(AppFixture app) { this.app = app; }
 
@@ -51,7 +52,7 @@ namespace lk.Tests
         {
             var screen = Cabinet();
             Assert.Contains("Иванов Иван Иванович", screen);
-            Assert.Contains(DateTime.Today.ToString("D", new CultureInfo("ru-RU")), screen);
+            Assert.Contains(DateTime.Today.ToString("D", Ru), screen);
             Assert.Contains("- Отдел продаж\n- Петрова Анна Сергеевна | Менеджер по продажам | +79990000002 | 00002\n- Склад\n- Сидоров Пётр Николаевич | Кладовщик | +79990000003 | 00003", screen);
         }
 
@@ -133,8 +134,8 @@ namespace lk.Tests
                 Do("type pass 123456");
             }
             Assert.True(app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.NavigationStack.OfType<RaschPage>().Any()));
-            app.Phone.WaitFor(month.ToString("MMMM yyyy"));
-            Do("tap " + month.ToString("MMMM yyyy"));
+            app.Phone.WaitFor(month.ToString("MMMM yyyy", Ru));
+            Do("tap " + month.ToString("MMMM yyyy", Ru));
             var screen = app.Phone.WaitFor("7800.00");
             Assert.Contains("60000.00", screen);
             Assert.Contains("7800.00", screen);
