@@ -9,7 +9,6 @@ using System.Threading;
 using lk.Core;
 using lk.Pages;
 using Newtonsoft.Json.Linq;
-using Rg.Plugins.Popup.Services;
 using Xam.Plugin.WebView.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -233,19 +232,10 @@ namespace lk.Tests
         /// <summary>Back on the main screen with no popup, signed in as petrova (through AutPage when not yet).</summary>
         private void Home()
         {
-            app.Phone.WaitIdle();
-            var signedIn = Glob.IsAut && SecureStorage.GetAsync("AdLogin").Result == "petrova";
-            app.Phone.Main.Invoke(() =>
+            app.Home();
+            if (!Glob.IsAut || SecureStorage.GetAsync("AdLogin").Result != "petrova")
             {
-                foreach (var popup in PopupNavigation.Instance.PopupStack.ToList())
-                    PopupNavigation.Instance.RemovePageAsync(popup, false);
-                Application.Current.MainPage.Navigation.PopToRootAsync(false);
-                if (!signedIn)
-                    Application.Current.MainPage.Navigation.PushAsync(new AutPage(), false);
-                return 0;
-            });
-            if (!signedIn)
-            {
+                app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushAsync(new AutPage(), false));
                 app.Phone.Do("type UsernameEntry petrova");
                 app.Phone.Do("type PasswordEntry Secret12");
                 Until(s => !s.Contains("(AutPage)") && Glob.IsAut);
