@@ -288,6 +288,7 @@ namespace lk.Server
                 }
                 var fields = body["AbsenceFieldValues"] ?? new JArray();
                 StoreFiles(fields, (string)me["login"]);
+                foreach (var f in fields) f["RequestId"] = req["Id"];
                 req["AbsenceFieldValues"] = fields;
                 req["StatusId"] = 1;
                 Log(req, me, 0, null, null);
