@@ -86,7 +86,7 @@ namespace lk.Tests
             Assert.Contains("Необходимо обработать: (1)", screen);
             Assert.Contains("Мои запросы", screen);
             SignOut();
-            Assert.Contains("Сервис доступен только для авторизованных пользователей", Do("push lk.Pages.Employer.EmployerPage"));
+            Assert.Contains("Сервис доступен только для авторизованных пользователей", Do("tap Электронный работодатель"));
         }
 
         [Fact]
