@@ -129,7 +129,7 @@ namespace lk.Server
 
             public IEnumerable<JObject> RequestList(JObject me, JObject p)
             {
-                var tab = string.IsNullOrEmpty((string)p["UserTabNum"]) ? Tab(me) : (string)p["UserTabNum"];
+                var tab = Tab(me); // the signed-in user's own lists, whatever UserTabNum the app last knew
                 bool own = (int?)p["isOwn"] == 1, closed = (int?)p["isClose"] == 1;
                 var from = (DateTime?)p["DateBegin"];
                 var to = ((DateTime?)p["DateEnd"])?.Date.AddDays(1);
