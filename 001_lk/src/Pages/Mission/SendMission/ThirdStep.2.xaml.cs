@@ -1,19 +1,10 @@
-using lk.ViewModels.Mission.SendMission;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace lk.Pages.Mission.SendMission {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ThirdStep : ContentPage {
-        /// <summary>
-        /// Page for the third send step; the list and buttons bind to the BindingContext.
-        /// </summary>
-        public ThirdStep() {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds the page in code; the styles are registered under keys before the list items use
         /// them.
@@ -32,7 +23,7 @@ namespace lk.Pages.Mission.SendMission {
 
             var frameStyle = new Style(typeof(Frame));
             frameStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 10f });
-            frameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) });
+            frameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) });
             Resources.Add("FrStyle", frameStyle);
 
             var entryStyle = new Style(typeof(Entry));
