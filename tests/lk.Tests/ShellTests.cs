@@ -190,6 +190,8 @@ namespace lk.Tests
         [Fact]
         public void CardsOpenTheirPagesAndThePersonalScreen()
         {
+            SignOut();
+            Assert.Contains("Вам нужно авторизоваться в Личном кабинете", Do("tap Командировки"));
             SignIn("ivanov", "Passw0rd");
             Assert.Contains("Новости", Do("tap Новости"));
             Home();
