@@ -68,8 +68,7 @@ namespace lk.Phone
             Xamarin.Forms.DependencyService.Register<IAppHandler, DesktopAppHandler>();
             Xamarin.Forms.DependencyService.Register<IClearCookiesInterface, DesktopClearCookies>();
             lk.Core.Helper.StartAuth();
-            // lk.App by name, so that the phone builds while App is still left out of lk.
-            return (Xamarin.Forms.Application)Activator.CreateInstance(typeof(lk.Core.Helper).Assembly.GetType("lk.App", true));
+            return new lk.App();
         }
     }
 }
