@@ -30,7 +30,7 @@ namespace lk.Tests
             var dir = Directory.CreateTempSubdirectory("lk-tests-").FullName;
             var seed = Path.Combine(dir, "data.json");
             File.Copy(Path.Combine(AppContext.BaseDirectory, "data.json"), seed);
-            Server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0" }, seed);
+            Server = ServerApp.Create(new[] { "--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning" }, seed);
             Server.StartAsync().GetAwaiter().GetResult();
             var address = Server.Urls.First();
             Environment.SetEnvironmentVariable("LK_HOME", Path.Combine(dir, "home"));
