@@ -1,6 +1,7 @@
 // Stand-in for the company backend: quality (news from "qualityNews", hotline topics from
 // "qualityTopics", appeals kept in "qualityAppeals", documents from "qualityDocs"), vacancies
-// (groups from "vacancies") and the useful contacts (department groups from "phoneBook").
+// (groups from "vacancies"), the useful contacts (department groups from "phoneBook") and the
+// address book (the users with their "persons" entries).
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -66,6 +67,20 @@ namespace lk.Server
 
             // [{Name, Data: [{Name, Subject, WorkTime, PopupViewModels: [{Name, Phone, Email}]}]}]
             app.MapGet("/api/Content/GetPhones", () => Json(Locked(store, () => new JArray(store.List("phoneBook")))));
+
+            // List<UserAD> of the users whose name contains the text, or the literal null when none does.
+            app.MapGet("/api/Personal/GetUserAD", (HttpContext ctx) =>
+            {
+                var userName = (string)ctx.Request.Query["userName"];
+                var found = Locked(store, () => store.Users.OfType<JObject>()
+                    .Where(u => !string.IsNullOrWhiteSpace(userName) && ((string)u["name"]).Contains(userName.Trim(), StringComparison.OrdinalIgnoreCase))
+                    .Select(u => new JObject
+                    {
+                        ["FIO"] = u["name"], ["EMail"] = u["email"], ["Department"] = u["department"],
+                        ["Phone"] = store.Data["persons"]?[(string)u["login"]]?["Phone"], ["Title"] = store.Data["persons"]?[(string)u["login"]]?["PostName"]
+                    }).ToList());
+                return Json(found.Count == 0 ? null : found);
+            });
         }
 
         static List<JToken> Vacancies(Store store) => Locked(store, () => store.List("vacancies").SelectMany(g => g["Items"]).ToList());

@@ -130,7 +130,7 @@ namespace lk.Tests
             Do("back");
         }
 
-        [Fact(Skip = "Needs GET /api/Personal/GetUserAD?userName= (List<UserAD> or null); the server maps only /api/ER/GetUserAD?mask=")]
+        [Fact]
         public void AddressBookFindsPeopleCopiesAndDials()
         {
             SignIn();
