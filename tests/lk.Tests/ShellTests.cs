@@ -60,6 +60,14 @@ namespace lk.Tests
 
         private JObject User(string login) => app.Store.FindUser(login);
 
+        /// <summary>Types the individual password 123456 on the PassPage shown; returns the screen after.</summary>
+        private string EnterPin(string screen)
+        {
+            Assert.Contains("(PassPage)", screen);
+            app.Phone.WaitFor("Введите индивидуальный пароль");
+            return Do("type pass 123456");
+        }
+
         [Fact]
         public void SignInChecksTheFieldsThenGreetsByName()
         {
@@ -340,7 +348,11 @@ namespace lk.Tests
             SignIn("ivanov", "Passw0rd");
             Do("tap Персонал");
             Do("tap Просмотр справок");
-            Assert.Contains("(RaschPage)", Do("tap Расчетки"));
+            lock (app.Store.Lock) User("ivanov").Remove("indPass");
+            Assert.Contains("Придумайте индивидуальный пароль", Do("tap Расчетки"));
+            Do("answer Нет");
+            Assert.Contains("Ввести индивидуальный пароль", Do("type passtext 123456"));
+            Assert.Contains("(RaschPage)", EnterPin(Do("tap Ввести индивидуальный пароль")));
             Do("back");
             Assert.Contains("(NdflPage)", Do("tap Справка 2 НДФЛ за год"));
             Home();
