@@ -324,7 +324,9 @@ namespace lk.Tests
             Assert.Contains("(NewLoyaltyPage)", Home() + Do("shortcut loyalty_page"));
             SignIn("ivanov", "Passw0rd");
             Assert.Contains("(ContactPage)", Do("shortcut adress_page"));
-            Assert.Contains("(RaschPage)", Home() + Do("shortcut rasch_page"));
+            lock (app.Store.Lock) User("ivanov")["indPass"] = CryptoHelper.GetHash("123456").Replace("+", " ").TrimEnd();
+            Home();
+            Assert.Contains("(RaschPage)", EnterPin(Do("shortcut rasch_page")));
         }
 
         [Fact]
