@@ -45,10 +45,31 @@ namespace lk.Tests
             Phone.Main.Invoke(() =>
             {
                 while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
+                while (Application.Current.MainPage.Navigation.ModalStack.Count > 0) Application.Current.MainPage.Navigation.PopModalAsync(false);
                 Application.Current.MainPage.Navigation.PopToRootAsync(false);
                 return 0;
             });
             return Phone.Screen();
+        }
+
+        /// <summary>A guest on the main screen: signs out through the personal cabinet if signed in.</summary>
+        public void SignOut()
+        {
+            Home();
+            if (!Glob.IsAut) return;
+            Phone.Do("tap userImage");
+            Phone.Do("tap Выход");
+            Phone.WaitFor("Вход");
+        }
+
+        /// <summary>Signs in through AutPage from the main screen; returns the greeting screen.</summary>
+        public string SignIn(string login, string password)
+        {
+            SignOut();
+            Phone.Do("tap Вход");
+            Phone.Do("type UsernameEntry " + login);
+            Phone.Do("type PasswordEntry " + password);
+            return Phone.WaitFor("Здравствуйте");
         }
 
         public void Dispose() => Server.StopAsync().GetAwaiter().GetResult();

@@ -29,34 +29,10 @@ namespace lk.Tests
 
         private JObject Request(long id) => app.Store.List("erRequests").OfType<JObject>().FirstOrDefault(r => (long)r["Id"] == id);
 
-        private string Home()
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
-                Application.Current.MainPage.Navigation.PopToRootAsync(false);
-                return 0;
-            });
-            return app.Phone.Screen();
-        }
-
-        private void SignOut()
-        {
-            Home();
-            if (!Glob.IsAut) return;
-            Do("tap userImage");
-            Do("tap Выход");
-            app.Phone.WaitFor("Вход");
-        }
-
         /// <summary>Signs in and opens the employer card.</summary>
         private string Open(string login, string password)
         {
-            SignOut();
-            Do("tap Вход");
-            Do("type UsernameEntry " + login);
-            Do("type PasswordEntry " + password);
-            app.Phone.WaitFor("Здравствуйте");
+            app.SignIn(login, password);
             Do("tap Электронный работодатель");
             return app.Phone.WaitFor("Запрос на отсутствие/неявку");
         }
@@ -85,7 +61,7 @@ namespace lk.Tests
             Assert.Contains("Адресовано мне", screen);
             Assert.Contains("Необходимо обработать: (1)", screen);
             Assert.Contains("Мои запросы", screen);
-            SignOut();
+            app.SignOut();
             Assert.Contains("Сервис доступен только для авторизованных пользователей", Do("tap Электронный работодатель"));
         }
 

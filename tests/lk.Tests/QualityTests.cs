@@ -19,36 +19,6 @@ namespace lk.Tests
 
         private JObject Last(string list) => (JObject)app.Store.List(list).Last();
 
-        /// <summary>Back to the main screen, popups closed.</summary>
-        private string Home()
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
-                Application.Current.MainPage.Navigation.PopToRootAsync(false);
-                return 0;
-            });
-            return app.Phone.Screen();
-        }
-
-        private void SignOut()
-        {
-            Home();
-            if (!Glob.IsAut) return;
-            Do("tap userImage");
-            Do("tap Выход");
-            app.Phone.WaitFor("Вход");
-        }
-
-        private void SignIn()
-        {
-            SignOut();
-            Do("tap Вход");
-            Do("type UsernameEntry ivanov");
-            Do("type PasswordEntry Passw0rd");
-            app.Phone.WaitFor("Здравствуйте");
-        }
-
         /// <summary>The ⋮ toolbar item has an icon and no text.</summary>
         private string TapToolbarIcon()
         {
@@ -64,9 +34,9 @@ namespace lk.Tests
         [Fact]
         public void QualityHubRefusesAGuestAndShowsItsThreeCards()
         {
-            SignOut();
+            app.SignOut();
             Assert.Contains("Вам нужно авторизоваться", Do("tap Качество"));
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             var hub = Do("tap Качество");
             Assert.Contains("Новости", hub);
             Assert.Contains("Горячая линия", hub);
@@ -76,7 +46,7 @@ namespace lk.Tests
         [Fact]
         public void QualityNewsComeNewestFirstAndATapOpensTheLink()
         {
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             Do("tap Качество");
             Do("tap Новости");
             var news = app.Phone.WaitFor("Неделя качества на заводе");
@@ -87,7 +57,7 @@ namespace lk.Tests
         [Fact]
         public void HotlineAppealIsCheckedSentWithAPhotoAndKept()
         {
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             Do("tap Качество");
             Do("tap Горячая линия");
             Assert.Contains("выберите тему обращения", Do("tap Отправить"));
@@ -108,7 +78,7 @@ namespace lk.Tests
         [Fact]
         public void UsefulDocumentsAreListedAndATapOpensTheFile()
         {
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             Do("tap Качество");
             var docs = Do("tap Полезная документация");
             Assert.Contains("Политика в области качества", docs);
@@ -118,7 +88,7 @@ namespace lk.Tests
         [Fact]
         public void VacanciesOpenInGroupsShowTheirPageAndShareTheLink()
         {
-            Home();
+            app.Home();
             Do("tap Вакансии");
             app.Phone.WaitFor("Производство");
             Assert.Contains("Контролёр ОТК", Do("tap Производство"));
@@ -133,7 +103,7 @@ namespace lk.Tests
         [Fact]
         public void AddressBookFindsPeopleCopiesAndDials()
         {
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             Do("shortcut adress_page");
             Assert.Contains("Ничего не найдено", Do("type searchEntry Зайцев"));
             Assert.Contains("Петрова Анна Сергеевна", Do("type searchEntry Петрова"));
@@ -147,7 +117,7 @@ namespace lk.Tests
         [Fact]
         public void UsefulContactsShowTheGroupsAndDialOrMailFromThePopup()
         {
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             Do("tap navBarContactBook");
             app.Phone.WaitFor("Служба качества");
             Do("tap Административные службы");
@@ -164,7 +134,7 @@ namespace lk.Tests
         [Fact]
         public void TaxiOrderFromANotificationIsCheckedPlacedAndItsAddressesRemembered()
         {
-            SignIn();
+            app.SignIn("ivanov", "Passw0rd");
             Do("push lk.Pages.Taxi.TaxiOrderPage");
             app.Phone.WaitFor("+79990000001");
             Assert.Contains("Москва, Ленинский проспект, 10", Do("type FromEntry Ленин"));

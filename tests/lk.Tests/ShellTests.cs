@@ -22,41 +22,10 @@ namespace lk.Tests
 
         private string Do(string command) => app.Phone.Do(command);
 
-        /// <summary>Back to the main screen, popups closed.</summary>
-        private string Home()
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                while (PopupNavigation.Instance.PopupStack.Count > 0) PopupNavigation.Instance.PopAsync(false);
-                while (Application.Current.MainPage.Navigation.ModalStack.Count > 0) Application.Current.MainPage.Navigation.PopModalAsync(false);
-                Application.Current.MainPage.Navigation.PopToRootAsync(false);
-                return 0;
-            });
-            return app.Phone.Screen();
-        }
-
         private static System.Collections.Generic.IEnumerable<Element> All(Element e) =>
             new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
 
-        public void Dispose() => SignOut();
-
-        private void SignOut()
-        {
-            Home();
-            if (!Glob.IsAut) return;
-            Do("tap userImage");
-            Do("tap Выход");
-            Assert.Contains("Вход", app.Phone.WaitFor("Вход"));
-        }
-
-        private string SignIn(string login, string password)
-        {
-            SignOut();
-            Do("tap Вход");
-            Do("type UsernameEntry " + login);
-            Do("type PasswordEntry " + password);
-            return app.Phone.WaitFor("Здравствуйте");
-        }
+        public void Dispose() => app.SignOut();
 
         private JObject User(string login) => app.Store.FindUser(login);
 
@@ -71,13 +40,13 @@ namespace lk.Tests
         [Fact]
         public void SignInChecksTheFieldsThenGreetsByName()
         {
-            SignOut();
+            app.SignOut();
             Do("tap Вход");
             Do("type UsernameEntry ivanov@quaderen.ru");
             Assert.Contains("сетевой логин, а не почта", Do("type PasswordEntry Passw0rd"));
             Do("type UsernameEntry ivanov");
             Assert.Contains("Неверный Логин/Пароль", Do("type PasswordEntry wrong"));
-            var screen = SignIn("ivanov", "Passw0rd");
+            var screen = app.SignIn("ivanov", "Passw0rd");
             Assert.Contains("Здравствуйте, Иванов Иван Иванович", screen);
             Assert.Equal("ivanov", SecureStorage.GetAsync("AdLogin").Result);
             Assert.False(string.IsNullOrEmpty(SecureStorage.GetAsync("access_token").Result));
@@ -87,7 +56,7 @@ namespace lk.Tests
         [Fact]
         public void StartAuthSignsInAgainFromTheStoredLogin()
         {
-            SignIn("petrova", "Secret12");
+            app.SignIn("petrova", "Secret12");
             Glob.IsAut = false;
             Glob.AccessToken = "";
             Assert.Contains("Вам нужно авторизоваться", Do("tap navBarGeer"));
@@ -100,7 +69,7 @@ namespace lk.Tests
         [Fact]
         public void SignOutReturnsToTheGuestScreen()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Assert.Contains(app.Store.List("pushDevices"), d => (string)d["login"] == "ivanov");
             Do("tap userImage");
             var screen = Do("tap Выход");
@@ -115,7 +84,7 @@ namespace lk.Tests
         [Fact]
         public void IndividualPasswordIsCreatedThenChecked()
         {
-            SignIn("sidorov", "Qwerty34");
+            app.SignIn("sidorov", "Qwerty34");
             User("sidorov").Remove("indPass");
             CrossFingerprint.Availability = FingerprintAvailability.Available;
             try
@@ -137,11 +106,11 @@ namespace lk.Tests
         [Fact]
         public void FingerprintSwitchWithoutAndWithASensor()
         {
-            SignIn("petrova", "Secret12");
+            app.SignIn("petrova", "Secret12");
             Do("tap navBarGeer");
             Assert.Contains("не поддерживает отпечаток", Do("toggle FinAuthSwitch"));
             Assert.False(Glob.FinAuth);
-            Home();
+            app.Home();
             Assert.Contains("FinAuthSwitch: off", Do("tap navBarGeer"));
             CrossFingerprint.Availability = FingerprintAvailability.Available;
             try
@@ -164,7 +133,7 @@ namespace lk.Tests
         [Fact]
         public void NetworkPasswordIsChanged()
         {
-            SignIn("sidorov", "Qwerty34");
+            app.SignIn("sidorov", "Qwerty34");
             User("sidorov")["indPass"] = CryptoHelper.GetHash("246810").Replace("+", " ").TrimEnd();
             Do("tap navBarGeer");
             Do("tap Сменить пароль");
@@ -175,22 +144,22 @@ namespace lk.Tests
             Do("type Oldpass Qwerty34");
             Assert.Contains("Пароль успешно изменен", Do("tap ОК"));
             Assert.Equal("Newpass56", (string)User("sidorov")["password"]);
-            Assert.Contains("Здравствуйте", SignIn("sidorov", "Newpass56"));
+            Assert.Contains("Здравствуйте", app.SignIn("sidorov", "Newpass56"));
             User("sidorov")["password"] = "Qwerty34";
         }
 
         [Fact]
         public void MainScreenBottomBarAsksAGuestToSignIn()
         {
-            SignOut();
-            Assert.Contains("Вход", Home());
+            app.SignOut();
+            Assert.Contains("Вход", app.Home());
             foreach (var icon in new[] { "navBarMessage", "navBarAssistant", "navBarGeer", "navBarContactBook" })
                 Assert.Contains("Вам нужно авторизоваться в Личном кабинете", Do("tap " + icon));
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             foreach (var icon in new[] { "navBarMessage", "navBarAssistant", "navBarContactBook" })
             {
                 Assert.DoesNotContain("(NewMainPage)", Do("tap " + icon).Split('\n')[0]);
-                Home();
+                app.Home();
             }
             Assert.Contains("Настройки", Do("tap navBarGeer"));
         }
@@ -198,16 +167,16 @@ namespace lk.Tests
         [Fact]
         public void CardsOpenTheirPagesAndThePersonalScreen()
         {
-            SignOut();
+            app.SignOut();
             Assert.Contains("Вам нужно авторизоваться в Личном кабинете", Do("tap Командировки"));
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Assert.Contains("Новости", Do("tap Новости"));
-            Home();
+            app.Home();
             var screen = Do("tap Персонал");
             Assert.Contains("(PersonalPage)", screen);
             Assert.Contains("Просмотр справок", screen);
             Assert.Contains("(SeeDocPage)", Do("tap Просмотр справок"));
-            Home();
+            app.Home();
             Assert.Contains("> open https://apps.apple.com/ru/app/quaderen-taxi", Do("tap Заказ такси"));
         }
 
@@ -232,7 +201,7 @@ namespace lk.Tests
         [Fact]
         public void CardsAreMovedAndSwappedInSettings()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Glob.LoadCards(true);
             Do("tap navBarGeer");
             Do("tap Настроить главный экран");
@@ -241,7 +210,7 @@ namespace lk.Tests
             Assert.Contains("Персонал", Titles("NonActiveMainCards"));
             Drag("Новости", "Командировки");
             Assert.Equal(new[] { "Новости", "Электронный работодатель", "Командировки" }, Titles("ActiveMainCards").Take(3));
-            var home = Home();
+            var home = app.Home();
             Assert.DoesNotContain("Персонал", home);
             Assert.True(home.IndexOf("Новости") < home.IndexOf("Командировки"));
             Do("tap navBarGeer");
@@ -256,20 +225,20 @@ namespace lk.Tests
         [Fact]
         public void CardsAreResetFromSettings()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Preferences.Set("ActiveMainCards", JsonConvert.SerializeObject(new[] { new MainViewModel { Id = 4, Title = "Новости", OpnPage = typeof(Pages.NewsPage) } }));
             Do("tap navBarGeer");
             Assert.DoesNotContain("Персонал", Do("back"));
             Do("tap navBarGeer");
             Assert.Contains("Сброс настроек карточек был выполнен", Do("tap Сброс настроек карточек"));
-            Assert.Contains("Персонал", Home());
+            Assert.Contains("Персонал", app.Home());
             Assert.Contains("Обратная связь", app.Phone.Screen());
         }
 
         [Fact]
         public void PersonalCabinetShowsThePersonAndItsActions()
         {
-            SignIn("petrova", "Secret12");
+            app.SignIn("petrova", "Secret12");
             var screen = app.Phone.WaitFor("Петрова Анна Сергеевна", 1000);
             screen = Do("tap userImage");
             screen = app.Phone.WaitFor("Менеджер по продажам");
@@ -286,11 +255,11 @@ namespace lk.Tests
         [Fact]
         public void NewsAreShownNewestFirstAndFeedbackReachesTheServer()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             var screen = Do("tap Новости");
             Assert.True(screen.IndexOf("Итоги года") < screen.IndexOf("Открыт новый склад"));
             Assert.Contains("> browser https://company.example/news/2", Do("tap Итоги года"));
-            Home();
+            app.Home();
             Do("tap Обратная связь");
             Do("type Textbox Не открывается A&B #1");
             Assert.Contains("Заявка отправлена", Do("tap Отправить"));
@@ -300,7 +269,7 @@ namespace lk.Tests
         [Fact]
         public void VersionHistoryIsShownInSettings()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Do("tap navBarGeer");
             var screen = Do("tap Версия 1.0.0");
             Assert.Contains("VersionInfoPopupView", screen);
@@ -311,7 +280,7 @@ namespace lk.Tests
         [Fact]
         public void PushOpensItsPageForASignedInUser()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Assert.Contains("(NewsPage)", app.Phone.WaitFor("Итоги года", 2000) + Do("push lk.Pages.NewsPage"));
             Assert.Equal("", Glob.anotherPage);
         }
@@ -319,13 +288,13 @@ namespace lk.Tests
         [Fact]
         public void ShortcutsOpenTheirPagesOrTheSignIn()
         {
-            SignOut();
+            app.SignOut();
             Assert.Contains("(AutPage)", Do("shortcut reference_page"));
-            Assert.Contains("(NewLoyaltyPage)", Home() + Do("shortcut loyalty_page"));
-            SignIn("ivanov", "Passw0rd");
+            Assert.Contains("(NewLoyaltyPage)", app.Home() + Do("shortcut loyalty_page"));
+            app.SignIn("ivanov", "Passw0rd");
             Assert.Contains("(ContactPage)", Do("shortcut adress_page"));
             lock (app.Store.Lock) User("ivanov")["indPass"] = CryptoHelper.GetHash("123456").Replace("+", " ").TrimEnd();
-            Home();
+            app.Home();
             Assert.Contains("(RaschPage)", EnterPin(Do("shortcut rasch_page")));
         }
 
@@ -347,7 +316,7 @@ namespace lk.Tests
         [Fact]
         public void DocumentsAndWebPages()
         {
-            SignIn("ivanov", "Passw0rd");
+            app.SignIn("ivanov", "Passw0rd");
             Do("tap Персонал");
             Do("tap Просмотр справок");
             lock (app.Store.Lock) User("ivanov").Remove("indPass");
@@ -357,7 +326,7 @@ namespace lk.Tests
             Assert.Contains("(RaschPage)", EnterPin(Do("tap Ввести индивидуальный пароль")));
             Do("back");
             Assert.Contains("(NdflPage)", Do("tap Справка 2 НДФЛ за год"));
-            Home();
+            app.Home();
             app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushModalAsync(new Pages.WebPage("<a href=\"tel:+78005550123\">Позвонить</a>")));
             var dial = app.Phone.Main.Invoke(() =>
             {
@@ -375,7 +344,7 @@ namespace lk.Tests
         [Fact]
         public void FaqSearchFindsQuestionsAndAnswers()
         {
-            Home();
+            app.Home();
             app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushAsync(new Pages.SearchPage(new ViewModels.QAViewModel())));
             var screen = Do("type searchbar ОТПЕЧАТК");
             Assert.Contains("Зачем нужен индивидуальный пароль?", screen);
