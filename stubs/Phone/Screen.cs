@@ -90,7 +90,7 @@ namespace lk.Phone
             {
                 if (e is VisualElement v && !v.IsEnabled) (tap, found) = (null, true);
                 else if (!found && (Own(e) ?? rowTaps.GetValueOrDefault(e)) is Action own) (tap, found) = (own, true);
-                if (Over(e) is Action over) (tap, found) = (over, true);
+                if (Over(e, node.Element) is Action over) (tap, found) = (over, true);
             }
             return tap;
         }
@@ -110,14 +110,33 @@ namespace lk.Phone
             return null;
         }
 
-        private static Action Over(Element e)
+        /// <summary>Where laid out, only a view that covers the tapped view's centre (to a point: views
+        /// measure their text as nothing here) is over it: a button at the foot of a cell is not over a
+        /// list higher in that cell.</summary>
+        private static Action Over(Element e, Element tapped)
         {
             if (!(e is Xamarin.Forms.View v) || !(v.Parent is Grid grid)) return null;
             bool Meet(int a, int an, int b, int bn) => a < b + Math.Max(bn, 1) && b < a + Math.Max(an, 1);
+            var at = Centre(tapped, grid);
             return grid.Children.SkipWhile(c => c != v).Skip(1)
                 .Where(c => Meet(Grid.GetRow(v), Grid.GetRowSpan(v), Grid.GetRow(c), Grid.GetRowSpan(c))
-                    && Meet(Grid.GetColumn(v), Grid.GetColumnSpan(v), Grid.GetColumn(c), Grid.GetColumnSpan(c)))
+                    && Meet(Grid.GetColumn(v), Grid.GetColumnSpan(v), Grid.GetColumn(c), Grid.GetColumnSpan(c))
+                    && (at == null || c.Width < 0 || c.Bounds.Inflate(1, 1).Contains(at.Value)))
                 .Select(Own).LastOrDefault(a => a != null);
+        }
+
+        /// <summary>The centre of a view (of its nearest laid-out container: list items are not) in the grid's space.</summary>
+        private static Point? Centre(Element e, Grid grid)
+        {
+            while (e is VisualElement u && u.Width < 0) e = e.Parent;
+            if (!(e is VisualElement view)) return null;
+            var at = view.Bounds.Center;
+            for (var up = view.Parent as VisualElement; up != grid; up = up.Parent as VisualElement)
+            {
+                if (up == null || up.Width < 0) return null;
+                at = at.Offset(up.X - ((up as ScrollView)?.ScrollX ?? 0), up.Y - ((up as ScrollView)?.ScrollY ?? 0));
+            }
+            return at;
         }
 
         private void Add(Element e, string text, string shown = null)
