@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Com.OneSignal;
 using Com.OneSignal.Abstractions;
@@ -150,9 +151,10 @@ namespace lk.Phone
                 case "back": Back(); return null;
                 case "push": Push(rest); return null;
                 case "tap":
-                    var candidates = Find(screen.Bar.Concat(screen.Nodes), rest).Select(screen.TapOf).Where(t => t != null).ToList();
-                    if (candidates.Count == 0) return "nothing to tap: " + rest;
-                    candidates[0]();
+                    var (text, k) = Nth(rest);
+                    var candidates = Find(screen.Bar.Concat(screen.Nodes), text).Select(screen.TapOf).Where(t => t != null).ToList();
+                    if (candidates.Count < k) return "nothing to tap: " + rest;
+                    candidates[k - 1]();
                     return null;
                 case "swipe":
                     var swipe = Find(screen.Nodes, rest).Select(n => Ancestor<SwipeView>(n.Element)).FirstOrDefault(s => s != null);
@@ -182,7 +184,8 @@ namespace lk.Phone
                         if (field is TimePicker time) time.Time = TimeSpan.Parse(text);
                     });
                 case "toggle":
-                    var node = Find(screen.Nodes.Where(n => n.Element is Xamarin.Forms.Switch || n.Element is CheckBox || n.Element is SwitchCell), rest).FirstOrDefault();
+                    var (name, nth) = Nth(rest);
+                    var node = Find(screen.Nodes.Where(n => n.Element is Xamarin.Forms.Switch || n.Element is CheckBox || n.Element is SwitchCell), name).Skip(nth - 1).FirstOrDefault();
                     if (node == null) return "nothing to toggle: " + rest;
                     if (node.Element is Xamarin.Forms.Switch sw) sw.IsToggled = !sw.IsToggled;
                     if (node.Element is CheckBox cb) cb.IsChecked = !cb.IsChecked;
@@ -196,8 +199,15 @@ namespace lk.Phone
         private static IEnumerable<Node> Find(IEnumerable<Node> nodes, string text)
         {
             var list = nodes.ToList();
-            return list.Where(n => string.Equals(n.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase))
-                .Concat(list.Where(n => n.Text?.Contains(text, StringComparison.OrdinalIgnoreCase) == true));
+            return list.Where(n => string.Equals(n.Text?.Trim(), text, StringComparison.OrdinalIgnoreCase) || n.Shown == text)
+                .Concat(list.Where(n => n.Text?.Contains(text, StringComparison.OrdinalIgnoreCase) == true)).Distinct();
+        }
+
+        /// <summary>"TEXT#K": TEXT and the 1-based K of the match wanted (1 without "#K").</summary>
+        private static (string, int) Nth(string text)
+        {
+            var match = Regex.Match(text, @"^(.+)#(\d+)$");
+            return match.Success ? (match.Groups[1].Value, Math.Max(1, int.Parse(match.Groups[2].Value))) : (text, 1);
         }
 
         /// <summary>"NAME TEXT": the field named by the longest leading words (x:Name, placeholder or title).</summary>
@@ -206,9 +216,9 @@ namespace lk.Phone
             var words = rest.Split(' ');
             for (var n = words.Length; n >= 1; n--)
             {
-                var name = string.Join(" ", words.Take(n));
-                var node = screen.Nodes.FirstOrDefault(x => kind(x.Element) && x.Text == name)
-                    ?? screen.Nodes.FirstOrDefault(x => kind(x.Element) && Hint(x.Element)?.Contains(name, StringComparison.OrdinalIgnoreCase) == true);
+                var (name, k) = Nth(string.Join(" ", words.Take(n)));
+                var node = screen.Nodes.Where(x => kind(x.Element) && x.Text == name).Skip(k - 1).FirstOrDefault()
+                    ?? screen.Nodes.Where(x => kind(x.Element) && Hint(x.Element)?.Contains(name, StringComparison.OrdinalIgnoreCase) == true).Skip(k - 1).FirstOrDefault();
                 if (node != null)
                 {
                     act(node.Element, string.Join(" ", words.Skip(n)));

@@ -6,6 +6,7 @@ using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using Xam.Plugin.WebView.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -54,7 +55,10 @@ namespace lk.Phone
                     Bar.Add(new Node { Element = tab, Text = tab.Title, Shown = tab == tabbed.CurrentPage ? "[*" + tab.Title + "*]" : "[" + tab.Title + "]" });
             foreach (var p in chain.Append(page).Distinct())
                 foreach (var item in p.ToolbarItems)
-                    Bar.Add(new Node { Element = item, Text = item.Text, Shown = "[" + item.Text + "]" });
+                {
+                    var caption = string.IsNullOrEmpty(item.Text) && item.IconImageSource != null ? SourceName(item.IconImageSource) : item.Text;
+                    Bar.Add(new Node { Element = item, Text = caption, Shown = "[" + caption + "]" });
+                }
             if (!popup && NavigationPage.GetTitleView(top) is Xamarin.Forms.View titleView)
                 Walk(titleView);
             Walk(popup ? page : leaf);
@@ -173,6 +177,7 @@ namespace lk.Phone
                 case ActivityIndicator ai: if (ai.IsRunning) Add(ai, "(busy)"); return;
                 case Image img: if (TapOf(new Node { Element = img }) != null) Add(img, SourceName(img.Source), "(" + SourceName(img.Source) + ")"); return;
                 case WebView web: WebText(web); return;
+                case FormsWebView fw: Add(fw, fw.Source, "(web " + fw.Source + ")"); return;
                 case ListView list: List(list); return;
                 case ItemsView items: Items(items); return;
                 case SwipeItem si: if (si.IsVisible) Add(si, si.Text, "[" + si.Text + "]"); return;

@@ -76,7 +76,7 @@ namespace lk.Server
                     .Where(u => !string.IsNullOrWhiteSpace(userName) && ((string)u["name"]).Contains(userName.Trim(), StringComparison.OrdinalIgnoreCase))
                     .Select(u => new JObject
                     {
-                        ["FIO"] = u["name"], ["EMail"] = u["email"], ["Department"] = u["department"],
+                        ["FIO"] = u["name"], ["EMail"] = u["email"], ["Department"] = u["department"], ["Company"] = u["company"], ["OfficeName"] = u["office"],
                         ["Phone"] = store.Data["persons"]?[(string)u["login"]]?["Phone"], ["Title"] = store.Data["persons"]?[(string)u["login"]]?["PostName"]
                     }).ToList());
                 return Json(found.Count == 0 ? null : found);

@@ -37,23 +37,6 @@ namespace lk.Tests
             return app.Phone.WaitFor("Запрос на отсутствие/неявку");
         }
 
-        /// <summary>Types into the entry that follows a caption (the form's entries carry no name).</summary>
-        private string TypeAfter(string caption, string text)
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                var page = ((NavigationPage)Application.Current.MainPage).CurrentPage;
-                var all = page.LogicalChildren.SelectMany(Flatten).ToList();
-                var label = all.FindIndex(e => (e as Label)?.Text == caption);
-                ((Entry)all.Skip(label).First(e => e is Entry)).Text = text;
-                return 0;
-            });
-            return app.Phone.Screen();
-        }
-
-        private static System.Collections.Generic.IEnumerable<Element> Flatten(Element e) =>
-            new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Flatten));
-
         [Fact]
         public void HubShowsTheCountersAndTurnsAGuestAway()
         {
@@ -97,9 +80,9 @@ namespace lk.Tests
             Do("tap Отпуска");
             Do("tap Отпуск без сохранения заработной платы");
             Assert.Contains("Необходимо заполнить все обязательные поля", Do("tap Подать запрос"));
-            TypeAfter("Количество дней", "5");
+            Do("type entry 5");
             Assert.Contains("Укажите причину", Do("pick picker Другое"));
-            TypeAfter("Укажите причину", "Переезд");
+            Do("type entry#2 Переезд");
             var doc = Path.Combine(Path.GetTempPath(), "Справка.pdf");
             File.WriteAllText(doc, "справка");
             Do("file " + doc);
@@ -140,8 +123,15 @@ namespace lk.Tests
             Assert.Contains("Запрос успешно передан", Do("tap Подать запрос"));
             Assert.Equal((1, 1, 3), ((int)Request(3)["StageId"], (int)Request(3)["StatusId"], app.Store.List("erRequests").Count));
 
+            lock (app.Store.Lock)
+                (Request(1)["StageId"], Request(1)["StatusId"]) = (0, 4);
             Open("petrova", "Secret12");
             Do("tap Мои запросы");
+            Assert.Contains("Заменить...", Do("tap #1"));
+            Do("type entry 5");
+            Assert.Contains("Запрос успешно передан", Do("tap Подать запрос"));
+            var fields = Request(1)["AbsenceFieldValues"];
+            Assert.Equal(("5", 1L), ((string)fields.First(f => (string)f["Name"] == "Days")["Value"], (long)fields.First(f => (string)f["Name"] == "Doc")["FileId"]));
             Do("tap #1");
             Assert.Contains("Запрос успешно передан", Do("tap Удалить запрос"));
             Assert.DoesNotContain("#1 |", app.Phone.Screen());
@@ -155,7 +145,7 @@ namespace lk.Tests
             Do("tap Адресовано мне");
             Do("tap #1");
             Assert.Contains("Для отклонения необходимо указать комментарий", Do("tap Отклонить"));
-            TypeAfter("Комментарий", "Согласовано");
+            Do("type entry#2 Согласовано");
             Assert.Contains("Запрос успешно передан", Do("tap Согласовать"));
             Assert.Equal(2, (int)Request(1)["StageId"]);
             var screen = Do("tap #1");

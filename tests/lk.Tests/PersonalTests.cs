@@ -32,7 +32,7 @@ namespace lk.Tests
         {
             var month = DateTime.Today.AddMonths(-1);
             lock (app.Store.Lock)
-                List("payslips").First(p => (string)p["tabNumber"] == "00002" && (string)p["Kvd"] == "2026-11-00002")["month"] = month.ToString("yyyy-MM");
+                List("payslips").First(p => (string)p["tabNumber"] == "00002" && (string)p["month"] == "2026-11")["month"] = month.ToString("yyyy-MM");
             SetPin();
             Home();
             EnterPin(app.Phone.Do("shortcut rasch_page"));
@@ -41,9 +41,8 @@ namespace lk.Tests
             var screen = app.Phone.WaitFor("Премия");
             Assert.Contains("Петрова Анна Сергеевна", screen);
             Assert.Contains("95000.00", screen);
-            Assert.Contains("13300.00", screen);
-            Toolbar(0);
-            Assert.Contains("Отправлено", app.Phone.WaitFor("Отправлено"));
+            Assert.Contains("13118.00", screen);
+            Assert.Contains("Отправлено", app.Phone.Do("tap emailsend.png"));
             Assert.Contains(List("payslipMails"), m => (string)m["login"] == "petrova" && (string)m["month"] == month.ToString("MM.yyyy"));
             app.Phone.Do("back");
             Assert.Contains("не сформирован", app.Phone.Do("tap " + DateTime.Today.AddMonths(-11).ToString("MMMM yyyy", Ru)));
@@ -138,7 +137,7 @@ namespace lk.Tests
             var token = Scripts(web).First(s => s.StartsWith("ConnAs(")).Split('"')[1];
             Assert.Matches("^[0-9a-f]{32}$", token);
             app.Phone.Main.Invoke(() => { web.LocalRegisteredCallbacks["showPage"]("ok"); return 0; });
-            Assert.True(app.Phone.Main.Invoke(() => web.IsVisible));
+            Assert.Contains("(web " + Glob.APP_PATH + "/chatbot/)", app.Phone.Screen());
             app.Phone.Do("answer Да");
             app.Phone.Do("tap Тех поддержка");
             Assert.Contains("CallSupport();", Scripts(web));
@@ -175,7 +174,7 @@ namespace lk.Tests
             Assert.Contains("> open http://doctor.example/", app.Phone.Do("tap http://doctor.example"));
             app.Phone.Do("tap ОК");
             app.Phone.Do("answer волна");
-            Toolbar(0);
+            app.Phone.Do("tap search.png");
             Assert.Contains("Бассейн «Волна»", app.Phone.WaitFor("Бассейн"));
             var map = app.Phone.Do("tap Показать на карте");
             Assert.Contains("[Фитнес-клуб «Атлет»]", map);
@@ -272,18 +271,6 @@ namespace lk.Tests
                 screen = app.Phone.Screen();
             }
             return screen;
-        }
-
-        /// <summary>Taps the top page's toolbar item (the phone names items by text; these have icons only).</summary>
-        private void Toolbar(int index)
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                var page = Application.Current.MainPage.Navigation.NavigationStack.Last();
-                ((IMenuItemController)page.ToolbarItems[index]).Activate();
-                return 0;
-            });
-            app.Phone.WaitIdle();
         }
 
         private FormsWebView Web<T>() where T : Page

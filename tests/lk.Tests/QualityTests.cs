@@ -19,18 +19,6 @@ namespace lk.Tests
 
         private JObject Last(string list) => (JObject)app.Store.List(list).Last();
 
-        /// <summary>The ⋮ toolbar item has an icon and no text.</summary>
-        private string TapToolbarIcon()
-        {
-            app.Phone.Main.Invoke(() =>
-            {
-                var page = ((NavigationPage)Application.Current.MainPage).CurrentPage;
-                ((IMenuItemController)page.ToolbarItems.First()).Activate();
-                return 0;
-            });
-            return app.Phone.Screen();
-        }
-
         [Fact]
         public void QualityHubRefusesAGuestAndShowsItsThreeCards()
         {
@@ -94,7 +82,7 @@ namespace lk.Tests
             Assert.Contains("Контролёр ОТК", Do("tap Производство"));
             Do("tap Контролёр ОТК");
             Assert.Contains("Входной и выходной контроль продукции", app.Phone.WaitFor("Входной и выходной контроль"));
-            Assert.Contains("Открыть в браузере", TapToolbarIcon());
+            Assert.Contains("Открыть в браузере", Do("tap triple_point2.png"));
             Assert.Contains("> browser https://company.example/careers/102", Do("tap Открыть в браузере"));
             Assert.Contains("> share https://company.example/careers/102", Do("tap Поделиться ссылкой"));
             Do("back");
@@ -107,7 +95,7 @@ namespace lk.Tests
             Do("shortcut adress_page");
             Assert.Contains("Ничего не найдено", Do("type searchEntry Зайцев"));
             Assert.Contains("Петрова Анна Сергеевна", Do("type searchEntry Петрова"));
-            Do("tap Петрова Анна Сергеевна");
+            Assert.Contains("ООО «Компания» | Москва, ул. Ленина, 1, каб. 305", Do("tap Петрова Анна Сергеевна"));
             var copied = Do("tap petrova@company.example");
             Assert.Contains("Скопировано в буфер обмена", copied);
             Assert.Contains("> copy petrova@company.example", copied);

@@ -345,7 +345,8 @@ namespace lk.Tests
         public void FaqSearchFindsQuestionsAndAnswers()
         {
             app.Home();
-            app.Phone.Main.Invoke(() => Application.Current.MainPage.Navigation.PushAsync(new Pages.SearchPage(new ViewModels.QAViewModel())));
+            Do("tap Обратная связь");
+            Do("tap Вопросы и ответы");
             var screen = Do("type searchbar ОТПЕЧАТК");
             Assert.Contains("Зачем нужен индивидуальный пароль?", screen);
             Assert.DoesNotContain("Как заказать справку?", screen);

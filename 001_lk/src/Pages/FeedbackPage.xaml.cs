@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Essentials;
 using lk.Core;
+using lk.ViewModels;
 using System.Net.Http;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -19,6 +20,11 @@ namespace lk.Pages
         {
             InitializeComponent();
             Helper.AnalyticsAdd("Просмотр обратной связи");
+        }
+
+        async void ToolbarItem_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new SearchPage(new QAViewModel()));
         }
 
         async void Button_Clicked(object sender, EventArgs e)

@@ -93,7 +93,7 @@ namespace lk.Pages.Employer
 
                         if (c.GetType().Equals(typeof(Frame)) || GetAnketFieldLinkedValue(c) != null)
                         {
-                            return GetAnketFieldLinkedValue((c as Frame));
+                            return GetAnketFieldLinkedValue(c);
                         }
 
                         if (!(c is StackLayout))
