@@ -206,8 +206,8 @@ namespace lk.Phone
         /// <summary>"TEXT#K": TEXT and the 1-based K of the match wanted (1 without "#K").</summary>
         private static (string, int) Nth(string text)
         {
-            var match = Regex.Match(text, @"^(.+)#(\d+)$");
-            return match.Success ? (match.Groups[1].Value, Math.Max(1, int.Parse(match.Groups[2].Value))) : (text, 1);
+            var match = Regex.Match(text, @"^(.+)#([1-9]\d*)$");
+            return match.Success ? (match.Groups[1].Value, int.Parse(match.Groups[2].Value)) : (text, 1);
         }
 
         /// <summary>"NAME TEXT": the field named by the longest leading words (x:Name, placeholder or title).</summary>
