@@ -302,7 +302,7 @@ namespace lk.Pages.Employer
                     root.Children.Add(btnPickFile);
                     view = root;
                 }
-                else
+                else if (view == null)
                 {
                     view = new Label
                     {
@@ -355,14 +355,15 @@ namespace lk.Pages.Employer
 
                         // The replacement view is built with a null item, so it is not tied to a
                         // field definition; it is swapped in place of the tapped frame inside the
-                        // same parent StackLayout.
-                        View newView = CreateFieldFile(fileResId, null);
-                        // The cast throws if the frame's parent is not a StackLayout, as happens
-                        // when the pick button was placed directly into the field row instead of
-                        // the stacked layout.
-                        StackLayout parent = (StackLayout)clickedFrame.Parent;
-                        ((StackLayout)parent).Children.Remove(clickedFrame);
-                        ((StackLayout)parent).Children.Add(newView);
+                        // same parent StackLayout. When the pick button was placed directly into
+                        // the field row instead of the stacked layout, nothing is swapped and the
+                        // linked value above keeps the upload.
+                        if (clickedFrame.Parent is StackLayout parent)
+                        {
+                            View newView = CreateFieldFile(fileResId, null);
+                            ((StackLayout)parent).Children.Remove(clickedFrame);
+                            ((StackLayout)parent).Children.Add(newView);
+                        }
                     }
                     else
                     {
