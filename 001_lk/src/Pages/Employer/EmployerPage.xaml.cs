@@ -71,7 +71,7 @@ namespace lk.Pages.Employer
                         tabNum = null;
                     }
 
-                    if (tabNum == null)
+                    if (String.IsNullOrWhiteSpace(tabNum))
                     {
                         await DisplayAlert("Ошибка", "Табельный номер не найден", "OK");
                         await Navigation.PopAsync();
