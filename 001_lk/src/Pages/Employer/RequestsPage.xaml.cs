@@ -16,6 +16,8 @@ namespace lk.Pages.Employer
         int loadedItemsCount = 0;
         // данные загружаются
         bool dataLoading = false;
+        // номер последней начатой загрузки
+        int loadNumber = 0;
         /// <summary>
         /// False means active requests are shown and true means completed ones. The same flag sets
         /// isClose in the request and decides whether the date filter panel is shown and applied.
@@ -234,6 +236,8 @@ namespace lk.Pages.Employer
             // The count is reset before the call. A failed load then leaves it at 0, so the notice
             // is shown instead of a count that belongs to an earlier list.
             dataLoading = true;
+            // A newer load started before this one ends makes this one's answer stale.
+            var number = ++loadNumber;
 
             // обновляем интерфейс
             UpdateUI();
@@ -245,6 +249,7 @@ namespace lk.Pages.Employer
 
                 // загружаем заявки
                 var result = await WebService.RequestList(filter);
+                if (number != loadNumber) return;
 
                 // указываем шапку
                 lvRequests.Header = this.ListHeader;
@@ -261,13 +266,14 @@ namespace lk.Pages.Employer
             }
             catch (Exception error)
             {
+                if (number != loadNumber) return;
                 // выводим сообщение об ошибке
                 await this.DisplayAlert("Ошибка", $"{error.Message}", "OK");
             }
 
 
-            // This runs after both success and error, so the loading indicator is always hidden
-            // and the panels are shown again.
+            // This runs after both success and error of the latest load, so the loading indicator
+            // is always hidden and the panels are shown again.
             dataLoading = false;
 
             // обновляем интерфейс
