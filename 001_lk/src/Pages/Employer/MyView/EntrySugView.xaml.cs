@@ -175,6 +175,10 @@ namespace lk.Pages.Employer.MyView
       else
       {
         Selected = lv.SelectedItem as ItemModel;
+        // A lookup still pending from earlier typing would reopen the list after the choice.
+        if( delayTimer != null ) {
+          delayTimer.Close(); delayTimer = null;
+        }
         preventTextChangeHandling = true;
         textBox.Text = lv.SelectedItem.ToString();
         preventTextChangeHandling = false;
