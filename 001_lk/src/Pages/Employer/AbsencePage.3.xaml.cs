@@ -113,7 +113,7 @@ namespace lk.Pages.Employer
 
                         if ((c as StackLayout).Children[0] is EntrySugView)
                         {
-                            return (c as EntrySugView).Text;
+                            return ((c as StackLayout).Children[0] as EntrySugView).Text;
                         }
 
                         if ((c as StackLayout).Children[0] is Entry)
