@@ -258,7 +258,7 @@ namespace lk.Pages.Employer
                     }
 
                     // The sender is expected to be a Frame whose Content is a Label. Any other
-                    // shape throws, and the empty catch below swallows it.
+                    // shape throws, and the catch below shows the error.
                     var l = (sender as Frame);
                     (l.Content as Label).Text = fileToSend.FileName;
                     SetAnketFieldLinkedValue(l, fileToSend.FullPath);
@@ -267,8 +267,9 @@ namespace lk.Pages.Employer
                     SetAnketFieldLinkedValue(l.Parent, fileToSend.FullPath);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await DisplayAlert("Ошибка", $"{ex.Message}", "OK");
             }
         }
 
