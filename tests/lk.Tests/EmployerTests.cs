@@ -49,6 +49,27 @@ namespace lk.Tests
         }
 
         [Fact]
+        public void AnEmptyTabNumberIsRefused()
+        {
+            var user = app.Store.FindUser("sidorov");
+            lock (app.Store.Lock)
+                (user["tabNumber"], app.Store.Data["erPersons"][""]) = ("", app.Store.Data["erPersons"]["00003"].DeepClone());
+            try
+            {
+                app.SignIn("sidorov", "Qwerty34");
+                Assert.Contains("Табельный номер не найден", Do("tap Электронный работодатель"));
+            }
+            finally
+            {
+                lock (app.Store.Lock)
+                {
+                    user["tabNumber"] = "00003";
+                    ((JObject)app.Store.Data["erPersons"]).Remove("");
+                }
+            }
+        }
+
+        [Fact]
         public void RequestListsShowActiveAndFinishedAndOpenByTap()
         {
             Open("ivanov", "Passw0rd");
@@ -112,6 +133,21 @@ namespace lk.Tests
             Assert.Contains("Петрова Анна Сергеевна | Создание / корректировка | Подать запрос | 01.12.26 | На рассмотрении", screen);
             Assert.Contains("Удалить запрос", screen);
             Assert.DoesNotContain("Согласовать", screen);
+        }
+
+        [Fact]
+        public void OwnRequestAtTheFirstStageWithoutAFileOffersThePick()
+        {
+            lock (app.Store.Lock)
+            {
+                Request(1)["StageId"] = 0;
+                ((JObject)Request(1)["AbsenceFieldValues"].First(f => (string)f["Name"] == "Doc")).Remove("FileId");
+            }
+            Open("petrova", "Secret12");
+            Do("tap Мои запросы");
+            var screen = Do("tap #1");
+            Assert.Contains("Выбрать", screen);
+            Assert.DoesNotContain("Отсутствует", screen);
         }
 
         [Fact]
