@@ -74,6 +74,34 @@ namespace lk.Tests
         }
 
         [Fact]
+        public void PickedDateAndRefreshWithoutFiguresKeepTheFiguresShown()
+        {
+            Cabinet();
+            Do("tap Явки");
+            Do("pick datep 2026-12-15");
+            var ivanov = app.Store.FindUser("ivanov");
+            string screen, refreshed;
+            lock (app.Store.Lock) ivanov["chief"] = false;
+            try
+            {
+                screen = Do("pick datep 2026-12-10");
+                refreshed = Do("tap Обновить");
+            }
+            finally
+            {
+                lock (app.Store.Lock) ivanov["chief"] = true;
+            }
+            foreach (var s in new[] { screen, refreshed })
+            {
+                Assert.Contains("! Ошибка: Не удалось получить данные попробуйте позднее.", s);
+                Assert.DoesNotContain("! error", s);
+                Assert.Contains("datep: " + new DateTime(2026, 12, 15).ToString("D", Ru), s);
+                Assert.Contains("- Петрова Анна Сергеевна | Менеджер по продажам | Б | 0 | 8 | Больничный", s);
+            }
+            Today();
+        }
+
+        [Fact]
         public void TabsSwitchTheList()
         {
             Cabinet();

@@ -32,18 +32,29 @@ namespace lk.Pages.Personal
                     // The date is sent as yyyy-MM-dd, e.g. 5 March 2024 becomes "2024-03-05",
                     // whatever the device culture is.
                     string resp = await HttpHelper.Get(Core.Glob.APP_PATH + "/api/Content/GetInfoForChief?date=" + datep.Date.ToString("yyyy-MM-dd"), 0.0);
+                    // An empty list holds no figures for the date, so it fails here as no answer
+                    // does, before it replaces the figures shown.
+                    var models = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
+                    if (models.Count == 0)
+                        throw new ArgumentOutOfRangeException(nameof(resp));
                     // The raw response is kept both globally and in _resp, so other code can read
                     // it without fetching it again.
                     Glob.chiefCabModelsOriginalResp = (string)resp.Clone();
                     _resp = (string)resp.Clone();
-                    chiefCabModelsOriginal = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
+                    chiefCabModelsOriginal = models;
                 }catch(Exception)
                 {
-                    await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
+                    await Device.InvokeOnMainThreadAsync(() =>
+                    {
+                        // The picker goes back, without a new load, to the date whose figures stay.
+                        datep.DateSelected -= Datep_DateSelected;
+                        datep.Date = e.OldDate;
+                        datep.DateSelected += Datep_DateSelected;
+                        return DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
+                    });
                 }
             });
-            // If the request failed, this reads whatever chiefCabModelsOriginal held before, and
-            // [0] needs at least one element in the response array.
+            // If the request failed, this reads the figures chiefCabModelsOriginal already held.
             ssch = chiefCabModelsOriginal[0].ssch;
             appearances = chiefCabModelsOriginal[0].appearances;
             notAppearances = chiefCabModelsOriginal[0].notAppearances;
@@ -85,13 +96,16 @@ namespace lk.Pages.Personal
                 try
                 {
                     resp = await HttpHelper.Get(Core.Glob.APP_PATH + "/api/Content/GetInfoForChief?date=" + datep.Date.ToString("yyyy-MM-dd"), 0.0);
+                    var models = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
+                    if (models.Count == 0)
+                        throw new ArgumentOutOfRangeException(nameof(resp));
                     Glob.chiefCabModelsOriginalResp = (string)resp.Clone();
                     _resp = (string)resp.Clone();
-                    chiefCabModelsOriginal = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(resp);
+                    chiefCabModelsOriginal = models;
                 }
                 catch (Exception)
                 {
-                    // No answer: the figures already shown stay.
+                    // No answer, or an empty list: the figures already shown stay.
                     await DisplayAlert("Ошибка", "Не удалось получить данные попробуйте позднее.", "ОK");
                 }
 
