@@ -9,7 +9,8 @@ namespace lk.Pages.Personal
     public partial class ChiefCabPage : ContentPage
     {
         /// <summary>
-        /// Binds the page to the first record parsed from _resp; failures are swallowed.
+        /// Binds the page to the first record parsed from _resp; a failure shows the error and
+        /// leaves the page, as a failed load does.
         /// </summary>
         private async void ChiefCabDeserialize()
         {
@@ -17,10 +18,10 @@ namespace lk.Pages.Personal
             {
                 chiefCabModels = JsonConvert.DeserializeObject<ObservableCollection<ChiefCabModel>>(_resp);
                 // Throws on an empty array, and a null reply deserializes to null; both land in
-                // the catch and leave the page unbound.
+                // the catch.
                 BindingContext = chiefCabModels[0];
             }
-            catch (Exception) { }
+            catch (Exception) { await Close("Не удалось получить данные попробуйте позднее."); }
         }
     }
 }
