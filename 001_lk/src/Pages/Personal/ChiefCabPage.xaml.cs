@@ -647,8 +647,9 @@ namespace lk.Pages.Personal
         /// <summary>
         /// Switches to the "Явки" view. ItemChanger is true when a named row that is not "Явка" is
         /// showing, or when the current view is "Неявки", meaning the list really has to change.
-        /// When the list has no attendances at all, the view shows headers only. Otherwise the tap
-        /// just colours the total tab and sets activeType to "Всего" without rebinding.
+        /// When the list has no attendances at all, the view shows headers only. Otherwise (the tab
+        /// is already active, or every row is an attendance) the tap leaves the whole list that
+        /// ContextBind has just bound, colours the total tab and sets activeType to "Всего".
         /// </summary>
         private void AppearButton_Clicked(object sender, EventArgs e)
         {
