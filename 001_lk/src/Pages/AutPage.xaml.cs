@@ -122,8 +122,10 @@ namespace lk.Pages
                         }
                         catch
                         {
+                            // The password is never kept in plain Preferences; an old copy there
+                            // is dropped.
                             Xamarin.Essentials.Preferences.Set("AdLogin", user);
-                            Xamarin.Essentials.Preferences.Set("AdPass", pass);
+                            Xamarin.Essentials.Preferences.Remove("AdPass");
                         }
 
                         MessagingCenter.Send(Xamarin.Forms.Application.Current, "UserLoggedIn");
@@ -235,8 +237,13 @@ namespace lk.Pages
                     await DisplayAlert("Ошибка", result, "ОK");
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Core.Helper.AnalyticsAdd("Авторизация", new Dictionary<string, string>()
+                {
+                    { "Status", ex.Message },
+                });
+                await DisplayAlert("Ошибка", ex.Message, "ОK");
             }
             finally
             {

@@ -194,13 +194,14 @@ namespace lk.Pages
         }
         /// <summary>
         /// This is the drop target used while the hidden list has no cards to drop onto, so the
-        /// card is simply appended.
+        /// card is simply appended; at least one card stays on the shown list.
         /// </summary>
         private async Task DroppingInEmptyNonActiveCards()
         {
             try
             {
-                if (await MoveToNonActiveCardsValidate(StartCard))
+                if (ActiveCards.Count > 1
+                    && await MoveToNonActiveCardsValidate(StartCard))
                 {
                     ActiveCards.Remove(StartCard);
                     NonActiveCards.Add(StartCard);

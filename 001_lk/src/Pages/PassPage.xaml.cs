@@ -276,7 +276,7 @@ namespace lk.Pages
                         await SetPassAsync(escPass);
                 }
             }
-            catch (Exception)
+            catch (System.Security.Cryptography.CryptographicException)
             {
                 Helper.AnalyticsAdd("Индивидуальный пароль", new Dictionary<string, string>()
                 {
@@ -284,6 +284,15 @@ namespace lk.Pages
                 });
 
                 await DisplayAlert("Ошибка!", "Неверный пароль.", "OK");
+            }
+            catch (Exception err)
+            {
+                Helper.AnalyticsAdd("Индивидуальный пароль", new Dictionary<string, string>()
+                {
+                    {"Ввод пароля", "Ошибка" },
+                    { "Text exception", err.Message }
+                });
+                await this.DisplayAlert("Ошибка!", err.Message, "OK");
             }
 
             Helper.Blocking(sender, true);

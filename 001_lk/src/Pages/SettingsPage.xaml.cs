@@ -131,6 +131,7 @@ namespace lk.Pages
                         else
                         {
                             await DisplayAlert("Ошибка", "Извините, но ваш телефон не поддерживает отпечаток пальца.", "ОК");
+                            SwitchToggle(false);
                         }
                     }
                 }

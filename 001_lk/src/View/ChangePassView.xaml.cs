@@ -60,7 +60,9 @@ namespace lk.View
                         catch
                         {
                             // Reached when saving or closing throws; the popup then stays open.
-                            Preferences.Set("AdPass", Newpass.Text);
+                            // The password is never kept in plain Preferences; an old copy there
+                            // is dropped.
+                            Preferences.Remove("AdPass");
                         }
                     }
                 }

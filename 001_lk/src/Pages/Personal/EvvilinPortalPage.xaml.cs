@@ -24,8 +24,9 @@ namespace lk.Pages.Personal
         public EvvilinPortalPage()
         {
             InitializeComponent();
-            // Load is not awaited; it finishes synchronously up to the main-thread post, so the
-            // constructor returns before the reload and button visibility take effect.
+            // Load is not awaited; the constructor returns at its first pending await (the stored
+            // password's read) or its main-thread post, before the reload and button visibility
+            // take effect.
             Load();
         }
 
@@ -57,10 +58,10 @@ namespace lk.Pages.Personal
         {
             try
             {
-                // Missing preferences yield empty strings, so the web view is still given
-                // credentials and the analytics event still records a successful sign-in.
+                // A missing login or password yields an empty string, so the web view is still
+                // given credentials and the analytics event still records a successful sign-in.
                 var Login = Preferences.Get("Login", "");
-                var Password = Preferences.Get("Password", "");
+                var Password = await SecureStorage.GetAsync("Password") ?? "";
                 CustomWeb.Username = Login;
                 CustomWeb.Password = Password;
 

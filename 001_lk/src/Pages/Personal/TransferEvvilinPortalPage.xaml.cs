@@ -48,7 +48,7 @@ namespace lk.Pages.Personal
                     else
                     {
                         Preferences.Set("Login", user);
-                        Preferences.Set("Password", pass);
+                        await SecureStorage.SetAsync("Password", pass);
 
                         await Navigation.PushAsync(new EvvilinPortalPage(), false);
 
@@ -82,7 +82,7 @@ namespace lk.Pages.Personal
             try
             {
                 var logValue = Preferences.Get("Login", "");
-                var passValue = Preferences.Get("Password", "");
+                var passValue = await SecureStorage.GetAsync("Password") ?? "";
 
                 var xmlStr = await HttpHelper.Get($"{Glob.APP_PATH}/api/PortalAuth/GetPortalData");
                 if (string.IsNullOrEmpty(xmlStr))
@@ -103,7 +103,7 @@ namespace lk.Pages.Personal
                             passValue = result.Password;
 
                             Preferences.Set("Login", logValue);
-                            Preferences.Set("Password", passValue);
+                            await SecureStorage.SetAsync("Password", passValue);
                         }
                     }
                 }
