@@ -50,13 +50,10 @@ namespace lk.Server
                 .Select(g => new JObject { ["VacHead"] = g["VacHead"], ["VacDic"] = new JObject(g["Items"].Select(v => new JProperty((string)v["Title"], v["Url"]))) })
                 .ToList()))).AllowAnonymous();
 
-            // The vacancy's HTML as a JSON string ("" when unknown). The app sends the url unencoded,
-            // so all of the query after "url=" is the url.
+            // The vacancy's HTML as a JSON string ("" when unknown).
             app.MapGet("/api/Vacancies/GetInfo", (HttpContext ctx) =>
             {
-                var query = ctx.Request.QueryString.Value ?? "";
-                var at = query.IndexOf("url=", StringComparison.Ordinal);
-                var url = at < 0 ? "" : Uri.UnescapeDataString(query.Substring(at + 4));
+                var url = (string)ctx.Request.Query["url"] ?? "";
                 return Json(Vacancies(store).FirstOrDefault(v => (string)v["Url"] == url)?["Html"]?.ToString() ?? "");
             }).AllowAnonymous();
 

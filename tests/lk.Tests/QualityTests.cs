@@ -89,6 +89,31 @@ namespace lk.Tests
         }
 
         [Fact]
+        public void VacancyPagesShowTheFallbackWhenTheRequestFails()
+        {
+            app.SignIn("ivanov", "Passw0rd");
+            Do("tap Вакансии");
+            app.Phone.WaitFor("Производство");
+            Do("tap Производство");
+            var server = Glob.APP_PATH;
+            try
+            {
+                // Nothing listens there, so the request fails.
+                Glob.APP_PATH = "http://127.0.0.1:1";
+                Do("tap Контролёр ОТК");
+                Assert.Contains("Сервис временно недоступен", app.Phone.WaitFor("Сервис временно недоступен"));
+                app.Home();
+                Do("push lk.Pages.VacmainPage");
+                Assert.Contains("Сервис временно недоступен", app.Phone.WaitFor("Сервис временно недоступен"));
+            }
+            finally
+            {
+                Glob.APP_PATH = server;
+                app.Home();
+            }
+        }
+
+        [Fact]
         public void AddressBookFindsPeopleCopiesAndDials()
         {
             app.SignIn("ivanov", "Passw0rd");

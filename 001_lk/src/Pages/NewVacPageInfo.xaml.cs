@@ -47,8 +47,7 @@ namespace lk.Pages
         {
             try
             {
-                // The url is appended to the query string as given, with no encoding.
-                var result = await HttpHelper.Get(Glob.APP_PATH + "/api/Vacancies/GetInfo?url=" + url);
+                var result = await HttpHelper.Get(Glob.APP_PATH + "/api/Vacancies/GetInfo?url=" + Uri.EscapeDataString(url));
 
                 HtmlWebViewSource htmlSource = new HtmlWebViewSource();
                 // The server returns the HTML as a JSON string, so it is deserialized rather than
@@ -85,7 +84,15 @@ namespace lk.Pages
                 });
             }
             catch
-            { }
+            {
+                // A failed request or a body that is not a JSON string shows the fallback message too.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    webbr.Source = new HtmlWebViewSource { Html = "<center>Сервис временно недоступен! Попробуйте позднее.</center>" };
+                    ActInd.IsVisible = false;
+                    webbr.IsVisible = true;
+                });
+            }
         }
 
         //menu popup

@@ -66,7 +66,15 @@ namespace lk.Pages
                 });
             }
             catch
-            { }
+            {
+                // A failed request or a body that is not a JSON string shows the fallback message too.
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    webbr.Source = new HtmlWebViewSource { Html = "<center>Сервис временно недоступен! Попробуйте позднее.</center> " };
+                    ActInd.IsVisible = false;
+                    webbr.IsVisible = true;
+                });
+            }
         }
     }
 }
