@@ -184,7 +184,7 @@ namespace lk.Pages.Phones
                     // from the previous one.
                     UsersOC.Clear();
                     isExp = false;
-                    string json2 = await Core.HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetUserAD?userName=" + ContactEntry);
+                    string json2 = await Core.HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetUserAD?userName=" + Uri.EscapeDataString(ContactEntry ?? ""));
                     // The server may answer with the literal null. Deserializing that gives a null
                     // list, so it is treated as no results instead.
                     if (json2 != "null")

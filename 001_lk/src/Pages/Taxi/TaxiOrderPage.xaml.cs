@@ -210,7 +210,9 @@ namespace lk.Pages.Taxi
                 bvfrom.IsVisible = scrolfrom.IsVisible = true;
 
                 var x = await GetAddress(FromEntry.Text, new EventHandler(ItemF_Clicked));
-                if (x != null)
+                // A reply for text that has changed since is dropped, so an older search cannot
+                // overwrite the list of a newer one.
+                if (x != null && FromEntry.Text == e.NewTextValue)
                 {
                     scrolfrom.Content = x;
                 }
@@ -252,7 +254,9 @@ namespace lk.Pages.Taxi
                 bvto.IsVisible = scrolto.IsVisible = true;
 
                 var x = await GetAddress(ToEntry.Text, new EventHandler(ItemT_Clicked));
-                if (x != null)
+                // A reply for text that has changed since is dropped, so an older search cannot
+                // overwrite the list of a newer one.
+                if (x != null && ToEntry.Text == e.NewTextValue)
                 {
                     scrolto.Content = x;
                 }
@@ -269,7 +273,7 @@ namespace lk.Pages.Taxi
         {
             try
             {
-                var adrss = JsonConvert.DeserializeObject<List<TaxiAddress>>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/SearchAddress?text=" + adrs));
+                var adrss = JsonConvert.DeserializeObject<List<TaxiAddress>>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/SearchAddress?text=" + Uri.EscapeDataString(adrs)));
                 if (adrss.Count > 0)
                 {
                     // The server's order is shown reversed.
