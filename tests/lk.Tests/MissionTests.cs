@@ -129,6 +129,22 @@ namespace lk.Tests
             Assert.Contains("Отправлено 1 из 1", app.Phone.Do("tap Отправить") + app.Phone.WaitFor("Отправлено"));
             Assert.Contains("Чек_такси_до_вокзала", app.Phone.WaitFor("Чек_такси_до_вокзала"));
             Assert.Contains(Record("missions", "КМ-000106")["Files"], f => (string)f["FileName"] == "Чек_такси_до_вокзала.pdf");
+
+            // A file with no extension is queued under its whole name; deleting it while its upload runs ends the send normally.
+            var bare = Path.Combine(Path.GetTempPath(), "Квитанция");
+            File.WriteAllText(bare, "квитанция");
+            app.Phone.Do("file " + bare);
+            app.Phone.Do("tap Добавить");
+            screen = app.Phone.Do("tap Документ") + app.Phone.WaitFor("Квитанция");
+            Assert.DoesNotContain("! error", screen);
+            var docs = app.Phone.Main.Invoke(() => ((lk.Pages.Mission.AddDocumetPage2)Application.Current.MainPage.Navigation.NavigationStack.Last()).addDocumetVM2);
+            lock (app.Store.Lock)
+            {
+                app.Phone.Main.Invoke(() => { docs.SendFileCommand.Execute(null); return 0; });
+                System.Threading.Thread.Sleep(3000);
+                app.Phone.Main.Invoke(() => { docs.TapDelete.Execute(docs.NewFile[0]); return 0; });
+            }
+            Assert.DoesNotContain("! error", app.Phone.WaitFor("Отправка завершена"));
         }
 
         [Fact]

@@ -72,6 +72,7 @@ namespace lk.Pages.Mission
                     {
                         {"Статус", $"нет активных заявок"}
                     });
+                    MissOrders = c;
                     IsEmpty = true;
                 }
                 else

@@ -47,8 +47,8 @@ namespace lk.Pages.Mission
                     if (photo != null)
                     {
                         ISaveFile downloader = DependencyService.Get<ISaveFile>();
-                        var ext = photo.Path.Split('\\');
-                        // The last segment after a backslash is passed as the file name; the
+                        var ext = photo.Path.Split('\\', '/');
+                        // The last segment after a slash or backslash is passed as the file name; the
                         // string ISaveFile returns is what gets opened.
                         string url = downloader.SaveFile(File.ReadAllBytes(photo.Path), ext.Last(), "");
                         await Launcher.OpenAsync(new OpenFileRequest()

@@ -80,7 +80,7 @@ namespace lk.Pages.Mission
                             FileName = item.FileName,
                             Guid = Guid,
                             ByteArray = System.IO.File.ReadAllBytes(item.FullPath),
-                            FileDisplayName = item.FileName.Substring(0, (item.FileName.Length - (item.FileName.Split('.').Last().Length + 1)))
+                            FileDisplayName = Path.GetFileNameWithoutExtension(item.FileName)
 
                         };
                         FileUploadUModel fileUploadUModel = fileModel;
@@ -137,7 +137,7 @@ namespace lk.Pages.Mission
                             FileName = Path.GetFileName(file.Path),
                             Guid = Guid,
                             ByteArray = System.IO.File.ReadAllBytes(file.Path),
-                            FileDisplayName = Path.GetFileName(file.Path).Substring(0, (Path.GetFileName(file.Path).Length - (Path.GetFileName(file.Path).Split('.').Last().Length + 1)))
+                            FileDisplayName = Path.GetFileNameWithoutExtension(file.Path)
 
                         };
                         FileUploadUModel fileUploadUModel = fileModel;

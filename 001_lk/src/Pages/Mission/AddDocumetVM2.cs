@@ -261,10 +261,17 @@ namespace lk.Pages.Mission
             }
             else
             {
-                await Launcher.OpenAsync(new OpenFileRequest()
+                try
                 {
-                    File = new ReadOnlyFile(filePath)
-                });
+                    await Launcher.OpenAsync(new OpenFileRequest()
+                    {
+                        File = new ReadOnlyFile(filePath)
+                    });
+                }
+                catch (Exception e)
+                {
+                    Page.DisplayAlert("Ошибка", "Не удалось открыть файл", "Ок");
+                }
             }
             // Reached after every branch above, since their failures are caught and reported
             // instead of thrown.
@@ -288,7 +295,7 @@ namespace lk.Pages.Mission
             // enumerating it would throw.
             List<FileUploadUModel> _SendedFiles = new List<FileUploadUModel>();
 
-            foreach (var item in NewFile)
+            foreach (var item in NewFile.ToList())
             {
                 // Only the exact reply "true" counts as sent. Any other reply leaves the file
                 // queued so a later send retries it.
