@@ -107,8 +107,9 @@ namespace lk.Pages.Mission
                 }
 
             }
-            catch
+            catch (Exception e)
             {
+                await Application.Current.MainPage.DisplayAlert("Ошибка", e.Message, "Ок");
             }
             IsLoading = false;
         }

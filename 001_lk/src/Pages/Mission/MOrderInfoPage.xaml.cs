@@ -46,6 +46,8 @@ namespace lk.Pages.Mission
             }
             catch (Exception)
             {
+                ActInd.IsVisible = false;
+                await Application.Current.MainPage.DisplayAlert("", "Произошла ошибка попробуйте позднее", "ok");
             }
         }
         private async void btnOtmena_Clicked(object sender, EventArgs e)

@@ -45,7 +45,7 @@ namespace lk.Pages.Mission
                 btnsogl.Clicked += btnUpd_Clicked;
             }
                 // GetData is not awaited, so the constructor returns while the HTML loads; if
-                // loading fails, the indicator stays visible and the view stays empty.
+                // loading fails, the indicator is hidden and an error is shown.
                 GetData();
         }
 
@@ -61,7 +61,8 @@ namespace lk.Pages.Mission
             }
             catch (Exception ex)
             {
-
+                ActInd.IsVisible = false;
+                await Application.Current.MainPage.DisplayAlert("", "Произошла ошибка попробуйте позднее", "OK");
             }
         }
 

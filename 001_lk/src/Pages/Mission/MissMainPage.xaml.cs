@@ -92,7 +92,7 @@ namespace lk.Pages.Mission
                         }
                     }
                 }
-                catch (Exception e2) { }
+                catch (Exception e2) { await DisplayAlert("Ошибка", e2.Message, "OK"); }
                 finally
                 {
                     isBlocked = false;

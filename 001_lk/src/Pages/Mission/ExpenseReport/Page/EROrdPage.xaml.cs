@@ -54,17 +54,17 @@ namespace lk.Pages.Mission.ExpenseReport.Page
             catch { }
         }
 
-        void Refreshing(object sender, EventArgs e)
+        async void Refreshing(object sender, EventArgs e)
         {
             // The toolbar sender is disabled before the reload call and re-enabled after it.
             Helper.Blocking(sender, false);
-            refresh();
+            await refresh();
             Helper.Blocking(sender, true);
         }
 
-        public void refresh()
+        public Task refresh()
         {
-            Load();
+            return Load();
         }
     }
 }

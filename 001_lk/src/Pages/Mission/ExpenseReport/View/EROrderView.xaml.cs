@@ -392,6 +392,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
                     try
                     {
                         CarouselDataView(model);
+                        if (IsSelected) Сhange_Color();
                     }
                     catch { }
                 }
