@@ -72,6 +72,7 @@ namespace lk.Pages.Mission
                     {
                         {"Статус", $"нет активных заявок"}
                     });
+                    MissOrders = c;
                     IsEmpty = true;
                 }
                 else
@@ -106,8 +107,9 @@ namespace lk.Pages.Mission
                 }
 
             }
-            catch
+            catch (Exception e)
             {
+                await Application.Current.MainPage.DisplayAlert("Ошибка", e.Message, "Ок");
             }
             IsLoading = false;
         }
