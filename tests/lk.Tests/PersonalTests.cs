@@ -125,6 +125,21 @@ namespace lk.Tests
             screen = app.Phone.WaitFor("Пройдите");
             Assert.True(screen.IndexOf("Опрос") < screen.IndexOf("Расчетный лист за ноябрь"));
             Assert.Contains("> open https://company.example/survey", app.Phone.Do("tap Пройдите"));
+
+            // A list the server fails to give stops the spinner with an error.
+            var broken = new JObject { ["Id"] = 99, ["IdUser"] = "00002", ["MsText"] = "<div>?</div>", ["MsDate"] = "не дата" };
+            lock (app.Store.Lock)
+                List("privateMessages").Add(broken);
+            try
+            {
+                Home();
+                Assert.Contains("Произошла ошибка", app.Phone.Do("tap navBarMessage") + app.Phone.WaitFor("Произошла ошибка"));
+            }
+            finally
+            {
+                lock (app.Store.Lock)
+                    broken.Remove();
+            }
         }
 
         [Fact]
@@ -182,6 +197,29 @@ namespace lk.Tests
             map = app.Phone.Do("tap Здоровье");
             Assert.DoesNotContain("Фитнес", map);
             Assert.Contains("Сбросить", map);
+
+            // An offer whose name is blank opens its card over the offers, as any other.
+            lock (app.Store.Lock)
+                List("loyalty")[1]["Items"][0]["name"] = "\n";
+            try
+            {
+                Home();
+                app.Phone.Do("shortcut loyalty_page");
+                app.Phone.WaitFor("Фитнес-клуб");
+                app.Phone.Do("tap Здоровье");
+                // It shows no text to tap by, so its tap runs as the phone's would.
+                app.Phone.Main.Invoke(() => { Descendants(Application.Current.MainPage.Navigation.NavigationStack.Last()).OfType<Xamarin.Forms.View>()
+                    .SelectMany(v => v.GestureRecognizers.OfType<TapGestureRecognizer>()).Single(t => Equals(t.CommandParameter, 3)).Command.Execute(3); return 0; });
+                var card = app.Phone.Screen();
+                Assert.Contains("Скидка 20% на приём", card);
+                Assert.DoesNotContain("Ошибка", card);
+                Assert.Contains("(NewLoyaltyPage)", app.Phone.Do("back"));
+            }
+            finally
+            {
+                lock (app.Store.Lock)
+                    List("loyalty")[1]["Items"][0]["name"] = "Клиника «Доктор»";
+            }
         }
 
         [Fact]

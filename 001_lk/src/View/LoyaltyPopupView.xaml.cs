@@ -2,6 +2,7 @@ using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -15,10 +16,9 @@ namespace lk.View{
             this.loyaltyItem = loyaltyItem;
             try
             {
-                // Only the first non-empty line of name is shown. If name is empty or has only
-                // line breaks, indexing [0] throws, and the catch below reports the error and
-                // closes the page.
-                LoyaltyName.Text = loyaltyItem.name.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)[0];
+                // Only the first non-empty line of name is shown. A name that is empty or has only
+                // line breaks shows no name, as on the item's button.
+                LoyaltyName.Text = loyaltyItem.name.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
                 Loyaltydiscount.Text = loyaltyItem.discount;
                 // The leading line break puts the link one line below the phone list.
                 Loyaltysite.Text = string.IsNullOrEmpty(loyaltyItem.site) ? "" : Environment.NewLine + loyaltyItem.site;
@@ -60,7 +60,7 @@ namespace lk.View{
             catch (Exception) { }
         }
 
-        private void Sity_Clicked(object sender, EventArgs e)
+        private async void Sity_Clicked(object sender, EventArgs e)
         {
             try
             {
@@ -70,7 +70,12 @@ namespace lk.View{
                 if (uri.StartsWith("www.")) { uri = "http://" + uri.Substring(4); }
                 Device.OpenUri(new Uri(uri));
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                var properties = new Dictionary<string, string> { { "Page", "LoyaltyPopupView" }, { "Method", "Sity_Clicked" }, };
+                Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, properties);
+                await Application.Current.MainPage.DisplayAlert("Ошибка", "Ошибка при загрузке данных", "Ок");
+            }
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace lk.Pages.Personal
                 IsBusy = true;
                 Messages = new ObservableCollection<PrivateMessage>();
                 // This returns at its first await, so the constructor does not wait for the load.
-                // IsBusy stays true until the load succeeds.
+                // IsBusy stays true until the load ends.
                 this.getmessages();
 
                 TapText = new Command<Models.PrivateMessage>(OnTapText);
@@ -147,6 +147,7 @@ namespace lk.Pages.Personal
             catch (Exception)
             {
                 IsRefreshing = IsBusy = false;
+                await Application.Current.MainPage.DisplayAlert("Ошибка", "Произошла ошибка. Обратитесь к поддержке приложения.", "ОК");
             }
         }
         private void OnTapText(Models.PrivateMessage messages)
@@ -157,6 +158,7 @@ namespace lk.Pages.Personal
                 var link = Regex.Match(messages.MsText, line, RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)).ToString();
                 link = link.Replace("href=", "");
                 link = link.Replace("\"", "");
+                link = link.Replace("'", "");
 
                 if (string.IsNullOrWhiteSpace(link))
                     return;
