@@ -90,12 +90,12 @@ namespace lk.Pages
 
                 // The busy state follows the QR popup's lifetime through these messages rather
                 // than through GeneratePersonalQR.
-                MessagingCenter.Subscribe<App>(Application.Current, "OnQRCodePopupOpened", (sender) =>
+                MessagingCenter.Subscribe<App>(this, "OnQRCodePopupOpened", (sender) =>
                 {
                     IsBusy = true;
                 });
 
-                MessagingCenter.Subscribe<App>(Application.Current, "OnQRCodePopupClosed", (sender) =>
+                MessagingCenter.Subscribe<App>(this, "OnQRCodePopupClosed", (sender) =>
                 {
                     IsBusy = false;
                 });

@@ -77,6 +77,9 @@ namespace lk.Pages
                 if (answer.code != 0)
                 {
                     string message = JsonConvert.DeserializeObject<string>(answer.message.ToString());
+                    await Application.Current.MainPage.DisplayAlert("", message, "OK");
+                    await Application.Current.MainPage.Navigation.PopAsync();
+                    return;
                 }
 
                 // The list is parsed from the text of answer.message, so that text must itself be

@@ -122,6 +122,7 @@ namespace lk.Pages.Personal
                         });
                     }
                     // In the empty case, the NoRef label shows above an empty list.
+                    OnPropertyChanged("ActReferences");
                     MainState = LayoutState.Success;
 
                 }

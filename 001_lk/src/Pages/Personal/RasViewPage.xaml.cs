@@ -63,7 +63,7 @@ namespace lk.Pages.Personal
                 var sao = Convert.FromBase64String(CryptoHelper.sao);
                 var ds = CryptoHelper.DecryptAes(dencodeSalt, Glob.Pass, sao);
                 var model = Newtonsoft.Json.JsonConvert.DeserializeObject<Rash>(ds);
-                if (model != null & !string.IsNullOrEmpty(model.Fio))
+                if (model != null && !string.IsNullOrEmpty(model.Fio))
                 {
                     // The email request sends this hash instead of the record itself. Until a load
                     // succeeds, _hash stays null.
@@ -105,8 +105,8 @@ namespace lk.Pages.Personal
             }
             catch (Exception)
             {
-                // A failure here is only logged. The spinner stays and the page remains open.
-                Core.Helper.AnalyticsAdd("Просмотр Расчеток", new Dictionary<string, string>() { { "Ошибка", date } });
+                // A failure here is logged, reported and the page closed, as ErrBack does.
+                ErrBack(date);
             }
         }
         /// <summary>
