@@ -232,6 +232,8 @@ namespace lk.Tests
             app.Phone.Do("tap Портал РОСТа");
             Assert.Contains("/portal/view_doc.html", app.Phone.WaitFor("(web "));
             Assert.Equal("a.petrova", Preferences.Get("Login", ""));
+            Assert.Equal("", Preferences.Get("Password", ""));
+            Assert.Equal("Port4l-22", SecureStorage.GetAsync("Password").Result);
         }
 
         [Fact]
