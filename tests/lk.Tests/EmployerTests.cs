@@ -143,11 +143,19 @@ namespace lk.Tests
                 Request(1)["StageId"] = 0;
                 ((JObject)Request(1)["AbsenceFieldValues"].First(f => (string)f["Name"] == "Doc")).Remove("FileId");
             }
-            Open("petrova", "Secret12");
-            Do("tap Мои запросы");
-            var screen = Do("tap #1");
-            Assert.Contains("Выбрать", screen);
-            Assert.DoesNotContain("Отсутствует", screen);
+            try
+            {
+                Open("petrova", "Secret12");
+                Do("tap Мои запросы");
+                var screen = Do("tap #1");
+                Assert.Contains("Выбрать", screen);
+                Assert.DoesNotContain("Отсутствует", screen);
+            }
+            finally
+            {
+                lock (app.Store.Lock)
+                    (Request(1)["StageId"], Request(1)["AbsenceFieldValues"].First(f => (string)f["Name"] == "Doc")["FileId"]) = (1, 1);
+            }
         }
 
         [Fact]
