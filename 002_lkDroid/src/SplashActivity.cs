@@ -27,8 +27,8 @@ namespace lk.Droid
 
             // The main screen opens only from the animation's end callback, so this listener is
             // what moves the app past the splash.
-            LottieAnimationView lav = FindViewById<LottieAnimationView>(Resource.Id.animation_view);
-            lav.AddAnimatorListener(this);
+            LottieAnimationView animationView = FindViewById<LottieAnimationView>(Resource.Id.animation_view);
+            animationView.AddAnimatorListener(this);
 
             // Sign-in starts here, in parallel with the animation, rather than after it ends.
             Helper.StartAuth();

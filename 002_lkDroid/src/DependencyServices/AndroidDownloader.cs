@@ -6,7 +6,6 @@ using Android.App;
 using Android.OS;
 using Android.Provider;
 using Java.IO;
-using lk.Droid.DependencyServices;
 
 [assembly: Xamarin.Forms.Dependency(typeof(lk.Droid.DependencyServices.AndroidDownloader))]
 namespace lk.Droid.DependencyServices
@@ -17,7 +16,7 @@ namespace lk.Droid.DependencyServices
         /// Returns the full path on success and an empty string on any failure; folder is not used,
         /// so files always go to the public Downloads folder.
         /// </summary>
-        public string SaveFile(byte[] ByteArray, string name, string folder)
+        public string SaveFile(byte[] data, string name, string folder)
         {
             try
             {
@@ -26,10 +25,10 @@ namespace lk.Droid.DependencyServices
                 System.IO.Directory.CreateDirectory(directory.AbsolutePath);
                 var fileName = System.IO.Path.Combine(directory.AbsolutePath, name);
                 // An existing file with the same name is overwritten.
-                System.IO.File.WriteAllBytes(fileName, ByteArray);
+                System.IO.File.WriteAllBytes(fileName, data);
                 return fileName;
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 return "";
             }
@@ -53,7 +52,7 @@ namespace lk.Droid.DependencyServices
                     return "";
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 return "";
             }

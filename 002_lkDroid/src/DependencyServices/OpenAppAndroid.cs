@@ -22,11 +22,11 @@ namespace lk.Droid.DependencyServices
 
             try
             {
-                var launchForeignApp = Application.Context.PackageManager;
+                var packageManager = Application.Context.PackageManager;
 
                 if (IsAppInstalled (packageName))
                 {
-                    Intent launchIntent = launchForeignApp.GetLaunchIntentForPackage(packageName);
+                    Intent launchIntent = packageManager.GetLaunchIntentForPackage(packageName);
                     // An installed app with no launcher activity gets a null intent and nothing
                     // opens.
                     if (launchIntent != null)
@@ -44,12 +44,12 @@ namespace lk.Droid.DependencyServices
                     await Launcher.OpenAsync (new Uri (storeName));
                 }
             }
-            catch (ActivityNotFoundException ex)
+            catch (ActivityNotFoundException)
             {
                 result = false;
             }
 
-            return await Task.FromResult (result);
+            return result;
         }
 
         private bool IsAppInstalled (string packageName)
@@ -63,7 +63,7 @@ namespace lk.Droid.DependencyServices
                 manager.GetPackageInfo (packageName, PackageInfoFlags.Activities);
                 isAppInstalled = true;
             }
-            catch (PackageManager.NameNotFoundException ex)
+            catch (PackageManager.NameNotFoundException)
             {
                 isAppInstalled = false;
             }

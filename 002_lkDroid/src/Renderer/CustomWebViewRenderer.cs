@@ -31,7 +31,8 @@ namespace lk.Droid.Renderer
                 {
                     // Element is cast to CustomWebView, so this renderer only works for that
                     // element type.
-                    var headers = ((CustomWebView)Element).CustomHeaders;
+                    var customWebView = (CustomWebView)Element;
+                    var headers = customWebView.CustomHeaders;
                     Control.Settings.JavaScriptEnabled = true;
                     Control.Settings.JavaScriptCanOpenWindowsAutomatically = true;
                     // With multiple windows off, links that would open a new window load in this
@@ -48,8 +49,8 @@ namespace lk.Droid.Renderer
                     // The client carries the sign-in details and headers so pages loaded after the
                     // first can use them too.
                     CustomWebViewClient customWebClient = new CustomWebViewClient();
-                    customWebClient.Username = ((CustomWebView)Element).Username;
-                    customWebClient.Password = ((CustomWebView)Element).Password;
+                    customWebClient.Username = customWebView.Username;
+                    customWebClient.Password = customWebView.Password;
                     customWebClient.Headers = headers;
                     Control.SetWebViewClient(customWebClient);
                     if (Element.Source != null)
@@ -62,7 +63,7 @@ namespace lk.Droid.Renderer
                             Control.LoadUrl(url.Url, headers);
                         }
                     }
-                    ((CustomWebView)Element).RefreshPageAction = () =>
+                    customWebView.RefreshPageAction = () =>
                     {
                         Control.Reload();
                     };
