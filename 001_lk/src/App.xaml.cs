@@ -51,15 +51,15 @@ namespace lk
 
 
             VersionTracking.Track();
-            string CurentVer = VersionTracking.CurrentVersion;
+            string currentVersion = VersionTracking.CurrentVersion;
 
             // The "-1" default means a first install also counts as a version change. The new
             // version is saved only after LoadCards returns, so if it throws, the reload is tried
             // again on the next launch.
-            if (Preferences.Get("SavedVersion", "-1") != CurentVer)
+            if (Preferences.Get("SavedVersion", "-1") != currentVersion)
             {
                 Glob.LoadCards(false).Wait();
-                Preferences.Set("SavedVersion", CurentVer);
+                Preferences.Set("SavedVersion", currentVersion);
             }
 
             // Flags are set before the first page is built, so the experimental Expander is
@@ -76,14 +76,12 @@ namespace lk
                 .HandleNotificationOpened(HandleNotificationOpened)
                 .EndInit();
 
-            var page = new NavigationPage(new NewMainPage())
+            MainPage = new NavigationPage(new NewMainPage())
             {
                 BackgroundColor = Color.WhiteSmoke,
                 BarTextColor = Color.FromHex("000000"),
                 BarBackgroundColor = Color.White
             };
-
-            MainPage = page;
 
             AppActions.OnAppAction += AppActions_OnAppAction;
             AndroidSpecific.Application.SetWindowSoftInputModeAdjust(this, AndroidSpecific.WindowSoftInputModeAdjust.Resize);
@@ -204,8 +202,8 @@ namespace lk
                 {
                     // FirstOrDefault gives null when no chat page is on the stack, hence the
                     // null-conditional call. The exact type match makes the cast hold.
-                    var ol = (lk.Pages.ChatBotPage)((Application.Current as App).MainPage).Navigation.NavigationStack.FirstOrDefault(x => x.GetType() == typeof(lk.Pages.ChatBotPage));
-                    ol?.StopConn();
+                    var chatPage = (lk.Pages.ChatBotPage)((Application.Current as App).MainPage).Navigation.NavigationStack.FirstOrDefault(x => x.GetType() == typeof(lk.Pages.ChatBotPage));
+                    chatPage?.StopConn();
                 }
             }
             catch (Exception)
@@ -221,8 +219,8 @@ namespace lk
                 {
                     // Mirrors OnSleep: reconnects the chat page that sleep disconnected, only on
                     // iOS.
-                    var ol = (lk.Pages.ChatBotPage)((Application.Current as App).MainPage).Navigation.NavigationStack.FirstOrDefault(x => x.GetType() == typeof(lk.Pages.ChatBotPage));
-                    ol?.ConnChat();
+                    var chatPage = (lk.Pages.ChatBotPage)((Application.Current as App).MainPage).Navigation.NavigationStack.FirstOrDefault(x => x.GetType() == typeof(lk.Pages.ChatBotPage));
+                    chatPage?.ConnChat();
                 }
             }
             catch (Exception)
