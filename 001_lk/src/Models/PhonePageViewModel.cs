@@ -36,12 +36,12 @@ namespace lk.Models
       
     }
    
-    public async void OnEmailPopup(PhoneCall obj)
+    public async void OnEmailPopup(PhoneCall entry)
     {      
       // Only entries that have an e-mail go to the popup. If none qualify, the popup still opens
       // with an empty list.
       List<PopupViewModel> list = new List<PopupViewModel>();
-      foreach(var item in obj.PopupViewModels)
+      foreach(var item in entry.PopupViewModels)
       {
         if (item.Email != null)
         {
@@ -51,12 +51,12 @@ namespace lk.Models
       await Xamarin.Forms.Application.Current.MainPage.Navigation.PushPopupAsync(new PhonePopupView(list));
     }
    
-    public async void OnPhonePopup(PhoneCall obj)
+    public async void OnPhonePopup(PhoneCall entry)
     {
       // Only entries that have a phone go to the popup. If none qualify, the popup still opens
       // with an empty list.
       List<PopupViewModel> list = new List<PopupViewModel>();
-      foreach (var item in obj.PopupViewModels)
+      foreach (var item in entry.PopupViewModels)
       {
         if (item.Phone != null)
         {
@@ -101,9 +101,8 @@ namespace lk.Models
     {
       try
       {
-        string responce = await HttpHelper.Get(Glob.APP_PATH + "/api/Content/GetPhones");
-      var res = JsonConvert.DeserializeObject<List<PhoneData>>(responce);
-      return res;
+        string response = await HttpHelper.Get(Glob.APP_PATH + "/api/Content/GetPhones");
+      return JsonConvert.DeserializeObject<List<PhoneData>>(response);
       }
       catch (Exception ex)
       {

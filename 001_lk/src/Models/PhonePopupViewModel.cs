@@ -36,21 +36,21 @@ namespace lk.Models
         /// <summary>
         /// Вызывает стандартное приложения для совершения звонка
         /// </summary>
-        /// <param name="obj"></param>
-        private void OnPhoneDial(PopupViewModel obj)
+        /// <param name="contact"></param>
+        private void OnPhoneDial(PopupViewModel contact)
         {
             // The number is passed unchanged to Xamarin.Essentials. The command parameter must be
             // a PopupViewModel.
-            PhoneDialer.Open(obj.Phone);
+            PhoneDialer.Open(contact.Phone);
         }
 
         /// <summary>
         /// Отправляет почту
         /// </summary>
-        /// <param name="obj"></param>
-        private async void OnSendEmailAsync(PopupViewModel obj)
+        /// <param name="contact"></param>
+        private async void OnSendEmailAsync(PopupViewModel contact)
         {
-            Device.OpenUri(new System.Uri($"mailto:{obj.Email}"));
+            Device.OpenUri(new System.Uri($"mailto:{contact.Email}"));
         }
     }
 }
