@@ -74,9 +74,9 @@ namespace lk.Employer
 
         public static Xamarin.Forms.Element ClosestParentByType(this Xamarin.Forms.Element element, Type type)
         {
-            var p = element?.Parent;
-            while (p != null && !type.IsInstanceOfType(p)) p = p.Parent;
-            return p;
+            var parent = element?.Parent;
+            while (parent != null && !type.IsInstanceOfType(parent)) parent = parent.Parent;
+            return parent;
         }
     }
 }

@@ -73,11 +73,11 @@ namespace lk.ViewModels
         public List<QA> searchfill()
         {
             List<QA> qAs = new List<QA>();
-            foreach (var item in viewModel.FillData())
+            foreach (var group in viewModel.FillData())
             {
-                foreach (var item2 in item.QA)
+                foreach (var qa in group.QA)
                 {
-                    qAs.Add(new QA { Answer = item2.Answer, Question = item2.Question });
+                    qAs.Add(new QA { Answer = qa.Answer, Question = qa.Question });
                 }
             }
             return qAs;
