@@ -39,7 +39,7 @@ namespace lk.Employer
         /// Является ли текущий пользователь начальником?
         /// </summary>
         public static bool? IsBoss => 
-            Employee == null ? null : (bool?)(Employee.Jobs.Where(x => x.IsBoss).ToArray().Length != 0);
+            Employee == null ? null : Employee.Jobs.Where(x => x.IsBoss).ToArray().Length != 0;
 
 
         /// <summary>
