@@ -67,18 +67,17 @@ namespace lk.Pages.Personal
                     {
                         if (string.IsNullOrEmpty(Glob.FIO))
                         {
-                            string resp = null;
-                            resp = await HttpHelper.Get($"{Glob.APP_PATH}/api/Personal/GetPersonInfo", 15);
+                            string resp = await HttpHelper.Get($"{Glob.APP_PATH}/api/Personal/GetPersonInfo", 15);
 
                             if (resp != null)
                             {
                                 // The payload is a JSON string holding Base64 AES ciphertext. The
                                 // key is derived from a hash and the salt or IV comes from
                                 // CryptoHelper.sao; both must match the server.
-                                byte[] ps = Convert.FromBase64String(JsonConvert.DeserializeObject<string>(resp));
+                                byte[] encrypted = Convert.FromBase64String(JsonConvert.DeserializeObject<string>(resp));
                                 string keyString = CryptoHelper.GetHash("<ENCRYPTION_KEY>");
                                 byte[] saoByte = Convert.FromBase64String(CryptoHelper.sao);
-                                Person person = JsonConvert.DeserializeObject<Person>(CryptoHelper.DecryptAes(ps, keyString, saoByte));
+                                Person person = JsonConvert.DeserializeObject<Person>(CryptoHelper.DecryptAes(encrypted, keyString, saoByte));
 
                                 if (person != null)
                                 {
@@ -291,14 +290,14 @@ namespace lk.Pages.Personal
 
 
 
-                int countP = data.Where(w => w.Profession == "Итого" || w.Profession == "ССЧ").Count();
+                int summaryCount = data.Where(w => w.Profession == "Итого" || w.Profession == "ССЧ").Count();
 
-                if (countP == 0)
+                if (summaryCount == 0)
                 {
-                    int countE = data.Where(w => w.FIO != null).Count();
+                    int employeeCount = data.Where(w => w.FIO != null).Count();
                     
 
-                    if (countE == 0)
+                    if (employeeCount == 0)
                     {
                         data = new ObservableCollection<Employee>();
                     }                        
