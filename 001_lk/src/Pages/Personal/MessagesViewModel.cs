@@ -136,9 +136,9 @@ namespace lk.Pages.Personal
                 // The existing collection is refilled because replacing Messages raises no
                 // PropertyChanged.
                 Messages.Clear();
-                foreach (var messsage in messages_reverse)
+                foreach (var message in messages_reverse)
                 {
-                    Messages.Add(messsage);
+                    Messages.Add(message);
                 }
                 IsRefreshing = false;
                 await Task.Delay(1000);
@@ -150,12 +150,12 @@ namespace lk.Pages.Personal
                 await Application.Current.MainPage.DisplayAlert("Ошибка", "Произошла ошибка. Обратитесь к поддержке приложения.", "ОК");
             }
         }
-        private void OnTapText(Models.PrivateMessage messages)
+        private void OnTapText(Models.PrivateMessage message)
         {
             try {
-                string line = "href\\s*=\\s*(?:[\"'](?<1>[^\"']*)[\"']|(?<1>\\S+))";
+                string hrefPattern = "href\\s*=\\s*(?:[\"'](?<1>[^\"']*)[\"']|(?<1>\\S+))";
                 // A match slower than one second throws, and the tap is ignored.
-                var link = Regex.Match(messages.MsText, line, RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)).ToString();
+                var link = Regex.Match(message.MsText, hrefPattern, RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)).ToString();
                 link = link.Replace("href=", "");
                 link = link.Replace("\"", "");
                 link = link.Replace("'", "");

@@ -56,16 +56,16 @@ namespace lk.Pages.Personal
             {
                 IsRefreshing = true;
 
-                var r = await HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetPushes");
-                var rr = JsonConvert.DeserializeObject<List<PushIn>>(r);
+                var response = await HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetPushes");
+                var pushes = JsonConvert.DeserializeObject<List<PushIn>>(response);
                 // Reverses the service order, so the last item returned is shown first.
-                rr.Reverse();
+                pushes.Reverse();
 
                 // Clear before adding so a refresh replaces the list instead of appending to it.
                 Pushes.Clear();
-                foreach (var g in rr)
+                foreach (var push in pushes)
                 {
-                    Pushes.Add(g);
+                    Pushes.Add(push);
                 }
 
                 IsRefreshing = false;
@@ -82,18 +82,18 @@ namespace lk.Pages.Personal
             getpushes();
         }
 
-        private void OnTapText(PushIn messages)
+        private void OnTapText(PushIn push)
         {
             try
             {
                 string url_pattern = @"href\s*=\s*(?:[""'](?<1>[^""']*)[""']|(?<1>\S+))";
-                string s = Regex.Match(messages.Text, url_pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)).ToString();
-                s = s.Replace("href=", "");
-                s = s.Replace(@"""", "");
+                string link = Regex.Match(push.Text, url_pattern, RegexOptions.Compiled | RegexOptions.IgnoreCase, TimeSpan.FromSeconds(1)).ToString();
+                link = link.Replace("href=", "");
+                link = link.Replace(@"""", "");
 
-                if (!string.IsNullOrWhiteSpace(s))
+                if (!string.IsNullOrWhiteSpace(link))
                 {
-                    Device.OpenUri(new Uri(s));
+                    Device.OpenUri(new Uri(link));
                 }
             }
             catch (Exception ex)
