@@ -59,10 +59,10 @@ namespace lk.Pages.Personal
                 }
                 // The body is a JSON string that wraps Base64 ciphertext. It is decrypted with
                 // Glob.Pass and the sao salt before it is parsed as Rash.
-                var dencodeSalt = Convert.FromBase64String(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString));
+                var encrypted = Convert.FromBase64String(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(responseString));
                 var sao = Convert.FromBase64String(CryptoHelper.sao);
-                var ds = CryptoHelper.DecryptAes(dencodeSalt, Glob.Pass, sao);
-                var model = Newtonsoft.Json.JsonConvert.DeserializeObject<Rash>(ds);
+                var decrypted = CryptoHelper.DecryptAes(encrypted, Glob.Pass, sao);
+                var model = Newtonsoft.Json.JsonConvert.DeserializeObject<Rash>(decrypted);
                 if (model != null && !string.IsNullOrEmpty(model.Fio))
                 {
                     // The email request sends this hash instead of the record itself. Until a load
@@ -140,26 +140,26 @@ namespace lk.Pages.Personal
         {
             try
             {
-                var res = await Application.Current.MainPage.DisplayAlert("Подтвердить действие",
+                var confirmed = await Application.Current.MainPage.DisplayAlert("Подтвердить действие",
                     "Вы действительно хотите отправить расчетный лист на почту?",
                     "Да",
                     "Нет");
-                if (res)
+                if (confirmed)
                 {
                     // The server sends the PDF by email itself. The app only receives a status
                     // string.
-                    var s = await HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetRashPdf?date=" + _date + "&hash=" + _hash);
-                    s = JsonConvert.DeserializeObject<string>(s);
+                    var reply = await HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetRashPdf?date=" + _date + "&hash=" + _hash);
+                    reply = JsonConvert.DeserializeObject<string>(reply);
 
                     // The reply is a JSON string. Any text containing "True" means it was sent.
                     // Otherwise the text is shown as the error.
-                    if (s.Contains("True"))
+                    if (reply.Contains("True"))
                     {
                         await DisplayAlert("", "Отправлено", "Ok");
                         Core.Helper.AnalyticsAdd("Отправка расчетки на почту", new Dictionary<string, string>() { { "Дата", _date } });
                     }
                     else
-                        await DisplayAlert("Ошибка", s, "Ok");
+                        await DisplayAlert("Ошибка", reply, "Ok");
                 }
             }
             catch (Exception)
