@@ -60,10 +60,10 @@ namespace lk.Pages.Personal
             {
                 // A missing login or password yields an empty string, so the web view is still
                 // given credentials and the analytics event still records a successful sign-in.
-                var Login = Preferences.Get("Login", "");
-                var Password = await SecureStorage.GetAsync("Password") ?? "";
-                CustomWeb.Username = Login;
-                CustomWeb.Password = Password;
+                var login = Preferences.Get("Login", "");
+                var password = await SecureStorage.GetAsync("Password") ?? "";
+                CustomWeb.Username = login;
+                CustomWeb.Password = password;
 
                 CustomWeb.Source = new UrlWebViewSource { Url = Url };
                 CustomWeb.HorizontalOptions = LayoutOptions.FillAndExpand;

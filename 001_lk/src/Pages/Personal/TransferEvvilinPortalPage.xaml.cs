@@ -84,8 +84,8 @@ namespace lk.Pages.Personal
                 var logValue = Preferences.Get("Login", "");
                 var passValue = await SecureStorage.GetAsync("Password") ?? "";
 
-                var xmlStr = await HttpHelper.Get($"{Glob.APP_PATH}/api/PortalAuth/GetPortalData");
-                if (string.IsNullOrEmpty(xmlStr))
+                var portalData = await HttpHelper.Get($"{Glob.APP_PATH}/api/PortalAuth/GetPortalData");
+                if (string.IsNullOrEmpty(portalData))
                 {
                     await Application.Current.MainPage.DisplayAlert("Внимание", "Сервис временно недоступен! Попробуйте позднее.", "OK");
                     await Application.Current.MainPage.Navigation.PopAsync();
@@ -94,7 +94,7 @@ namespace lk.Pages.Personal
                 }
                 else
                 {
-                    var result = JsonConvert.DeserializeObject<EvvilinPortalLogPass>(xmlStr);
+                    var result = JsonConvert.DeserializeObject<EvvilinPortalLogPass>(portalData);
                     if (logValue != result.Login || passValue != result.Password)
                     {
                         if (!string.IsNullOrEmpty(StringHelper.Substring(await HttpHelper.GetBasicAuth(Url, result.Login, result.Password), "<a href=\"view_doc.html?mode=my_account\">", "</a>")))
@@ -118,8 +118,8 @@ namespace lk.Pages.Personal
                 {
                     if (string.IsNullOrEmpty(StringHelper.Substring(await HttpHelper.GetBasicAuth(Url, logValue, passValue), "<a href=\"view_doc.html?mode=my_account\">", "</a>")))
                     {
-                        var popupelse = new EvvilinPortalAuthPopupView(this);
-                        await PopupNavigation.Instance.PushAsync(popupelse);
+                        var popup = new EvvilinPortalAuthPopupView(this);
+                        await PopupNavigation.Instance.PushAsync(popup);
                     }
                     else
                     {
