@@ -22,8 +22,8 @@ namespace lk.View
 				NewsHead.Text = model.NewsText;
 				NewsPre.Text = model.NewsTextPre;
 
-				TapGestureRecognizer t = new TapGestureRecognizer();
-				t.Tapped += (s, e) => {
+				TapGestureRecognizer tap = new TapGestureRecognizer();
+				tap.Tapped += (s, e) => {
 					try {
 						// An empty or malformed NewsUrl makes the Uri constructor throw; the tap
 						// then does nothing.
@@ -33,7 +33,7 @@ namespace lk.View
 
 					}
 				};
-				NewsHead.GestureRecognizers.Add(t);
+				NewsHead.GestureRecognizers.Add(tap);
 			} catch (Exception)
 			{
 

@@ -19,7 +19,7 @@ namespace lk.View
 		/// Card for one order. The constructor fills the labels, enables cancel only for active
 		/// orders, then starts loading the history; any exception leaves the card partly filled.
 		/// </summary>
-		public OrderView(Order or, ActRefPage page)
+		public OrderView(Order order, ActRefPage page)
 		{
 			try
 			{
@@ -27,11 +27,11 @@ namespace lk.View
 
 				aPage = page;
 
-				Norder.Text = id = or.Id.ToString();
-				Dorder.Text = or.ODate.ToString("dd/M/yyyy");
-				Sorder.Text = or.Status.ToString();
+				Norder.Text = id = order.Id.ToString();
+				Dorder.Text = order.ODate.ToString("dd/M/yyyy");
+				Sorder.Text = order.Status.ToString();
 
-				if (or.Status.Contains("Active"))
+				if (order.Status.Contains("Active"))
 					canbtn.IsEnabled = true;
 
 				Get();

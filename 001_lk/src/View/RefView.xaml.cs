@@ -7,16 +7,16 @@ namespace lk.View
     public partial class RefView : ContentView
     {
         /// <summary>
-        /// Any exception from building the view or reading o is swallowed, leaving the card partly
-        /// filled.
+        /// Any exception from building the view or reading orderInfo is swallowed, leaving the card
+        /// partly filled.
         /// </summary>
-        public RefView(Models.OrderInfo o)
+        public RefView(Models.OrderInfo orderInfo)
         {
             try
             {
                 InitializeComponent();
-                Name.Text      = o.Name;
-                Info.Text      = o.Dinfo;
+                Name.Text      = orderInfo.Name;
+                Info.Text      = orderInfo.Dinfo;
             }
             catch (System.Exception)
             {

@@ -7,12 +7,12 @@ namespace lk.View
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Tab3cView : ContentView
     {
-        public Tab3cView(object oi, bool isName = false)
+        public Tab3cView(object row, bool isHeader = false)
         {
             // Must run first, because the Name, Count and Info labels are null until the XAML is
             // loaded.
             this.InitializeComponent();
-            if (isName)
+            if (isHeader)
             {
                 // This is the same grey as the separator line.
                 this.Name.TextColor = Color.FromHex("#b3b3b3");
@@ -26,23 +26,23 @@ namespace lk.View
                 this.Info.TextColor = Color.FromHex("#777777");
             }
 
-            if (oi is OrderInfo)
+            if (row is OrderInfo)
             {
-                OrderInfo o = (OrderInfo)oi;
-                this.Name.Text = o.Name;
-                this.Count.Text = o.OCount + " шт.";
-                this.Info.Text = o.Dinfo;
+                OrderInfo orderInfo = (OrderInfo)row;
+                this.Name.Text = orderInfo.Name;
+                this.Count.Text = orderInfo.OCount + " шт.";
+                this.Info.Text = orderInfo.Dinfo;
             }
             else
             {
                 // Anything that is not an OrderInfo lands here, so another type throws
-                // InvalidCastException and a null oi throws NullReferenceException on the next
+                // InvalidCastException and a null row throws NullReferenceException on the next
                 // line.
-                Tab3r o = (Tab3r)oi;
-                this.Name.Text = o.Name;
+                Tab3r tab3r = (Tab3r)row;
+                this.Name.Text = tab3r.Name;
                 // Tab3r supplies Count as finished text, so no unit is appended.
-                this.Count.Text = o.Count;
-                this.Info.Text = o.Info;
+                this.Count.Text = tab3r.Count;
+                this.Info.Text = tab3r.Info;
             }
         }
     }
