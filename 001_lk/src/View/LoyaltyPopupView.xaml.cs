@@ -26,19 +26,19 @@ namespace lk.View{
                 if (string.IsNullOrEmpty(loyaltyItem.discount))
                 { Loyaltydiscount.IsVisible = false; }
                 loyaltyItem.Addresses.ForEach(a => {
-                    var loc = new Label { Text = a };
+                    var addressLabel = new Label { Text = a };
                     // Addresses are shown in blue only when at least one geoposition exists, yet
                     // every address label gets a tap handler either way.
-                    if (loyaltyItem.Geopositions.Count > 0) loc.TextColor = Color.Blue;
-                    var tttm = new TapGestureRecognizer();
-                    tttm.Tapped += (s, e) => { Adress_Tapped(s, e); };
-                    loc.GestureRecognizers.Add(tttm);
-                    Addresses.Children.Add(loc); });
+                    if (loyaltyItem.Geopositions.Count > 0) addressLabel.TextColor = Color.Blue;
+                    var addressTap = new TapGestureRecognizer();
+                    addressTap.Tapped += (s, e) => { Adress_Tapped(s, e); };
+                    addressLabel.GestureRecognizers.Add(addressTap);
+                    Addresses.Children.Add(addressLabel); });
                 loyaltyItem.Phones.ForEach(p => {
                     var phone = new Label { Text = p, TextColor = Color.Blue, TextDecorations = TextDecorations.Underline };
-                    var tggr = new TapGestureRecognizer();
-                    tggr.Tapped += (s, e) => { Phone_Tapped(s, e); };
-                    phone.GestureRecognizers.Add(tggr);
+                    var phoneTap = new TapGestureRecognizer();
+                    phoneTap.Tapped += (s, e) => { Phone_Tapped(s, e); };
+                    phone.GestureRecognizers.Add(phoneTap);
                     Phones.Children.Add(phone); });
                 Phones.Margin = new Thickness(0, 20, 0, 0);
             }
@@ -108,18 +108,18 @@ namespace lk.View{
         {
             try
             {
-                int indexAc = 0;
+                int addressIndex = 0;
                 // The last address whose text equals the tapped label wins, so duplicate addresses
                 // all map to the geoposition of the final duplicate. An unmatched label falls back
                 // to index 0.
                 for (int i = 0; i < loyaltyItem.Addresses.Count; i++)
-                { if (loyaltyItem.Addresses[i] == ((Label)sender).Text) indexAc = i; }
+                { if (loyaltyItem.Addresses[i] == ((Label)sender).Text) addressIndex = i; }
                 // Geopositions are matched to Addresses by index. An address without a matching
                 // geoposition does nothing when tapped.
-                if (indexAc < loyaltyItem.Geopositions.Count)
+                if (addressIndex < loyaltyItem.Geopositions.Count)
                 {
                     // Location's constructor takes latitude first.
-                    var location = new Location(loyaltyItem.Geopositions[indexAc].Latitude, loyaltyItem.Geopositions[indexAc].Longitude);
+                    var location = new Location(loyaltyItem.Geopositions[addressIndex].Latitude, loyaltyItem.Geopositions[addressIndex].Longitude);
                     var options = new MapLaunchOptions { Name = loyaltyItem.name };
                     try { await Map.OpenAsync(location, options); }
                     catch (Exception ex)

@@ -20,8 +20,8 @@ namespace lk.View
             // Split on Environment.NewLine only, so a name using a different line break stays one
             // entry. RemoveEmptyEntries skips leading blank lines; an empty name yields no entries
             // and a blank label.
-            var comp = loyaltyItem.name.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            ItemBtn.Text = comp.Count() > 0 ? comp[0] : "";
+            var lines = loyaltyItem.name.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+            ItemBtn.Text = lines.Count() > 0 ? lines[0] : "";
         }
 
         async void ItemBtn_Clicked(object sender, EventArgs e)
