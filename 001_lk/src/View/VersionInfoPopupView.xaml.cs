@@ -36,7 +36,7 @@ namespace lk.View
         async void Load()
         {
 
-            HtmlWebViewSource WVS = new HtmlWebViewSource();
+            HtmlWebViewSource htmlSource = new HtmlWebViewSource();
             // Reverses the caller's own list in place so the newest version renders first; the
             // caller sees the reversed order afterwards.
             VersionList.Reverse();
@@ -44,9 +44,9 @@ namespace lk.View
             {
               // Html starts null, and concatenating null yields the first fragment, so no initial
               // empty string is needed.
-              WVS.Html += "<p>" + VersionList[i][0] + "</p>" + "<p>" + VersionList[i][1].Replace("\r\n", "</br>") + "</p></br>";
+              htmlSource.Html += "<p>" + VersionList[i][0] + "</p>" + "<p>" + VersionList[i][1].Replace("\r\n", "</br>") + "</p></br>";
             }
-            WV.Source = WVS;
+            WV.Source = htmlSource;
         }
         private async void Breakbtn_Clicked(object sender, EventArgs e)
         {
@@ -69,12 +69,12 @@ namespace lk.View
         {
             try
             {
-                var ms = JsonConvert.DeserializeObject<List<string>>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/CheckVersion?VersionOnPhone=" + VersionTracking.CurrentVersion + "&device=" + Device.RuntimePlatform));
+                var reply = JsonConvert.DeserializeObject<List<string>>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/CheckVersion?VersionOnPhone=" + VersionTracking.CurrentVersion + "&device=" + Device.RuntimePlatform));
                 // Any failure, including a reply with fewer than two items, is swallowed by the
                 // catch, and no update prompt is shown.
-                if (ms[0].ToLower().Contains("устаревшая версия"))
+                if (reply[0].ToLower().Contains("устаревшая версия"))
                 {
-                    if (await Application.Current.MainPage.DisplayAlert("Вышла новая версия", "Текущая версия - " + VersionTracking.CurrentVersion + "\nПоследняя версия - " + ms[1], "Обновить", "Отмена"))
+                    if (await Application.Current.MainPage.DisplayAlert("Вышла новая версия", "Текущая версия - " + VersionTracking.CurrentVersion + "\nПоследняя версия - " + reply[1], "Обновить", "Отмена"))
                     {
                         Device.OpenUri(new Uri(Device.RuntimePlatform == Device.Android ? "market://details?id=com.example.sample_mobile" : "itms://itunes.apple.com/ru/app/sample-mobile/id0000000000"));
                     }
