@@ -221,7 +221,7 @@ namespace lk.View
 
             //Обертка для двух карочсель
             ContentView grid_wrap = new ContentView();
-            Frame fr = new Frame
+            Frame frame = new Frame
             {
                 HasShadow = false,
                 BackgroundColor = Color.White,
@@ -230,8 +230,8 @@ namespace lk.View
                 Padding = new Thickness(0),
                 Margin = new Thickness(8, 8, 8, 8)
             };
-            grid_wrap.Content = fr;
-            fr.Content = grid;
+            grid_wrap.Content = frame;
+            frame.Content = grid;
 
 
 

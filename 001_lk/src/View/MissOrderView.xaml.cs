@@ -97,7 +97,7 @@ namespace lk.View
 					Date_label.Text = model.Date.ToString("dd'.'MM'.'yyyy");
 					Date_label.Padding = new Thickness(0);
 					Date_label.Margin = new Thickness(0);
-					Grid grs = new Grid
+					Grid infoGrid = new Grid
 					{
 						ColumnDefinitions =
 						{
@@ -115,16 +115,16 @@ namespace lk.View
 						RowSpacing = 0,
 						VerticalOptions = LayoutOptions.CenterAndExpand
 					};
-					grs.Children.Add(numberLabel, 0, 0);
-					grs.Children.Add(statusLabel, 0, 2);
-					grs.Children.Add(Date_label, 0, 3);
+					infoGrid.Children.Add(numberLabel, 0, 0);
+					infoGrid.Children.Add(statusLabel, 0, 2);
+					infoGrid.Children.Add(Date_label, 0, 3);
 					// The route row is filled only when RouteType has text. The Auto-height row
 					// then collapses to zero, so the status and date rows move up.
 					if (!string.IsNullOrEmpty(model.RouteType) && model.RouteType.Length > 0)
 					{
-						grs.Children.Add(routeLabel, 0, 1);
+						infoGrid.Children.Add(routeLabel, 0, 1);
 					}
-					Grid grs2 = new Grid
+					Grid employeeGrid = new Grid
 					{
 						ColumnDefinitions =
 						{
@@ -139,19 +139,19 @@ namespace lk.View
 						RowSpacing = 0,
 						VerticalOptions = LayoutOptions.CenterAndExpand
 					};
-					Label ts1 = new Label
+					Label employeeLabel1 = new Label
 					{
 						FontSize = 18,
 						HorizontalTextAlignment = TextAlignment.End,
 						TextColor = Color.FromHex("#616161"),
 					};
-					Label ts2 = new Label
+					Label employeeLabel2 = new Label
 					{
 						FontSize = 16,
 						HorizontalTextAlignment = TextAlignment.End,
 						TextColor = Color.FromHex("#616161"),
 					};
-					Label ts3 = new Label
+					Label employeeLabel3 = new Label
 					{
 						FontSize = 16,
 						HorizontalTextAlignment = TextAlignment.End,
@@ -161,29 +161,29 @@ namespace lk.View
 					// second and third go on their own lines, and any further parts are dropped.
 					// Example: "Ivanov Ivan Ivanovich" gives "IVANOV" / "Ivan" / "Ivanovich". An
 					// empty name gives one empty part, so all three lines come out blank.
-					string[] _matches = model.Employee.Split(' ');
+					string[] employeeParts = model.Employee.Split(' ');
 					try
 					{
-						ts1.Text = _matches[0].ToUpper();
-						ts2.Text = _matches.Count() > 1 ? _matches[1] : "";
-						ts3.Text = _matches.Count() > 2 ? _matches[2] : "";
+						employeeLabel1.Text = employeeParts[0].ToUpper();
+						employeeLabel2.Text = employeeParts.Count() > 1 ? employeeParts[1] : "";
+						employeeLabel3.Text = employeeParts.Count() > 2 ? employeeParts[2] : "";
 					}
 					catch { }
-					grs2.Children.Add(ts1, 0, 0);
-					grs2.Children.Add(ts2, 0, 1);
-					grs2.Children.Add(ts3, 0, 2);
+					employeeGrid.Children.Add(employeeLabel1, 0, 0);
+					employeeGrid.Children.Add(employeeLabel2, 0, 1);
+					employeeGrid.Children.Add(employeeLabel3, 0, 2);
 					btn_info_kom = new Button { BackgroundColor = Color.Transparent };
 					btn_info_kom.Clicked += btn_info_kom_Clicked;
 					// Added after the labels, so it sits on top of the number and route rows and
 					// takes taps there.
-					grs.Children.Add(btn_info_kom, 0, 0);
+					infoGrid.Children.Add(btn_info_kom, 0, 0);
 					Grid.SetRowSpan(btn_info_kom, 2);
-					cv_s1 = new ContentView { Padding = new Thickness(15, 10, 0, 10), Content = grs };
+					cv_s1 = new ContentView { Padding = new Thickness(15, 10, 0, 10), Content = infoGrid };
 					grid.Children.Add(cv_s1, 0, 0);
 					cv_s2 = new ContentView
 					{
 						Padding = new Thickness(0, 10, 15, 10),
-						Content = grs2
+						Content = employeeGrid
 					};
 					grid.Children.Add(cv_s2, 1, 0);
 					btn_next = new ExtendedButton
@@ -323,13 +323,13 @@ namespace lk.View
 
 			// Order matters: index 0 is the info face and index 1 the action face.
 			// Next_Page_carousel, Back_Page_carousel and Active_select rely on these indices.
-			ObservableCollection<Xamarin.Forms.View> listFilteredCatalogs = new ObservableCollection<Xamarin.Forms.View>
+			ObservableCollection<Xamarin.Forms.View> faces = new ObservableCollection<Xamarin.Forms.View>
 		{
 			cv_next,
 			cv_back
 		};
 
-			carousel.ItemsSource = listFilteredCatalogs;
+			carousel.ItemsSource = faces;
 		}
 
 		private void Next_Page_carousel(object sender, EventArgs e)
@@ -383,20 +383,20 @@ namespace lk.View
 			Сhange_Color();
 			Helper.Blocking(sender, true);
 		}
-		public void Act(bool b = true)
+		public void Act(bool selected = true)
 		{
-			IsSelected = b;
+			IsSelected = selected;
 			Сhange_Color();
 		}
 		/// <summary>
 		/// Selection mode shows the overlay button, disables swiping and forces the info face. This
 		/// keeps the overlay, which exists only on face 0, reachable.
 		/// </summary>
-		public void Active_select(bool a)
+		public void Active_select(bool active)
 		{
-			button.IsVisible = a;
-			carousel.IsPanInteractionEnabled = !a;
-			if (a)
+			button.IsVisible = active;
+			carousel.IsPanInteractionEnabled = !active;
+			if (active)
 			{
 				carousel.SelectedIndex = 0;
 			}
