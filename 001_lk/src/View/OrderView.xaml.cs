@@ -44,8 +44,8 @@ namespace lk.View
 			try
 			{
 
-				// The button is disabled while the dialog and request run, and line 62 re-enables
-				// it even after a failure.
+				// The button is disabled while the dialog and request run, and the last line
+				// re-enables it even after a failure.
 				Helper.Blocking(sender, false);
 				if (await Application.Current.MainPage.DisplayAlert("Подтвердить действие", $"Отменить заказ №{id}", "Да", "Нет"))
 				{
