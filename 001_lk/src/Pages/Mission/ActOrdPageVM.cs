@@ -59,25 +59,25 @@ namespace lk.Pages.Mission
             try
             {
                 var result = await HttpHelper.Get($"{Glob.APP_PATH}/api/Mission/GetKomList?operation_code=2&test={Glob.isTestKom}");
-                var ds = Newtonsoft.Json.JsonConvert.DeserializeObject< List < MissOrder >> (result);
-                var c = new ObservableCollection<MissOrder>();
+                var list = Newtonsoft.Json.JsonConvert.DeserializeObject< List < MissOrder >> (result);
+                var orders = new ObservableCollection<MissOrder>();
                 // Each load builds a new collection, so the MissOrders setter sees a new reference
                 // and raises PropertyChanged.
-                foreach (var i in ds)
-                    c.Add(i);
+                foreach (var i in list)
+                    orders.Add(i);
 
-                if (c.Count == 0)
+                if (orders.Count == 0)
                 {
                     Helper.AnalyticsAdd("Просмотр активных заявок на командировку", new Dictionary<string, string>()
                     {
                         {"Статус", $"нет активных заявок"}
                     });
-                    MissOrders = c;
+                    MissOrders = orders;
                     IsEmpty = true;
                 }
                 else
                 {
-                    foreach(var i in c)
+                    foreach(var i in orders)
                     {
                         if (!string.IsNullOrWhiteSpace(i.RouteType))
                             i.IsHasRoute = true;
@@ -86,23 +86,23 @@ namespace lk.Pages.Mission
                         // Repeated spaces produce empty parts.
                         try
                         {
-                            var _s = i.Reconciliation_Address.Split(' ');
-                            i.FioF = _s[0].ToUpper();
-                            i.FioI = _s.Count()>1? _s[1] : "";
-                            i.FioO = _s.Count() > 2 ? _s[2] : "";
+                            var nameParts = i.Reconciliation_Address.Split(' ');
+                            i.FioF = nameParts[0].ToUpper();
+                            i.FioI = nameParts.Count()>1? nameParts[1] : "";
+                            i.FioO = nameParts.Count() > 2 ? nameParts[2] : "";
                         }
                         catch
                         {
 
                         }
                     }
-                    MissOrders = c;
+                    MissOrders = orders;
                     IsEmpty = false;
                     // This uses the same event name as the empty case, and the status text tells
                     // them apart. For example, 3 entries gives "Успешно 3 шт".
                     Helper.AnalyticsAdd("Просмотр активных заявок на командировку", new Dictionary<string, string>()
                     {
-                        {"Статус", $"Успешно {c.Count} шт"}
+                        {"Статус", $"Успешно {orders.Count} шт"}
                     });
                 }
 
@@ -326,19 +326,19 @@ namespace lk.Pages.Mission
             {
                 // The same parameter is cast to both types. Anything that is not a SwipeView
                 // throws and is ignored by the empty catch.
-                ISwipeViewController param2 = (ISwipeViewController)param;
-                SwipeView s = (SwipeView)param;
-                if (s != null && param2 != null)
+                ISwipeViewController controller = (ISwipeViewController)param;
+                SwipeView swipeView = (SwipeView)param;
+                if (swipeView != null && controller != null)
                 {
                     // This toggles the swipe view: an open one is closed, and a closed one opens
                     // its right-side items.
-                    if (param2.IsOpen)
+                    if (controller.IsOpen)
                     {
-                        s.Close();
+                        swipeView.Close();
                     }
                     else
                     {
-                        s.Open(OpenSwipeItem.RightItems);
+                        swipeView.Open(OpenSwipeItem.RightItems);
                     }
                 }
             }

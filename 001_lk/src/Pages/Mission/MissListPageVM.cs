@@ -65,20 +65,20 @@ namespace lk.Pages.Mission
             try
             {
                 var result = await HttpHelper.Get($"{Glob.APP_PATH}/api/Mission/GetKomList?operation_code=1&test={Glob.isTestKom}");
-                var c = new ObservableCollection<MissOrder>(JsonConvert.DeserializeObject<List<MissOrder>>(result));
-                foreach (var i in c)
+                var orders = new ObservableCollection<MissOrder>(JsonConvert.DeserializeObject<List<MissOrder>>(result));
+                foreach (var i in orders)
                 {
                     i.IsHasRoute = !string.IsNullOrWhiteSpace(i.RouteType);
                     if (!string.IsNullOrWhiteSpace(i.ImprovementStage))
                         i.ButtonText = "Редактировать";
                     // The card shows the traveller, split like ActOrdPageVM splits the approver.
-                    var _s = (i.Employee ?? "").Split(' ');
-                    i.FioF = _s[0].ToUpper();
-                    i.FioI = _s.Length > 1 ? _s[1] : "";
-                    i.FioO = _s.Length > 2 ? _s[2] : "";
+                    var nameParts = (i.Employee ?? "").Split(' ');
+                    i.FioF = nameParts[0].ToUpper();
+                    i.FioI = nameParts.Length > 1 ? nameParts[1] : "";
+                    i.FioO = nameParts.Length > 2 ? nameParts[2] : "";
                 }
-                MissOrders = c;
-                IsEmpty = c.Count == 0;
+                MissOrders = orders;
+                IsEmpty = orders.Count == 0;
             }
             catch
             {
@@ -105,7 +105,7 @@ namespace lk.Pages.Mission
 
         public void SelectMode()
         {
-            foreach (var swipe in cards.Children.OfType<Grid>().SelectMany(g => g.Children.OfType<SwipeView>()))
+            foreach (var swipe in cards.Children.OfType<Grid>().SelectMany(grid => grid.Children.OfType<SwipeView>()))
                 swipe.Close();
             IsSelectMode = true;
         }
@@ -237,12 +237,12 @@ namespace lk.Pages.Mission
         /// <summary>Opens a closed card's actions and closes an open one.</summary>
         private void ButtonOpenSwipe(object param)
         {
-            if (param is SwipeView s)
+            if (param is SwipeView swipeView)
             {
-                if (((ISwipeViewController)s).IsOpen)
-                    s.Close();
+                if (((ISwipeViewController)swipeView).IsOpen)
+                    swipeView.Close();
                 else
-                    s.Open(OpenSwipeItem.RightItems);
+                    swipeView.Open(OpenSwipeItem.RightItems);
             }
         }
 
