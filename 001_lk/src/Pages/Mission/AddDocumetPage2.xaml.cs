@@ -52,11 +52,11 @@ namespace lk.Pages.Mission
         private async void AddFilePicker()
         {
             await Task.Delay(1000);
-            var storRead = await Permissions.RequestAsync<Permissions.StorageWrite>();
-            var storWrite = await Permissions.RequestAsync<Permissions.StorageRead>();
+            var storWrite = await Permissions.RequestAsync<Permissions.StorageWrite>();
+            var storRead = await Permissions.RequestAsync<Permissions.StorageRead>();
             // Both permission requests must be granted before the picker opens; otherwise only an
             // error alert is shown.
-            if (storRead == PermissionStatus.Granted && storWrite == PermissionStatus.Granted)
+            if (storWrite == PermissionStatus.Granted && storRead == PermissionStatus.Granted)
             {
                 var customFileType =
        new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>>
@@ -83,8 +83,7 @@ namespace lk.Pages.Mission
                             FileDisplayName = Path.GetFileNameWithoutExtension(item.FileName)
 
                         };
-                        FileUploadUModel fileUploadUModel = fileModel;
-                        fileUploadUModel.Md5 = CryptoHelper.ComputeMD5Checksum(fileUploadUModel.ByteArray);
+                        fileModel.Md5 = CryptoHelper.ComputeMD5Checksum(fileModel.ByteArray);
 
 
                         // Duplicates are matched by exact, case-sensitive FileName against the
@@ -92,13 +91,13 @@ namespace lk.Pages.Mission
                         // checked. A duplicate is still added if the user confirms.
                         if (!(addDocumetVM2.NewFile.Any(x => x.FileName == item.FileName)))
                         {
-                            addDocumetVM2.AddFile(fileUploadUModel);
+                            addDocumetVM2.AddFile(fileModel);
                         }
                         else
                         {
-                            if (await DisplayAlert("Предупреждение", fileUploadUModel.FileName + " \rФайл с таким именем уже добавлен.", "Добавить", "Отмена"))
+                            if (await DisplayAlert("Предупреждение", fileModel.FileName + " \rФайл с таким именем уже добавлен.", "Добавить", "Отмена"))
                             {
-                                addDocumetVM2.AddFile(fileUploadUModel);
+                                addDocumetVM2.AddFile(fileModel);
                             }
                         }
 
@@ -140,21 +139,20 @@ namespace lk.Pages.Mission
                             FileDisplayName = Path.GetFileNameWithoutExtension(file.Path)
 
                         };
-                        FileUploadUModel fileUploadUModel = fileModel;
-                        fileUploadUModel.Md5 = CryptoHelper.ComputeMD5Checksum(fileUploadUModel.ByteArray);
+                        fileModel.Md5 = CryptoHelper.ComputeMD5Checksum(fileModel.ByteArray);
 
 
 
                         // Returns right after adding a unique file so the duplicate prompt below
                         // only runs for a name that is already in the list.
-                        if (!(addDocumetVM2.NewFile.Any(x => x.FileName == fileUploadUModel.FileName)))
+                        if (!(addDocumetVM2.NewFile.Any(x => x.FileName == fileModel.FileName)))
                         {
-                            addDocumetVM2.AddFile(fileUploadUModel);
+                            addDocumetVM2.AddFile(fileModel);
                             return;
                         }
-                        if (await DisplayAlert("Предупреждение", fileUploadUModel.FileName + " \rФайл с таким именем уже добавлен.", "Добавить", "Отмена"))
+                        if (await DisplayAlert("Предупреждение", fileModel.FileName + " \rФайл с таким именем уже добавлен.", "Добавить", "Отмена"))
                         {
-                            addDocumetVM2.AddFile(fileUploadUModel);
+                            addDocumetVM2.AddFile(fileModel);
                         }
                     }
                 }
