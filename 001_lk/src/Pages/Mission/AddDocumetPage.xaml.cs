@@ -47,10 +47,10 @@ namespace lk.Pages.Mission
                     if (photo != null)
                     {
                         ISaveFile downloader = DependencyService.Get<ISaveFile>();
-                        var ext = photo.Path.Split('\\', '/');
+                        var pathParts = photo.Path.Split('\\', '/');
                         // The last segment after a slash or backslash is passed as the file name; the
                         // string ISaveFile returns is what gets opened.
-                        string url = downloader.SaveFile(File.ReadAllBytes(photo.Path), ext.Last(), "");
+                        string url = downloader.SaveFile(File.ReadAllBytes(photo.Path), pathParts.Last(), "");
                         await Launcher.OpenAsync(new OpenFileRequest()
                         {
                             File = new ReadOnlyFile(url)

@@ -131,8 +131,7 @@ namespace lk.Pages.Mission
             byte[] checkSum = md5.ComputeHash(fileData);
             // BitConverter gives pairs like "0A-1F"; dropping the hyphens leaves 32 uppercase hex
             // characters for the 16-byte MD5 hash.
-            string result = BitConverter.ToString(checkSum).Replace("-", String.Empty);
-            return result;
+            return BitConverter.ToString(checkSum).Replace("-", String.Empty);
         }
 
         #endregion
