@@ -53,7 +53,7 @@ namespace lk.Pages.Mission
                         GridRow.Height = new GridLength(12, GridUnitType.Star);
                         if(Device.RuntimePlatform == Device.iOS)
                         {
-                            iOSHeight.Height = 00;
+                            iOSHeight.Height = 0;
                         }
                     }
                 }

@@ -13,12 +13,12 @@ namespace lk.Pages.Mission
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class MinfoPage : ContentPage
     {
-        MissListPageVM missListPage;
+        MissListPageVM missListVM;
         public lk.Models.MissOrder model;
-        public MinfoPage(MissListPageVM listPage, MissOrder model)
+        public MinfoPage(MissListPageVM listVM, MissOrder model)
         {
             InitializeComponent();
-            missListPage = listPage;
+            missListVM = listVM;
             this.model = model;
             Title = model.Number;
 
@@ -84,7 +84,7 @@ namespace lk.Pages.Mission
                         // The page is popped before the list is told of success, so the list
                         // refresh runs once this page is gone.
                         await Navigation.PopAsync();
-                        missListPage.Success();
+                        missListVM.Success();
                     }
 
                     else
@@ -142,7 +142,7 @@ namespace lk.Pages.Mission
             try
             {
                 await Navigation.PopAsync();
-                missListPage.Success();
+                missListVM.Success();
             }
             catch (Exception e)
             {

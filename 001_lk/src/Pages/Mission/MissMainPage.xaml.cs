@@ -69,7 +69,6 @@ namespace lk.Pages.Mission
                         }
                         else if (card.OpnPage == null)
                         {
-                            bool isGood = false;
                             try
                             {
                                 // On Android the first argument is a package name and the second a
@@ -92,7 +91,7 @@ namespace lk.Pages.Mission
                         }
                     }
                 }
-                catch (Exception e2) { await DisplayAlert("Ошибка", e2.Message, "OK"); }
+                catch (Exception ex) { await DisplayAlert("Ошибка", ex.Message, "OK"); }
                 finally
                 {
                     isBlocked = false;
