@@ -8,7 +8,7 @@ namespace lk.Pages.Mission.View;
 public partial class ModalInfoView : PopupPage
 {
     // определяем новый делегат
-    public delegate void CallBackFunction(bool isDS, Models.FileUploadUModel fileModel, string filePath);
+    public delegate void CallBackFunction(bool isDownload, Models.FileUploadUModel fileModel, string filePath);
 
     private CallBackFunction callBackFunction;
     private Models.FileUploadUModel fileModel;
