@@ -118,10 +118,10 @@ namespace lk.Pages.Mission.ExpenseReport.Page
                         // The modal is popped before the opener is told, so the refresh runs on
                         // the page that is visible again. Any other opener type gets no refresh.
                         await Navigation.PopModalAsync();
-                        if (missListPage is ERListPage p)
-                            p.Success();
-                        else if (missListPage is ERinfoPage p1)
-                            p1.Success();
+                        if (missListPage is ERListPage list)
+                            list.Success();
+                        else if (missListPage is ERinfoPage info)
+                            info.Success();
                     }
                     else
                     {

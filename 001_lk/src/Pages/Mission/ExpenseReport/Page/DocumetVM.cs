@@ -92,11 +92,11 @@ namespace lk.Pages.Mission.ExpenseReport.Page
             // are ignored.
             if (fileModel.IsLoad == false)
             {
-                PermissionStatus status = await Permissions.RequestAsync<Permissions.StorageWrite>();
-                PermissionStatus status1 = await Permissions.RequestAsync<Permissions.StorageRead>();
+                PermissionStatus statusWrite = await Permissions.RequestAsync<Permissions.StorageWrite>();
+                PermissionStatus statusRead = await Permissions.RequestAsync<Permissions.StorageRead>();
                 // Both write and read storage permissions must be granted before the existing file
                 // is checked.
-                if (status == PermissionStatus.Granted && status1 == PermissionStatus.Granted)
+                if (statusWrite == PermissionStatus.Granted && statusRead == PermissionStatus.Granted)
                 {
                     ISaveFile saveService = DependencyService.Get<ISaveFile>();
                     string filePath = saveService.ExistsFile(fileModel.FileName);

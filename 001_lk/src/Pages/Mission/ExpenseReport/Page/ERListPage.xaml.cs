@@ -13,7 +13,7 @@ namespace lk.Pages.Mission.ExpenseReport.Page
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ERListPage : ContentPage
     {
-        private bool _isLoading = false;
+        private bool _hasReports = false;
 
         public ERListPage()
         {
@@ -23,7 +23,7 @@ namespace lk.Pages.Mission.ExpenseReport.Page
             Load();
         }
 
-        public async Task Load(bool pros = false)
+        public async Task Load(bool quiet = false)
         {
             try
             {
@@ -31,13 +31,13 @@ namespace lk.Pages.Mission.ExpenseReport.Page
                 // duplicates.
                 stLayout.Children.Clear();
 
-                // pros set to true loads quietly, without the activity indicator; a failed load
+                // quiet set to true loads quietly, without the activity indicator; a failed load
                 // leaves the indicator visible and the list empty.
-                if (!pros)
+                if (!quiet)
                     ActInd.IsVisible = true;
 
-                var s = await HttpHelper.Get(string.Format("{0}/api/Mission/GetExpenseReportList?operation_code=1&test={1}", Glob.APP_PATH, Glob.isTestKom), 0);
-                var result = JsonConvert.DeserializeObject<List<Models.MissOrder>>(s);
+                var json = await HttpHelper.Get(string.Format("{0}/api/Mission/GetExpenseReportList?operation_code=1&test={1}", Glob.APP_PATH, Glob.isTestKom), 0);
+                var result = JsonConvert.DeserializeObject<List<Models.MissOrder>>(json);
                 if (result.Count == 0)
                 {
                     stLayout.Children.Add(new Label
@@ -48,11 +48,11 @@ namespace lk.Pages.Mission.ExpenseReport.Page
                         FontSize = 16,
                         HeightRequest = 200
                     });
-                    _isLoading = false;
+                    _hasReports = false;
                 }
                 else
                 {
-                    _isLoading = true;
+                    _hasReports = true;
                     // Reversing the server's order is what puts the newest report first; this
                     // relies on the server listing them oldest first.
                     result.Reverse();

@@ -48,10 +48,9 @@ namespace lk.Pages.Mission.ExpenseReport.Page
 					Card card = tap.CommandParameter as Card;
 					if (card != null)
 					{
-						Xamarin.Forms.Page newdocpage;
 						// OpnPage must have a public parameterless constructor.
-						newdocpage = (Xamarin.Forms.Page)Activator.CreateInstance(card.OpnPage);
-						await Navigation.PushAsync(newdocpage);
+						Xamarin.Forms.Page page = (Xamarin.Forms.Page)Activator.CreateInstance(card.OpnPage);
+						await Navigation.PushAsync(page);
 					}
 				}
 				catch

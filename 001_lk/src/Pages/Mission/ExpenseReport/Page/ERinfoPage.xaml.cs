@@ -54,8 +54,8 @@ namespace lk.Pages.Mission.ExpenseReport.Page
                 // report form instead.
                 if (!model.isReport)
                 {
-                    var act = await Application.Current.MainPage.DisplayAlert("Подтвердить действие", "Вы хотите согласовать данную заявку?", "Да", "Отмена");
-                    if (act)
+                    var confirmed = await Application.Current.MainPage.DisplayAlert("Подтвердить действие", "Вы хотите согласовать данную заявку?", "Да", "Отмена");
+                    if (confirmed)
                     {
                         var res = await ERAns(model.UID, true, "");
                         if (res)

@@ -92,13 +92,13 @@ namespace lk.Pages.Mission.ExpenseReport.View
                 await Navigation.PopPopupAsync();
                 // Only ERListPage and ERinfoPage are refreshed; any other caller page gets nothing
                 // after a successful send.
-                if (missListPage is ERListPage page)
+                if (missListPage is ERListPage list)
                 {
-                    page.Success();
+                    list.Success();
                 }
-                else if (missListPage is ERinfoPage page1)
+                else if (missListPage is ERinfoPage info)
                 {
-                    page1.Success();
+                    info.Success();
                 }
             }
             else
