@@ -70,7 +70,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
                 BackgroundColor = Color.Transparent
             };
 
-            Label cat = new Label
+            Label numberLabel = new Label
             {
                 FontSize = 18,
                 TextColor = Color.FromHex("#6397C4"),
@@ -78,7 +78,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
                 Padding = new Thickness(0),
                 Margin = new Thickness(0),
             };
-            Label con = new Label
+            Label statusLabel = new Label
             {
                 FontSize = 18,
                 TextColor = Color.FromHex("#666666"),
@@ -113,8 +113,8 @@ namespace lk.Pages.Mission.ExpenseReport.View
                 RowSpacing = 0,
             };
 
-            sub_grid1.Children.Add(cat, 0, 0);
-            sub_grid1.Children.Add(con, 0, 1);
+            sub_grid1.Children.Add(numberLabel, 0, 0);
+            sub_grid1.Children.Add(statusLabel, 0, 1);
             sub_grid1.Children.Add(Date_label, 0, 2);
 
             Grid sub_grid2 = new Grid
@@ -392,7 +392,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
                     try
                     {
                         CarouselDataView(model);
-                        if (IsSelected) Сhange_Color();
+                        if (IsSelected) Change_Color();
                     }
                     catch { }
                 }
@@ -404,7 +404,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
         /// Reads cv_s1, cv_s2, btn_next and Date_label, which exist only after CarouselDataView has
         /// run; calling this before the first sized layout throws a NullReferenceException.
         /// </summary>
-        private void Сhange_Color()
+        private void Change_Color()
         {
             // bgColor1 is also read when btn_back and cv_btn_back are created, so a selection
             // change shows on the second page only after the next rebuild.
@@ -423,27 +423,27 @@ namespace lk.Pages.Mission.ExpenseReport.View
             // tap cannot run the handler twice at once.
             Helper.Blocking(sender, false);
             IsSelected = !IsSelected;
-            Сhange_Color();
+            Change_Color();
             Helper.Blocking(sender, true);
         }
         /// <summary>
         /// Sets the selection explicitly rather than toggling it, so the list page can select or
         /// clear every card to a known state.
         /// </summary>
-        public void Act(bool b = true)
+        public void Act(bool selected = true)
         {
-            IsSelected = b;
-            Сhange_Color();
+            IsSelected = selected;
+            Change_Color();
         }
         /// <summary>
         /// Entering selection mode shows the overlay button, disables swiping and returns to the
         /// first page so the overlay is visible; leaving it only re-enables swiping.
         /// </summary>
-        public void Active_select(bool a)
+        public void Active_select(bool active)
         {
-            button.IsVisible = a;
-            carousel.IsPanInteractionEnabled = !a;
-            if (a == true)
+            button.IsVisible = active;
+            carousel.IsPanInteractionEnabled = !active;
+            if (active == true)
             { carousel.SelectedIndex = 0; }
         }
 
@@ -465,11 +465,11 @@ namespace lk.Pages.Mission.ExpenseReport.View
             {
                 if (await Application.Current.MainPage.DisplayAlert("Подтвердить действие", "Вы хотите согласовать данную заявку?", "Да", "Отмена"))
                 {
-                    var b = await Send();
+                    var sent = await Send();
 
                     // Both failure and success are logged with the local time as a string; only
                     // success notifies the list page.
-                    if (!b)
+                    if (!sent)
                     {
                         lk.Core.Helper.AnalyticsAdd("Согласование авансового отчета(ОШИБКА)", new System.Collections.Generic.Dictionary<string, string>()
                         {
