@@ -18,13 +18,13 @@ namespace lk.Pages.Mission
         AddDocumetVM addDocumetVM;
         public AddDocumetPage()
         {
-            string taskid = "";
-            string scene = "test2";
+            string guid = "";
+            string number = "test2";
             InitializeComponent();
             // The field and BindingContext share one view-model instance, so XAML bindings such as
             // TapDelete and SendFileCommand resolve against the same object the page holds.
-            BindingContext = addDocumetVM = new AddDocumetVM(taskid, scene, this);
-            Title = "Командировка (" + scene + ")";
+            BindingContext = addDocumetVM = new AddDocumetVM(guid, number, this);
+            Title = "Командировка (" + number + ")";
         }
 
         private async void AddButton_Clicked(object sender, EventArgs e)
