@@ -738,11 +738,10 @@ namespace lk.Pages.Employer
                 var involveItem = model.Tag as UserAD;
                 var dbSource = ((lvDecisionInvolved.ItemsSource as IEnumerable<HintItemModel>)).ToList();
 
-                var maxInvolveCount = 2;
                 // With 2 already saved, or 1 saved and 1 pending, nothing more can be added.
-                if (Model.AbsenceInvolve.Count + dbSource.Count >= maxInvolveCount)
+                if (Model.AbsenceInvolve.Count + dbSource.Count >= MaxInvolvedPeople)
                 {
-                    s2 = $"Разрешено не более {maxInvolveCount} привлекаемых";
+                    s2 = $"Разрешено не более {MaxInvolvedPeople} привлекаемых";
                 }
 
                 if (Model.AbsenceInvolve.Where(z => z.InvolveTabNum == involveItem.TabNum).Count() > 0 || dbSource.FirstOrDefault(z => z.Id == involveItem.Id) != null)

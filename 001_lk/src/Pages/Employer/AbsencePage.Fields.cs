@@ -504,10 +504,10 @@ namespace lk.Pages.Employer
                         int nextRowNum = GetTableRowsCount(table);
                         // The add button container is checked against the limit of four before a
                         // new row is built.
-                        if (nextRowNum >= 4)
+                        if (nextRowNum >= MaxDocumentsToAttach)
                         {
                             await DisplayAlert("Ошибка",
-                                               String.Format( "Разрешено не более {0} документов", 4),
+                                               String.Format( "Разрешено не более {0} документов", MaxDocumentsToAttach),
                                                "OK");
                             return;
                         }
@@ -603,7 +603,7 @@ namespace lk.Pages.Employer
                 int rowsCount = GetTableRowsCount(table);
                 // A new add button is appended at the end only when none exists, so repeated calls
                 // never stack a second one.
-                if (rowsCount < 4 && !bHasMoreButton)
+                if (rowsCount < MaxDocumentsToAttach && !bHasMoreButton)
                 {
                     Frame btnAddTableItem = new Frame
                     {

@@ -18,11 +18,11 @@ namespace lk.Pages.Employer
 	public partial class AbsencePage : ContentPage, MyView.EntrySugView.IDataLoader
     {
         /// <summary>
-        /// Upper limit on documents a request may carry; nothing in this file reads it.
+        /// Upper limit on documents a request may carry.
         /// </summary>
         const int MaxDocumentsToAttach = 4;
         /// <summary>
-        /// Upper limit on involved colleagues; nothing in this file reads it.
+        /// Upper limit on involved colleagues.
         /// </summary>
         const int MaxInvolvedPeople = 2;
         /// <summary>
