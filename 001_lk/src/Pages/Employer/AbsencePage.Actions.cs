@@ -180,7 +180,7 @@ namespace lk.Pages.Employer
 
                             if (control.GetType().Equals(typeof(Entry)))
                             {
-                                (((c as StackLayout).Children[0] as Entry) as Entry).Text = value;
+                                ((c as StackLayout).Children[0] as Entry).Text = value;
                             }
                             else if (control.GetType().Equals(typeof(DatePicker)))
                             {

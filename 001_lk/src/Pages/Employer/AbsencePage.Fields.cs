@@ -361,8 +361,8 @@ namespace lk.Pages.Employer
                         if (clickedFrame.Parent is StackLayout parent)
                         {
                             View newView = CreateFieldFile(fileResId, null);
-                            ((StackLayout)parent).Children.Remove(clickedFrame);
-                            ((StackLayout)parent).Children.Add(newView);
+                            parent.Children.Remove(clickedFrame);
+                            parent.Children.Add(newView);
                         }
                     }
                     else

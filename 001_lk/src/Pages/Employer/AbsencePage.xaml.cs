@@ -56,7 +56,7 @@ namespace lk.Pages.Employer
 
         public static object GetAnketFieldLinkedValue(BindableObject view)
         {
-            return (object)view.GetValue(AnketFieldLinkedValueProperty);
+            return view.GetValue(AnketFieldLinkedValueProperty);
         }
         public static void SetAnketFieldLinkedValue(BindableObject view, object value)
         {

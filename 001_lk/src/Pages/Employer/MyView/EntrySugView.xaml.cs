@@ -55,7 +55,7 @@ namespace lk.Pages.Employer.MyView
     // *********** MinSugLength (bindable) ***********
     public static readonly Xamarin.Forms.BindableProperty MinSugLengthProperty = Xamarin.Forms.BindableProperty.Create( "MinSugLength", typeof( uint ), typeof( EntrySugView ), (uint)1, propertyChanged:null );
     // *********** TextSearchStartOnly (bindable) ***********
-    public static readonly Xamarin.Forms.BindableProperty TextSearchStartOnlyProperty = Xamarin.Forms.BindableProperty.Create( "TextSearchStartOnly", typeof( bool ), typeof( EntrySugView ), (bool)true, propertyChanged:null );
+    public static readonly Xamarin.Forms.BindableProperty TextSearchStartOnlyProperty = Xamarin.Forms.BindableProperty.Create( "TextSearchStartOnly", typeof( bool ), typeof( EntrySugView ), true, propertyChanged:null );
     // *********** ItemsSource (bindable) ***********
     public static readonly Xamarin.Forms.BindableProperty ItemsSourceProperty = Xamarin.Forms.BindableProperty.Create("ItemsSource", typeof(ItemModel[]), typeof(EntrySugView), null, propertyChanged:null );
     // *********** Text (bindable) ***********
