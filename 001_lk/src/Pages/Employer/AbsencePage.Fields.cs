@@ -378,9 +378,9 @@ namespace lk.Pages.Employer
         #region TableHandlers
         View CreateFieldTable(AbsenceFieldValues item)
         {            
-            StackLayout stackLayout = new StackLayout { Orientation = StackOrientation.Vertical };
+            StackLayout table = new StackLayout { Orientation = StackOrientation.Vertical };
 
-            stackLayout.Children.Add (new Label 
+            table.Children.Add (new Label 
             {
                 LineBreakMode = LineBreakMode.WordWrap,
                 VerticalOptions = LayoutOptions.Center,
@@ -391,17 +391,16 @@ namespace lk.Pages.Employer
                 Margin = new Thickness(0,10,0,0)
             });
 
-            StackLayout tableGrid = stackLayout;
-            SetAbsenceFieldValues(tableGrid, item);
+            SetAbsenceFieldValues(table, item);
 
             foreach (var tabItem in item.AbsenceTableItems)
             {
                 View row = CreateTableRow(null, tabItem);
-                tableGrid.Children.Add(row);
+                table.Children.Add(row);
             }
 
-            UpdateTableUI(tableGrid);
-            return tableGrid;
+            UpdateTableUI(table);
+            return table;
         }
 
         StackLayout CreateTableRowContainer()

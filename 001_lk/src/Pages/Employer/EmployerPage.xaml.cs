@@ -199,13 +199,12 @@ namespace lk.Pages.Employer
 
         async Task GetAndSetNotViewRequestCount(NotViewRequestCountParams param, Label label)
         {
-            string getCardInfo = null;
+            string countJson = null;
             string paramJsonStr = JsonConvert.SerializeObject(param);
 
             if (IsAut == true)
             {
-                var result = await HttpHelper.Post($"{APP_PATH}/api/ER/GetNotViewRequestCount", paramJsonStr);
-                getCardInfo = result;
+                countJson = await HttpHelper.Post($"{APP_PATH}/api/ER/GetNotViewRequestCount", paramJsonStr);
             }
 
             // The label is changed on the UI thread because the continuation after the HTTP call
@@ -213,11 +212,11 @@ namespace lk.Pages.Employer
             Device.BeginInvokeOnMainThread(() =>
             {
                 // An empty or missing response, or a signed-out user, leaves the label unchanged.
-                if (!String.IsNullOrEmpty(getCardInfo))
+                if (!String.IsNullOrEmpty(countJson))
                 {
                     try
                     {
-                        int count = JsonConvert.DeserializeObject<int>(getCardInfo);
+                        int count = JsonConvert.DeserializeObject<int>(countJson);
                         // A count of zero adds nothing; for example, 3 appends "Необходимо
                         // обработать: (3)" on a new line.
                         if (count != 0)

@@ -112,8 +112,7 @@ namespace lk.Pages.Employer.MyView
                 {
                     // Loads an embedded resource named "lk.Pages.Employer.Images." plus the file
                     // name. If loading throws, the previous icon source stays.
-                    ImageSource Src = ImageSource.FromResource("lk.Pages.Employer.Images." + (IsExpanded ? ArrowUp : ArrowDown));
-                    ExpandIconSrc = Src;
+                    ExpandIconSrc = ImageSource.FromResource("lk.Pages.Employer.Images." + (IsExpanded ? ArrowUp : ArrowDown));
 
                 }
                 catch (Exception)
