@@ -542,11 +542,11 @@ namespace lk.Pages.Employer
                     else
                     if (f.TableField != null)
                     {
-                        var sval = items[j];
+                        var tableItem = items[j];
                         var val = vals[j];
                         // Assumes every row template has a value entry named after this field; if
                         // not, valuesRow is null and the next line throws.
-                        var valuesRow = sval.AbsenceTableItemValues.Where(x => x.Name == f.Name).FirstOrDefault();
+                        var valuesRow = tableItem.AbsenceTableItemValues.Where(x => x.Name == f.Name).FirstOrDefault();
 
                         if (valuesRow.Type == "file")
                         {
@@ -734,34 +734,34 @@ namespace lk.Pages.Employer
         {
             if (item is HintItemModel model && model.Tag is UserAD)
             {
-                string s2 = null;
+                string error = null;
                 var involveItem = model.Tag as UserAD;
                 var dbSource = ((lvDecisionInvolved.ItemsSource as IEnumerable<HintItemModel>)).ToList();
 
                 // With 2 already saved, or 1 saved and 1 pending, nothing more can be added.
                 if (Model.AbsenceInvolve.Count + dbSource.Count >= MaxInvolvedPeople)
                 {
-                    s2 = $"Разрешено не более {MaxInvolvedPeople} привлекаемых";
+                    error = $"Разрешено не более {MaxInvolvedPeople} привлекаемых";
                 }
 
                 if (Model.AbsenceInvolve.Where(z => z.InvolveTabNum == involveItem.TabNum).Count() > 0 || dbSource.FirstOrDefault(z => z.Id == involveItem.Id) != null)
                 {
-                    s2 = $"Уже выбран";
+                    error = $"Уже выбран";
                 }
 
                 if (involveItem.TabNum == Backend.TabNumber)
                 {
-                    s2 = $"Является инициатором";
+                    error = $"Является инициатором";
                 }
 
                 if (Model.AbsenceStage?.Role?.RequestAccess?.FirstOrDefault()?.TabNum == involveItem.TabNum)
                 {
-                    s2 = $"Является согласующим на данном этапе";
+                    error = $"Является согласующим на данном этапе";
                 }
 
                 enDecisionInvolve.Text = "";
 
-                if (s2 == null)
+                if (error == null)
                 {
                     dbSource.Add(model);
                     lvDecisionInvolved.ItemsSource = dbSource;
@@ -770,7 +770,7 @@ namespace lk.Pages.Employer
                 }
                 else
                 {
-                    await DisplayAlert("Ошибка", s2, "OK");
+                    await DisplayAlert("Ошибка", error, "OK");
                 }
 
                 // Sending an involvement is possible only while at least one candidate is pending.
@@ -785,13 +785,13 @@ namespace lk.Pages.Employer
         {
             if (!string.IsNullOrWhiteSpace(mask))
             {
-                List<HintItemModel> s = new List<HintItemModel>();
-                var ret = await WebService.GetUserAD(mask, false);
-                foreach (var item in ret)
+                List<HintItemModel> hints = new List<HintItemModel>();
+                var users = await WebService.GetUserAD(mask, false);
+                foreach (var item in users)
                 {
-                    s.Add(new HintItemModel { Id = item.Id, Text = item.FIO, Tag = item });
+                    hints.Add(new HintItemModel { Id = item.Id, Text = item.FIO, Tag = item });
                 }
-                return s.ToArray();
+                return hints.ToArray();
             }
             return new EntrySugView.ItemModel[0];
         }
@@ -837,8 +837,8 @@ namespace lk.Pages.Employer
 
                 foreach (var item in dbSource)
                 {
-                    var idd = item.Tag as UserAD;
-                    req.Involves.Add(new RequestInvolve { InvolveLogin = idd.Id, InvolveName = idd.FIO, InvolveTabNum = idd.TabNum });
+                    var user = item.Tag as UserAD;
+                    req.Involves.Add(new RequestInvolve { InvolveLogin = user.Id, InvolveName = user.FIO, InvolveTabNum = user.TabNum });
                 }
 
                 ShowWait(true);

@@ -26,16 +26,16 @@ namespace lk.Pages.Employer
 
             field.Effects.Add(new RemoveBorderEffect());
 
-            BoxView bvReasonSeparator = new BoxView { Color = Anket_Fields_Color, HeightRequest = 1 };
+            BoxView bvSeparator = new BoxView { Color = Anket_Fields_Color, HeightRequest = 1 };
             if (Device.RuntimePlatform == Device.Android)
             {
                 // On Android the negative top margin pulls the underline up under the control.
-                bvReasonSeparator.Margin = new Thickness(0, -10, 0, 0);
+                bvSeparator.Margin = new Thickness(0, -10, 0, 0);
             }
 
             StackLayout inner = new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Spacing = 0 };
             inner.Children.Add(field);
-            inner.Children.Add(bvReasonSeparator);
+            inner.Children.Add(bvSeparator);
             return CreateFieldRow(item, inner);
         }
 
@@ -51,15 +51,15 @@ namespace lk.Pages.Employer
 
             field.Effects.Add(new RemoveBorderEffect());
 
-            BoxView bvReasonSeparator = new BoxView { Color = Anket_Fields_Color, HeightRequest = 1 };
+            BoxView bvSeparator = new BoxView { Color = Anket_Fields_Color, HeightRequest = 1 };
             if (Device.RuntimePlatform == Device.Android)
             {
-                bvReasonSeparator.Margin = new Thickness(0, -10, 0, 0);
+                bvSeparator.Margin = new Thickness(0, -10, 0, 0);
             }
 
             StackLayout inner = new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Spacing = 0 };
             inner.Children.Add(field);
-            inner.Children.Add(bvReasonSeparator);
+            inner.Children.Add(bvSeparator);
             return CreateFieldRow(item, inner);
         }
 
@@ -132,9 +132,9 @@ namespace lk.Pages.Employer
 
             field.Effects.Add(new RemoveBorderEffect());
 
-            BoxView bvReasonSeparator = new BoxView { Color = Anket_Fields_Color, HeightRequest = 1 };
+            BoxView bvSeparator = new BoxView { Color = Anket_Fields_Color, HeightRequest = 1 };
             if (Device.RuntimePlatform == Device.Android) {
-                bvReasonSeparator.Margin = new Thickness(0, -10, 0, 0);
+                bvSeparator.Margin = new Thickness(0, -10, 0, 0);
             }
 
             StackLayout inner = new StackLayout { VerticalOptions = LayoutOptions.CenterAndExpand, Spacing = 0 };
@@ -164,7 +164,7 @@ namespace lk.Pages.Employer
             field.SelectedIndexChanged += PickerSelectedIndexChanged;
 
             inner.Children.Add(field);
-            inner.Children.Add(bvReasonSeparator);
+            inner.Children.Add(bvSeparator);
             var res = CreateFieldRow(item, inner);
 
             //на всякий случай - пересчитывает высоту строки с полем пикер    
@@ -217,7 +217,7 @@ namespace lk.Pages.Employer
         View CreateFieldFile(long? fileId, object item)
         {
             View view = null;
-            bool bChanged = false;
+            bool bHasFile = false;
 
             Frame btnPickFile = new Frame
             {
@@ -285,7 +285,7 @@ namespace lk.Pages.Employer
                     
                     root.Children.Add(btnViewFile);
                     view = root;
-                    bChanged = true;
+                    bHasFile = true;
 
                     SetAnketFieldLinkedValue(btnPickFile, fileId.Value);
                     SetAnketFieldLinkedValue(btnViewFile, fileId.Value);
@@ -315,7 +315,7 @@ namespace lk.Pages.Employer
 
             View res = CreateFieldRow(item, view);
 
-            if (bChanged)
+            if (bHasFile)
             {
                 // The field info is looked up by the container view, which is only registered
                 // after CreateFieldRow, so this must run after that call; PreventDisable keeps the
@@ -345,10 +345,10 @@ namespace lk.Pages.Employer
                 Controls.FilePickerResult file_picker_data = await Controls.FilePicker.PickFile();
                 if (file_picker_data != null)
                 {
-                    string heir_file_name = file_picker_data.FileName;
-                    byte[] heir_bytes = file_picker_data.DataBytes;
+                    string fileName = file_picker_data.FileName;
+                    byte[] fileBytes = file_picker_data.DataBytes;
                     // A returned id of 0 is treated as an upload failure.
-                    long fileResId = await AppApiDataProvider.PostFileBytes(heir_file_name, heir_bytes);
+                    long fileResId = await AppApiDataProvider.PostFileBytes(fileName, fileBytes);
                     if(fileResId != 0 )
                     {
                         SetAnketFieldLinkedValue(clickedFrame, fileResId);
@@ -622,9 +622,9 @@ namespace lk.Pages.Employer
                             VerticalTextAlignment = TextAlignment.Center
                         }
                     };
-                    TapGestureRecognizer btnAddTae = new TapGestureRecognizer();
-                    btnAddTae.Tapped += OnAddDocumentClicked;
-                    btnAddTableItem.GestureRecognizers.Add(btnAddTae);
+                    TapGestureRecognizer btnAddTap = new TapGestureRecognizer();
+                    btnAddTap.Tapped += OnAddDocumentClicked;
+                    btnAddTableItem.GestureRecognizers.Add(btnAddTap);
 
                     StackLayout layout = CreateTableRowContainer();
                     layout.Children.Add(btnAddTableItem);

@@ -259,12 +259,12 @@ namespace lk.Pages.Employer
 
                     // The sender is expected to be a Frame whose Content is a Label. Any other
                     // shape throws, and the catch below shows the error.
-                    var l = (sender as Frame);
-                    (l.Content as Label).Text = fileToSend.FileName;
-                    SetAnketFieldLinkedValue(l, fileToSend.FullPath);
+                    var frame = (sender as Frame);
+                    (frame.Content as Label).Text = fileToSend.FileName;
+                    SetAnketFieldLinkedValue(frame, fileToSend.FullPath);
                     // The path is stored on the tapped frame and also on its parent, so it can be
                     // read from either element.
-                    SetAnketFieldLinkedValue(l.Parent, fileToSend.FullPath);
+                    SetAnketFieldLinkedValue(frame.Parent, fileToSend.FullPath);
                 }
             }
             catch (Exception ex)

@@ -355,8 +355,8 @@ namespace lk.Pages.Employer
                             foreach (var inv in Model.AbsenceInvolve)
                             {
                                 string decis = inv.AbsenceDecision?.Name ?? "нет ответа";
-                                string msgst = $"{inv.InvolveName}, решение: {decis}";
-                                conInvolvedList.Children.Add(new Label {Text = msgst});
+                                string message = $"{inv.InvolveName}, решение: {decis}";
+                                conInvolvedList.Children.Add(new Label {Text = message});
                             }
                         }
 
