@@ -220,7 +220,7 @@ namespace lk.Pages.Employer
                     // A group whose descendants render nothing is dropped, and null is returned.
                     if (stack.Children.Count > 0)
                     {
-                        var ex = new ExpanderView
+                        var expander = new ExpanderView
                         {
                             Number_Title = cur.Model.Number,
                             Title = cur.Model.Name,
@@ -231,15 +231,15 @@ namespace lk.Pages.Employer
                         // cast yields null and the styling line throws.
                         if (!IsFirstLevel)
                         {
-                            (ex.Content.FindByName("main_frame") as Frame).BackgroundColor = Color.FromHex("#F5F5F5");
-                            (ex.Content.FindByName("BodyContentView") as ContentView).Padding = new Thickness(10, 10, 10, 10);
-                            (ex.Content.FindByName("title_label") as Label).TextColor = Color.FromHex("#5E6A7A");
-                            (ex.Content.FindByName("title_grid") as Grid).Padding = new Thickness(8, 0, 8, 0);
+                            (expander.Content.FindByName("main_frame") as Frame).BackgroundColor = Color.FromHex("#F5F5F5");
+                            (expander.Content.FindByName("BodyContentView") as ContentView).Padding = new Thickness(10, 10, 10, 10);
+                            (expander.Content.FindByName("title_label") as Label).TextColor = Color.FromHex("#5E6A7A");
+                            (expander.Content.FindByName("title_grid") as Grid).Padding = new Thickness(8, 0, 8, 0);
 
-                            ex.Margin = new Thickness(0, 0, 0, 0);
+                            expander.Margin = new Thickness(0, 0, 0, 0);
                         }
 
-                        result = ex;
+                        result = expander;
                     }
                 }
             }

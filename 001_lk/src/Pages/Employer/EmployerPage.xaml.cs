@@ -22,7 +22,7 @@ namespace lk.Pages.Employer
         /// Static, so it is shared by every instance of the page. Only a true result is kept: false
         /// is never reused, so a denied or failed check asks the server again on the next visit.
         /// </summary>
-        static bool erAccessCash = false;
+        static bool erAccessCache = false;
 
         public EmployerPage()
         {
@@ -243,24 +243,24 @@ namespace lk.Pages.Employer
         {
             try
             {
-                if (erAccessCash == false)
+                if (erAccessCache == false)
                 {
                     if (IsAut == true)
                     {
 
                         // The assignment both caches and returns the deserialized flag; a parse or
                         // network failure goes to the catch and yields false.
-                        return erAccessCash = JsonConvert.DeserializeObject<bool>(await HttpHelper.Get($"{APP_PATH}/api/ER/GetAccessER"));
+                        return erAccessCache = JsonConvert.DeserializeObject<bool>(await HttpHelper.Get($"{APP_PATH}/api/ER/GetAccessER"));
                     }
 
-                    erAccessCash = false;
+                    erAccessCache = false;
                     return false;
                 }
-                return erAccessCash;
+                return erAccessCache;
             }
             catch (Exception)
             {
-                erAccessCash = false;
+                erAccessCache = false;
                 return false;
             }
 
