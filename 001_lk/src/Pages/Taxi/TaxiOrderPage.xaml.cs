@@ -85,22 +85,22 @@ namespace lk.Pages.Taxi
                 model.PHONE = PhonedEntry.Text;
                 model.TO = ToEntry.Text;
 
-                var x = datep.Date;
+                var pickup = datep.Date;
                 // DatePicker.Date is at midnight, so adding the picked time of day gives the full
                 // pickup moment; for example, 5 May 00:00 plus 14:30 gives 5 May 14:30.
-                x=x.AddTicks(timep.Time.Ticks);
-                model.DATETIME = x;
-                var answ = await HttpHelper.Post(Glob.APP_PATH + "/api/Taxi/Add", JsonConvert.SerializeObject(model));
-                var ans = JsonConvert.DeserializeObject<string>(answ);
+                pickup=pickup.AddTicks(timep.Time.Ticks);
+                model.DATETIME = pickup;
+                var response = await HttpHelper.Post(Glob.APP_PATH + "/api/Taxi/Add", JsonConvert.SerializeObject(model));
+                var answer = JsonConvert.DeserializeObject<string>(response);
 
                 // Both addresses are remembered before the reply is checked, so they are kept even
                 // when the order is refused.
                 SetSavedAdrs(model.FROM);
                 SetSavedAdrs(model.TO);
-                await DisplayAlert("", ans, "ОK");
+                await DisplayAlert("", answer, "ОK");
                 // Success is recognised only by this word appearing in the server's reply text, so
                 // a change in the server's wording changes which branch runs.
-                if (ans.Contains("принята"))
+                if (answer.Contains("принята"))
                 {
                     Helper.AnalyticsAdd("Успешный заказ такси", new Dictionary<string, string>() { { "FROM", model.FROM }, { "TO", model.TO }, { "DATETIME", model.DATETIME.ToString() } });
                     await Navigation.PopAsync();
@@ -120,11 +120,11 @@ namespace lk.Pages.Taxi
             {
                 Helper.Blocking(sender, false);
                 scrolfrom.IsVisible = false;
-                Renderers.ExtendedButton t = (Renderers.ExtendedButton)sender;
+                Renderers.ExtendedButton button = (Renderers.ExtendedButton)sender;
                 // Must be set before Text changes, because assigning Text raises
                 // FromEntry_TextChanged, which reads the flag.
                 Lock = true;
-                FromEntry.Text = t.Text;
+                FromEntry.Text = button.Text;
             }
             catch (Exception)
             {
@@ -137,11 +137,11 @@ namespace lk.Pages.Taxi
             {
                 Helper.Blocking(sender, false);
                 scrolto.IsVisible = false;
-                Renderers.ExtendedButton t = (Renderers.ExtendedButton)sender;
+                Renderers.ExtendedButton button = (Renderers.ExtendedButton)sender;
                 // Must be set before Text changes, because assigning Text raises
                 // ToEntry_TextChanged, which reads the flag.
                 Lock = true;
-                ToEntry.Text = t.Text;
+                ToEntry.Text = button.Text;
             }
             catch (Exception)
             {
@@ -188,10 +188,10 @@ namespace lk.Pages.Taxi
                     if (string.IsNullOrEmpty(FromEntry.Text))
                     {
                         bvfrom.IsVisible = scrolfrom.IsVisible = true;
-                        var sal = GetSavedAdrs(new EventHandler(ItemF_Clicked));
-                        if (sal != null)
+                        var savedList = GetSavedAdrs(new EventHandler(ItemF_Clicked));
+                        if (savedList != null)
                         {
-                            scrolfrom.Content = sal;
+                            scrolfrom.Content = savedList;
                         }
                         else  bvfrom.IsVisible = scrolfrom.IsVisible = false;
                     }
@@ -209,12 +209,12 @@ namespace lk.Pages.Taxi
 
                 bvfrom.IsVisible = scrolfrom.IsVisible = true;
 
-                var x = await GetAddress(FromEntry.Text, new EventHandler(ItemF_Clicked));
+                var suggestions = await GetAddress(FromEntry.Text, new EventHandler(ItemF_Clicked));
                 // A reply for text that has changed since is dropped, so an older search cannot
                 // overwrite the list of a newer one.
-                if (x != null && FromEntry.Text == e.NewTextValue)
+                if (suggestions != null && FromEntry.Text == e.NewTextValue)
                 {
-                    scrolfrom.Content = x;
+                    scrolfrom.Content = suggestions;
                 }
             }
             catch (Exception)
@@ -232,10 +232,10 @@ namespace lk.Pages.Taxi
                     if (string.IsNullOrEmpty(ToEntry.Text))
                     {
                         bvto.IsVisible = scrolto.IsVisible = true;
-                        var sal = GetSavedAdrs(new EventHandler(ItemT_Clicked));
-                        if (sal != null)
+                        var savedList = GetSavedAdrs(new EventHandler(ItemT_Clicked));
+                        if (savedList != null)
                         {
-                            scrolto.Content = sal;
+                            scrolto.Content = savedList;
                         }
                         else bvto.IsVisible = scrolto.IsVisible = false;
                     }
@@ -253,12 +253,12 @@ namespace lk.Pages.Taxi
 
                 bvto.IsVisible = scrolto.IsVisible = true;
 
-                var x = await GetAddress(ToEntry.Text, new EventHandler(ItemT_Clicked));
+                var suggestions = await GetAddress(ToEntry.Text, new EventHandler(ItemT_Clicked));
                 // A reply for text that has changed since is dropped, so an older search cannot
                 // overwrite the list of a newer one.
-                if (x != null && ToEntry.Text == e.NewTextValue)
+                if (suggestions != null && ToEntry.Text == e.NewTextValue)
                 {
-                    scrolto.Content = x;
+                    scrolto.Content = suggestions;
                 }
             }
             catch (Exception)
@@ -269,27 +269,27 @@ namespace lk.Pages.Taxi
         /// Builds one button per server suggestion. Returns null on an empty result or any failure,
         /// and the caller then keeps the previous list content.
         /// </summary>
-        async System.Threading.Tasks.Task<StackLayout> GetAddress(string adrs, EventHandler eventHandler)
+        async System.Threading.Tasks.Task<StackLayout> GetAddress(string query, EventHandler eventHandler)
         {
             try
             {
-                var adrss = JsonConvert.DeserializeObject<List<TaxiAddress>>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/SearchAddress?text=" + Uri.EscapeDataString(adrs)));
-                if (adrss.Count > 0)
+                var addresses = JsonConvert.DeserializeObject<List<TaxiAddress>>(await HttpHelper.Get(Glob.APP_PATH + "/api/Content/SearchAddress?text=" + Uri.EscapeDataString(query)));
+                if (addresses.Count > 0)
                 {
                     // The server's order is shown reversed.
-                    adrss.Reverse();
+                    addresses.Reverse();
 
                     var stackl = new StackLayout();
                     stackl.Spacing = 1;
                     stackl.HorizontalOptions = LayoutOptions.CenterAndExpand;
                     stackl.Padding = new Thickness(7, 0, 7, 0);
-                    foreach (var q in adrss)
+                    foreach (var address in addresses)
                     {
                         var butt = new Renderers.ExtendedButton();
                         butt.BackgroundColor = Color.Transparent;
                         butt.TextColor = Color.FromHex("#696969");
 
-                        butt.Text = q.Address;
+                        butt.Text = address.Address;
                         butt.HorizontalContentAlignment = TextAlignment.Start;
                         butt.Clicked += eventHandler;
                         stackl.Children.Add(butt);
@@ -311,10 +311,10 @@ namespace lk.Pages.Taxi
             if (string.IsNullOrEmpty(ToEntry.Text))
             {
                 scrolto.IsVisible = true;
-                var sal = GetSavedAdrs(new EventHandler(ItemT_Clicked));
-                if (sal != null)
+                var savedList = GetSavedAdrs(new EventHandler(ItemT_Clicked));
+                if (savedList != null)
                 {
-                    scrolto.Content = sal;
+                    scrolto.Content = savedList;
                 }
             }
         }
@@ -323,10 +323,10 @@ namespace lk.Pages.Taxi
             if (string.IsNullOrEmpty(FromEntry.Text))
             {
                 scrolfrom.IsVisible = true;
-                var sal = GetSavedAdrs(new EventHandler(ItemF_Clicked));
-                if (sal != null)
+                var savedList = GetSavedAdrs(new EventHandler(ItemF_Clicked));
+                if (savedList != null)
                 {
-                    scrolfrom.Content = sal;
+                    scrolfrom.Content = savedList;
                 }
             }
         }
@@ -338,18 +338,18 @@ namespace lk.Pages.Taxi
         {
             try
             {
-                var rrsa = Xamarin.Essentials.Preferences.Get("STaxiAdrs", "");
-                if (!string.IsNullOrEmpty(rrsa))
+                var savedJson = Xamarin.Essentials.Preferences.Get("STaxiAdrs", "");
+                if (!string.IsNullOrEmpty(savedJson))
                 {
-                    var savedTaxiAdres = JsonConvert.DeserializeObject<List<TaxiAddress>>(rrsa);
+                    var savedTaxiAdres = JsonConvert.DeserializeObject<List<TaxiAddress>>(savedJson);
                     var stackl = new StackLayout();
                     stackl.Spacing = 1;
-                    foreach (var q in savedTaxiAdres)
+                    foreach (var address in savedTaxiAdres)
                     {
                         var butt = new Renderers.ExtendedButton();
                         butt.BackgroundColor = Color.FromHex("#757575");
                         butt.TextColor = Color.White;
-                        butt.Text = q.Address;
+                        butt.Text = address.Address;
                         butt.HorizontalContentAlignment = TextAlignment.Start;
                         butt.Clicked += eventHandler;
                         stackl.Children.Add(butt);
@@ -374,13 +374,13 @@ namespace lk.Pages.Taxi
             try
             {
                 var savedTaxiAdres = new List<TaxiAddress>();
-                var rrsa = Xamarin.Essentials.Preferences.Get("STaxiAdrs", "");
-                if (!string.IsNullOrEmpty(rrsa))
+                var savedJson = Xamarin.Essentials.Preferences.Get("STaxiAdrs", "");
+                if (!string.IsNullOrEmpty(savedJson))
                 {
-                    savedTaxiAdres = JsonConvert.DeserializeObject<List<TaxiAddress>>(rrsa);
+                    savedTaxiAdres = JsonConvert.DeserializeObject<List<TaxiAddress>>(savedJson);
                 }
-                var ckeckdubl = savedTaxiAdres.Where(x => x.Address == text).Count();
-                if (ckeckdubl > 0)
+                var duplicates = savedTaxiAdres.Where(x => x.Address == text).Count();
+                if (duplicates > 0)
                 {
                     return;
                 }
