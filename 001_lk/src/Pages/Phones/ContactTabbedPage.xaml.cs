@@ -33,8 +33,8 @@ namespace lk.Pages.Phones
             {
                 PhonePage ppage = new PhonePage();
                 ContactPage cpage = new ContactPage();
-                ppage.Icon = (FileImageSource)"phone.png";
-                cpage.Icon = (FileImageSource)"openbook.png";
+                ppage.Icon = "phone.png";
+                cpage.Icon = "openbook.png";
                 Children.Add(ppage);
                 Children.Add(cpage);
             }
@@ -51,8 +51,8 @@ namespace lk.Pages.Phones
                 await Task.Delay(150);
                 PhonePage ppage = new PhonePage();
                 ContactPage cpage = new ContactPage();
-                ppage.Icon = (FileImageSource)"phone.png";
-                cpage.Icon = (FileImageSource)"openbook.png";
+                ppage.Icon = "phone.png";
+                cpage.Icon = "openbook.png";
                 Children.Add(ppage);
                 Children.Add(cpage);
                 // This is set only after both tabs are added, so later appearances skip the block.

@@ -184,17 +184,17 @@ namespace lk.Pages.Phones
                     // from the previous one.
                     UsersOC.Clear();
                     isExp = false;
-                    string json2 = await Core.HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetUserAD?userName=" + Uri.EscapeDataString(ContactEntry ?? ""));
+                    string json = await Core.HttpHelper.Get(Glob.APP_PATH + "/api/Personal/GetUserAD?userName=" + Uri.EscapeDataString(ContactEntry ?? ""));
                     // The server may answer with the literal null. Deserializing that gives a null
                     // list, so it is treated as no results instead.
-                    if (json2 != "null")
+                    if (json != "null")
                     {
-                        var liste = JsonConvert.DeserializeObject<List<UserAD>>(json2);
-                        if (liste.Count != 0)
+                        var users = JsonConvert.DeserializeObject<List<UserAD>>(json);
+                        if (users.Count != 0)
                         {
-                            foreach (UserAD _UserAD in liste)
+                            foreach (UserAD user in users)
                             {
-                                UsersOC.Add(_UserAD);
+                                UsersOC.Add(user);
                             }
                         }
                         else
