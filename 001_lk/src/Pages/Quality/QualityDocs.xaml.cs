@@ -44,13 +44,13 @@ namespace lk.Pages.Quality
             }
             catch (Exception ex)
             {
-                Dictionary<string, string> strc = new Dictionary<string, string>
+                Dictionary<string, string> properties = new Dictionary<string, string>
                 {
                     {"Page","QualityDocs" },
                     {"Method","Load" }
                 };
 
-                Crashes.TrackError(ex, strc);
+                Crashes.TrackError(ex, properties);
                 await DisplayAlert("Ошибка", ex.Message, "Ок");
                 // A failed load closes the page instead of leaving it empty.
                 await Navigation.PopAsync();
@@ -72,13 +72,13 @@ namespace lk.Pages.Quality
             }
             catch (Exception ex)
             {
-                Dictionary<string, string> strc = new Dictionary<string, string>
+                Dictionary<string, string> properties = new Dictionary<string, string>
                 {
                     {"Page","QualityDocs" },
                     {"Method","filesList_ItemTapped" }
                 };
 
-                Crashes.TrackError(ex, strc);
+                Crashes.TrackError(ex, properties);
                 await DisplayAlert("Ошибка", ex.Message, "Ок");
             }
         }

@@ -65,15 +65,12 @@ namespace lk.Pages.Quality
                 {
                     // The sender is the card's Frame, and this relies on its tap recognizer being
                     // the first one, since the card's data is carried in CommandParameter.
-                    var obj = ((TapGestureRecognizer)((Frame)sender).GestureRecognizers[0]).CommandParameter as MainViewModel;
-                    if (obj != null)
+                    var card = ((TapGestureRecognizer)((Frame)sender).GestureRecognizers[0]).CommandParameter as MainViewModel;
+                    if (card != null)
                     {
-                        IReadOnlyList<Page> pageStack = Navigation.NavigationStack;
-                        var prevPage = pageStack[pageStack.Count - 1];
-                        var prevPageName = prevPage.GetType().Name;
                         // OpnPage must be a Page type with a public parameterless constructor. Any
                         // failure here or in the push is swallowed by the catch below.
-                        var opnPage = (Page)Activator.CreateInstance(obj.OpnPage);
+                        var opnPage = (Page)Activator.CreateInstance(card.OpnPage);
                         await Navigation.PushAsync(opnPage);
                     }
                 }
