@@ -51,18 +51,16 @@ namespace lk.Pages
                     // The sender is the card's Frame, and its first gesture recognizer is the tap
                     // recogniser declared in the template, whose CommandParameter is bound to the
                     // card's MainViewModel.
-                    TapGestureRecognizer t = (((Frame)sender).GestureRecognizers[0] as TapGestureRecognizer);
-                    MainViewModel m = (t.CommandParameter as MainViewModel);
-                    if (m != null)
+                    TapGestureRecognizer recognizer = (((Frame)sender).GestureRecognizers[0] as TapGestureRecognizer);
+                    MainViewModel card = (recognizer.CommandParameter as MainViewModel);
+                    if (card != null)
                     {
 
-                        var retPage = this.Navigation.NavigationStack;
-                        var ret = retPage[retPage.Count - 1].GetType().Name;
                         // OpnPage must be a Page type with a public parameterless constructor,
                         // otherwise the cast or the instantiation throws and the empty catch
                         // swallows it.
-                        Page p = (Page)Activator.CreateInstance(m.OpnPage);
-                        await Navigation.PushAsync(p);
+                        Page page = (Page)Activator.CreateInstance(card.OpnPage);
+                        await Navigation.PushAsync(page);
 
                     }
                 }
