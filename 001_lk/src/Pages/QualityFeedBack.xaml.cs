@@ -15,7 +15,7 @@ namespace lk.Pages {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class QualityFeedBack : ContentPage {
 		FeedBackMessage FBM;
-		bool IsBusy;
+		bool isSending;
 
 		public QualityFeedBack() {
 			InitializeComponent();
@@ -29,11 +29,11 @@ namespace lk.Pages {
 
 		private void ThemePicker_SelectedIndexChanged(object sender, EventArgs e) {
 			if ((sender as Xamarin.Forms.Picker).SelectedIndex != -1) {
-				var SelectedLocation = (sender as Xamarin.Forms.Picker).SelectedItem.ToString();
-				ThemeLabel.Text = SelectedLocation;
+				var selectedTheme = (sender as Xamarin.Forms.Picker).SelectedItem.ToString();
+				ThemeLabel.Text = selectedTheme;
 				ThemeLabel.TextColor = Xamarin.Forms.Color.FromHex("#00487c");
 				(sender as Xamarin.Forms.Picker).SelectedIndex = -1;
-				FBM.Theme = SelectedLocation;
+				FBM.Theme = selectedTheme;
 			}
 		}
 
@@ -133,8 +133,8 @@ namespace lk.Pages {
 			try {
 				// Guards against a second send while the first request is still running; the
 				// finally block below clears it even on failure.
-				if (!IsBusy) {
-					IsBusy = true;
+				if (!isSending) {
+					isSending = true;
 
 					var post = JsonConvert.SerializeObject(FBM);
 					string res = await HttpHelper.Post(Glob.APP_PATH + "/api/Quality/Send", post);
@@ -151,7 +151,7 @@ namespace lk.Pages {
 				Dictionary<string, string> attributes = new Dictionary<string, string> { { "Page", "QualityFeedBack" }, { "Method", "Send" } };
 				Crashes.TrackError(ex, attributes);
 			} finally {
-				IsBusy = false;
+				isSending = false;
 			}
 		}
 
