@@ -89,11 +89,11 @@ namespace lk.Pages
 
                 if (resp.Contains("Ok"))
                 {
-                    var arrayDetail = resp.ToString().Split('|');
-                    string login2 = arrayDetail.Last();
+                    var arrayDetail = resp.Split('|');
+                    string lastField = arrayDetail.Last();
 
 
-                    string login = login2.Remove(login2.Length - 1);
+                    string login = lastField.Remove(lastField.Length - 1);
                     Preferences.Set("userName", login);
                     var token = await HttpHelper.GetTokenDictionary(user, pass, 0);
 
@@ -133,8 +133,8 @@ namespace lk.Pages
                         var FinUser = await SecureStorage.GetAsync("FinAuthUser");
                         if (user.ToLower() == FinUser?.ToLower())
                         {
-                            var IsAut = await SecureStorage.GetAsync("FinAuth");
-                            if (IsAut == "true")
+                            var finAuth = await SecureStorage.GetAsync("FinAuth");
+                            if (finAuth == "true")
                             {
                                 Glob.FinAuth = true;
                             }
