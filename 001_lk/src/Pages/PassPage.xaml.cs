@@ -18,9 +18,9 @@ namespace lk.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PassPage : ContentPage
     {
-        Page pagerash;
+        Page callerPage;
         bool isFingerprint = false;
-        public PassPage(Page pages = null, bool isFingerprint = false)
+        public PassPage(Page caller = null, bool isFingerprint = false)
         {
             try
             {
@@ -41,7 +41,7 @@ namespace lk.Pages
                     FinHelpLabel.Text = "Или войдите с помощью отпечатка пальца/FaceID, нажав на кнопку ниже.";
                 }
 
-                pagerash = pages;
+                callerPage = caller;
             }
             catch
             {
@@ -105,8 +105,7 @@ namespace lk.Pages
 
                 if (finAuth)
                 {
-                    Task<bool> auth = AuthenticateAsync();
-                    if (await auth)
+                    if (await AuthenticateAsync())
                     {
                         try
                         {
@@ -171,8 +170,7 @@ namespace lk.Pages
                             bool isTryAuth = true;
                             while (isTryAuth)
                             {
-                                Task<bool> auth = AuthenticateAsync();
-                                if (await auth)
+                                if (await AuthenticateAsync())
                                 {
                                     var escpass = "R" + CryptoHelper.GetHash(passtext.Text);
                                     escpass = escpass.Replace("+", " ").Trim();
@@ -263,8 +261,8 @@ namespace lk.Pages
                 var escPass = "R" + CryptoHelper.GetHash(pass.Text);
                 escPass = escPass.Replace("+", " ").Trim();
 
-                byte[] sal = Convert.FromBase64String(CryptoHelper.sao);
-                var DecodeContent = CryptoHelper.DecryptAes(InputContent, escPass, sal);
+                byte[] salt = Convert.FromBase64String(CryptoHelper.sao);
+                var DecodeContent = CryptoHelper.DecryptAes(InputContent, escPass, salt);
 
                 if (DecodeContent.ToLower() == "true")
                 {
@@ -316,8 +314,7 @@ namespace lk.Pages
 
                 if (finAuth)
                 {
-                    Task<bool> auth = AuthenticateAsync();
-                    if (await auth)
+                    if (await AuthenticateAsync())
                     {
                         try
                         {
@@ -349,17 +346,16 @@ namespace lk.Pages
 
             await Navigation.PopAsync();
 
-            if (pagerash is NdflPage)
-                await ((NdflPage)pagerash).BackBtn();
+            if (callerPage is NdflPage)
+                await ((NdflPage)callerPage).BackBtn();
 
-            if (pagerash is RaschPage)
-                await ((RaschPage)pagerash).BackBtn();
+            if (callerPage is RaschPage)
+                await ((RaschPage)callerPage).BackBtn();
         }
 
         private async Task SetFingerprintAsync()
         {
-            Task<bool> auth = AuthenticateAsync();
-            if (await auth)
+            if (await AuthenticateAsync())
             {
                 var escpass = "R" + CryptoHelper.GetHash(pass.Text);
                 escpass = escpass.Replace("+", " ").Trim();
@@ -376,9 +372,9 @@ namespace lk.Pages
                     return;
                 }
 
-                var _pagerash = pagerash as SettingsPage;
-                if (_pagerash != null)
-                    _pagerash.SwitchToggle(true);
+                var settingsPage = callerPage as SettingsPage;
+                if (settingsPage != null)
+                    settingsPage.SwitchToggle(true);
 
                 await Navigation.PopAsync();
             }
