@@ -159,15 +159,15 @@ namespace lk.Pages
                     var salt = Convert.FromBase64String(CryptoHelper.sao);
 
                     var json = CryptoHelper.DecryptAes(decodedCipherText, keyHash, salt);
-                    var p = JsonConvert.DeserializeObject<Person>(json);
+                    var loadedPerson = JsonConvert.DeserializeObject<Person>(json);
 
-                    if (p != null)
+                    if (loadedPerson != null)
                     {
-                        Glob.FIO = p.FIO;
-                        person = p;
+                        Glob.FIO = loadedPerson.FIO;
+                        person = loadedPerson;
 
                         // An empty Link falls back to the bundled avatar image.
-                        if (String.IsNullOrEmpty(p.Link))
+                        if (String.IsNullOrEmpty(loadedPerson.Link))
                         {
                             person.Link = "avatar.jpg";
                         }
@@ -256,7 +256,7 @@ namespace lk.Pages
                         // in the logged-out state.
                         await Glob.LoadCards(true);
                         DependencyService.Get<IClearCookiesInterface>().ClearAllCookies();
-                        GetMainPage();
+                        NotifyLoggedOut();
                         await Application.Current.MainPage.Navigation.PopAsync();
                     }
                 }
@@ -320,11 +320,10 @@ namespace lk.Pages
             }
         }
 
-        void GetMainPage()
+        void NotifyLoggedOut()
         {
             try
             {
-                var NM = Application.Current.MainPage.Navigation.NavigationStack.FirstOrDefault(x => x.GetType() == typeof(NewMainPage));
                 MessagingCenter.Send<Application>(Application.Current, "UserLoggedOut");
             }
             catch { }
