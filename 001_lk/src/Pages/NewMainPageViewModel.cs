@@ -209,8 +209,6 @@ namespace lk.Pages
         async Task GetCurrentPage(int id)
         {
             var mycard = Cards.FirstOrDefault(x => x.Id == id);
-            var navStack = Application.Current.MainPage.Navigation.NavigationStack;
-            string curPage = navStack[navStack.Count - 1].GetType().Name;
             var page = (Page)Activator.CreateInstance(mycard.OpnPage);
             if (!Glob.IsAut)
             {
@@ -343,7 +341,7 @@ namespace lk.Pages
                 deviceId = playerID;
             });
             await Task.Delay(3000);
-            string response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Personal/AddIndividualId?deviceId={deviceId}&platform={Device.RuntimePlatform}&senderType={"onesignal"}");
+            await HttpHelper.Get($"{Glob.APP_PATH}/api/Personal/AddIndividualId?deviceId={deviceId}&platform={Device.RuntimePlatform}&senderType={"onesignal"}");
         }
 
         async void MainLogic()
@@ -406,18 +404,17 @@ namespace lk.Pages
         {
             try
             {
-                string getCardInfo = null;
+                string response = null;
                 if (Glob.IsAut)
                 {
-                    string response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetCardPersonalInfo");
-                    getCardInfo = response;
+                    response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetCardPersonalInfo");
                 }
                 // Card text is changed on the main thread because the cards are bound to the UI.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    if (!String.IsNullOrEmpty(getCardInfo))
+                    if (!String.IsNullOrEmpty(response))
                     {
-                        CardTextInfo cardInfo = JsonConvert.DeserializeObject<CardTextInfo>(getCardInfo);
+                        CardTextInfo cardInfo = JsonConvert.DeserializeObject<CardTextInfo>(response);
                         if (!String.IsNullOrEmpty(cardInfo.CardTitle) && !String.IsNullOrEmpty(cardInfo.CardText))
                         {
                             try
@@ -457,17 +454,16 @@ namespace lk.Pages
                 MainViewModel mycard = Cards.First(x => x.Title == "Командировки");
                 if (mycard == null)
                     return;
-                string getCardInfo = null;
+                string response = null;
                 if (Glob.IsAut)
                 {
-                    string response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetCardMissionInfo");
-                    getCardInfo = response;
+                    response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetCardMissionInfo");
                 }
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    if (!String.IsNullOrEmpty(getCardInfo))
+                    if (!String.IsNullOrEmpty(response))
                     {
-                        CardTextInfo cardInfo = JsonConvert.DeserializeObject<CardTextInfo>(getCardInfo);
+                        CardTextInfo cardInfo = JsonConvert.DeserializeObject<CardTextInfo>(response);
                         if (!String.IsNullOrEmpty(cardInfo.CardTitle) && !String.IsNullOrEmpty(cardInfo.CardText))
                         {
                             mycard.Text = cardInfo.CardText;
@@ -493,20 +489,19 @@ namespace lk.Pages
         {
             try
             {
-                string getCardInfo = null;
+                string response = null;
                 if (Glob.IsAut)
                 {
-                    string response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetUnreadMessagesCountInfo");
-                    getCardInfo = response;
+                    response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetUnreadMessagesCountInfo");
                 }
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     try
                     {
-                        if (!String.IsNullOrEmpty(getCardInfo))
+                        if (!String.IsNullOrEmpty(response))
                         {
                             // The count is parsed, but nothing on the page is updated with it.
-                            int cardInfo = JsonConvert.DeserializeObject<int>(getCardInfo);
+                            int unreadCount = JsonConvert.DeserializeObject<int>(response);
                         }
                     }
                     catch { }
@@ -520,26 +515,25 @@ namespace lk.Pages
         {
             try
             {
-                string getCardInfo = null;
+                string response = null;
                 if (Glob.IsAut)
                 {
-                    string response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetUserNameInfo");
-                    getCardInfo = response;
+                    response = await HttpHelper.Get($"{Glob.APP_PATH}/api/Card/GetUserNameInfo");
                 }
-                if (!String.IsNullOrEmpty(getCardInfo))
+                if (!String.IsNullOrEmpty(response))
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         try
                         {
-                            string cardInfo = JsonConvert.DeserializeObject<string>(getCardInfo);
+                            string userName = JsonConvert.DeserializeObject<string>(response);
                             // The server name is stored only when no "userName" key exists yet.
                             // The greeting still uses the server value.
-                            if (cardInfo != null && !Preferences.ContainsKey("userName"))
+                            if (userName != null && !Preferences.ContainsKey("userName"))
                             {
-                                Preferences.Set("userName", cardInfo);
+                                Preferences.Set("userName", userName);
                             }
-                            HelloLabel = $"Здравствуйте, {cardInfo}";
+                            HelloLabel = $"Здравствуйте, {userName}";
                             IsBusy = true;
                         }
                         catch (Exception ex)
