@@ -15,10 +15,10 @@ namespace lk.Pages
         private bool monitorActive = true;
         private Task monitor;
         private SurveysStatus modelStatus;
-        public SurveyPassingPage(string Url, SurveysStatus modelStatus)
+        public SurveyPassingPage(string url, SurveysStatus modelStatus)
         {
             InitializeComponent();
-            webView.Source = Url;
+            webView.Source = url;
             this.modelStatus = modelStatus;
         }
 
@@ -26,19 +26,19 @@ namespace lk.Pages
         /// Reports true when either survey layout shows its finish state: the thank-you class count
         /// comes back as the string "1", or the body text contains the thank-you phrase.
         /// </summary>
-        public async Task<bool> getHtml()
+        public async Task<bool> IsSurveyFinished()
         {
             var microFormsCheck =
                 await webView.InjectJavascriptAsync(
                     $"document.getElementsByClassName('thank-you-page-comfirm-text').length");
 
-            var text1 = await webView.InjectJavascriptAsync($"document.body.innerText");
-            if (text1.Contains("Благодарим за участие в опросе"))
+            var bodyText = await webView.InjectJavascriptAsync($"document.body.innerText");
+            if (bodyText.Contains("Благодарим за участие в опросе"))
             {
-                text1 = "1";
+                bodyText = "1";
             }
             
-            if (microFormsCheck == "1" || text1 == "1")
+            if (microFormsCheck == "1" || bodyText == "1")
             {
                 return true;
             }
@@ -54,7 +54,7 @@ namespace lk.Pages
         {
             while (monitorActive)
             {
-                var containerExists = await getHtml();
+                var containerExists = await IsSurveyFinished();
                 if (containerExists)
                 {
                     // Only the first element of each class is hidden, before the completion is
