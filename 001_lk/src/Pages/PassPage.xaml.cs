@@ -347,10 +347,10 @@ namespace lk.Pages
             await Navigation.PopAsync();
 
             if (callerPage is NdflPage)
-                await ((NdflPage)callerPage).BackBtn();
+                await ((NdflPage)callerPage).OnPasswordAccepted();
 
             if (callerPage is RaschPage)
-                await ((RaschPage)callerPage).BackBtn();
+                await ((RaschPage)callerPage).OnPasswordAccepted();
         }
 
         private async Task SetFingerprintAsync()

@@ -32,7 +32,7 @@ namespace lk.Pages
             {
                 isFirstTime = false;
                 if (Glob.SecPass)
-                    BackBtn();
+                    OnPasswordAccepted();
                 else
                     PassBtn_Clicked(passBtn, EventArgs.Empty);
             }
@@ -41,7 +41,7 @@ namespace lk.Pages
         async void PassBtn_Clicked(object sender, EventArgs e) => await Navigation.PushAsync(new PassPage(this));
 
         /// <summary>Called by PassPage once the individual password is accepted.</summary>
-        public Task BackBtn()
+        public Task OnPasswordAccepted()
         {
             passBtn.IsVisible = false;
             months.IsVisible = true;
