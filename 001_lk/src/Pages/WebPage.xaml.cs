@@ -10,13 +10,13 @@ namespace lk.Pages
     {
         double width = 0;
         double height = 0;
-        public WebPage(string url)
+        public WebPage(string html)
         {
             InitializeComponent();
 
             HtmlWebViewSource htmlSource = new HtmlWebViewSource();
             // The constructor argument is used as HTML markup, not as an address to load.
-            htmlSource.Html = url;
+            htmlSource.Html = html;
             WebContent.Source = htmlSource;
             WebContent.Navigating += (s, e) =>
             {
