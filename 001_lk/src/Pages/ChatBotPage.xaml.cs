@@ -94,20 +94,20 @@ namespace lk.Pages
         }
         public async Task ConnChat()
         {
-            g<string, string> user = null;
+            Tuple<string, string> user = null;
 
             try
             {
                 var SecureLogin = await SecureStorage.GetAsync("AdLogin");
                 var SecurePass = await SecureStorage.GetAsync("AdPass");
 
-                user = new g<string, string>(SecureLogin, SecurePass);
+                user = new Tuple<string, string>(SecureLogin, SecurePass);
             }
             catch
             {
                 // If secure storage throws, the credentials are read from Preferences instead,
                 // with an empty string for any missing key.
-                user = new g<string, string>(Preferences.Get("AdLogin", ""), Preferences.Get("AdPass", ""));
+                user = new Tuple<string, string>(Preferences.Get("AdLogin", ""), Preferences.Get("AdPass", ""));
             }
 
 
