@@ -63,7 +63,7 @@ namespace lk.Pages.Employer
 
         #endregion
 
-        #region Rarity
+        #region AnketFieldInfo
 
         protected class AnketFieldInfo
         {
