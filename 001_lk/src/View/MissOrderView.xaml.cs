@@ -367,7 +367,7 @@ namespace lk.View
 				}
 			}
 		}
-		private void Сhange_Color()
+		private void Change_Color()
 		{
 			// These colours apply only to controls created after the change, except btn_next,
 			// which is updated here. Date_label and the back-face containers keep the colour they
@@ -380,13 +380,13 @@ namespace lk.View
 		{
 			Helper.Blocking(sender, false);
 			IsSelected = !IsSelected;
-			Сhange_Color();
+			Change_Color();
 			Helper.Blocking(sender, true);
 		}
 		public void Act(bool selected = true)
 		{
 			IsSelected = selected;
-			Сhange_Color();
+			Change_Color();
 		}
 		/// <summary>
 		/// Selection mode shows the overlay button, disables swiping and forces the info face. This

@@ -51,7 +51,7 @@ namespace lk.Pages.Mission
             Page1.IsVisible = true;
             Page2.IsVisible = Page3.IsVisible = false;
         }
-        async void ComButtomОК_Clicked(object sender, EventArgs e)
+        async void ComButtomOK_Clicked(object sender, EventArgs e)
         {
             await Navigation.PopPopupAsync();
         }
@@ -65,7 +65,7 @@ namespace lk.Pages.Mission
             Page1.IsVisible = Page3.IsVisible = false;
             Page2.IsVisible = true;
         }
-        async void ComButtomSendОК_Clicked(object sender, EventArgs e)
+        async void ComButtomSendOK_Clicked(object sender, EventArgs e)
         {
             if (await Send(false))
             {

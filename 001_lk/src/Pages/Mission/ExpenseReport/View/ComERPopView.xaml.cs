@@ -59,7 +59,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
             Page1.IsVisible = true;
             Page2.IsVisible = Page3.IsVisible = false;
         }
-        async void ComButtomОК_Clicked(object sender, EventArgs e)
+        async void ComButtomOK_Clicked(object sender, EventArgs e)
         {
             await Navigation.PopPopupAsync();
         }
@@ -76,7 +76,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
             Page2.IsVisible = true;
         }
 
-        async void ComButtomSendОК_Clicked(object sender, EventArgs e)
+        async void ComButtomSendOK_Clicked(object sender, EventArgs e)
         {
             // Sends false with the comment; any exception counts as failure and the popup stays
             // open.

@@ -56,7 +56,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
             Page1.IsVisible = true;
             Page2.IsVisible = Page3.IsVisible = Page4.IsVisible = false;
         }
-        async void ComButtomОК_Clicked(object sender, EventArgs e)
+        async void ComButtomOK_Clicked(object sender, EventArgs e)
         {
             await Navigation.PopPopupAsync();
         }
@@ -75,7 +75,7 @@ namespace lk.Pages.Mission.ExpenseReport.View
             Page4.IsVisible = Page2.IsVisible = Page3.IsVisible = false;
             Page1.IsVisible = true;
         }
-        async void ComButtomSendОК_Clicked(object sender, EventArgs e)
+        async void ComButtomSendOK_Clicked(object sender, EventArgs e)
         {
             // Checked before sending, so a blank or whitespace-only report never reaches the
             // server; it shows Page4 and stays open.
